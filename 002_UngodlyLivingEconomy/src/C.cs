@@ -269,31 +269,31 @@ namespace UngodlyLivingEconomy
             // never saved.
             switch (t)
             {
-                case ResourceType.Wood:  return D(2f, 150, 0f,    TradePolicy.BuyAndSell,
+                case ResourceType.wood:  return D(2f, 150, 0f,    TradePolicy.BuyAndSell,
                     "Wood is your bread-and-butter build material and never rots, so it is a safe thing to stockpile and a reliable thing to sell.");
-                case ResourceType.Stone: return D(3f, 120, 0f,    TradePolicy.BuyAndSell,
+                case ResourceType.stone: return D(3f, 120, 0f,    TradePolicy.BuyAndSell,
                     "Stone is slow to gather and walls eat it, so a high reserve target keeps caravans buying it in rather than selling it off.");
-                case ResourceType.Iron:  return D(6f, 80, 0f,     TradePolicy.BuyDeficit,
+                case ResourceType.iron:  return D(6f, 80, 0f,     TradePolicy.BuyDeficit,
                     "Iron gates every weapon and every suit of armour. Buying the shortfall is usually smarter than selling the surplus.");
                 // Food at its 200-unit target and 4 %/day loses about 8 units per day. At the
                 // default 120-second day that is 8 units every two minutes.
-                case ResourceType.Food:  return D(4f, 200, 4f,    TradePolicy.BuyDeficit,
+                case ResourceType.food:  return D(4f, 200, 4f,    TradePolicy.BuyDeficit,
                     "Food is what your population actually eats. It spoils, so hoarding it is wasteful; the reserve target is large because running out causes unrest.");
-                case ResourceType.Grain: return D(2f, 120, 2f,    TradePolicy.SellSurplus,
+                case ResourceType.grain: return D(2f, 120, 2f,    TradePolicy.SellSurplus,
                     "Grain is an intermediate: farms make it, mills turn it into flour. Selling the excess turns a dead stockpile into gold.");
-                case ResourceType.Flour: return D(3f, 80, 3f,     TradePolicy.SellSurplus,
+                case ResourceType.flour: return D(3f, 80, 3f,     TradePolicy.SellSurplus,
                     "Flour sits between the mill and the bakery. If it piles up your bakeries are the bottleneck, not your farms.");
-                case ResourceType.Skins: return D(5f, 60, 1f,     TradePolicy.SellSurplus,
+                case ResourceType.skins: return D(5f, 60, 1f,     TradePolicy.SellSurplus,
                     "Skins come off pig farms and feed the tannery. They are a decent cash crop when your armourers are idle.");
-                case ResourceType.Hops:  return D(3f, 60, 2f,     TradePolicy.SellSurplus,
+                case ResourceType.hops:  return D(3f, 60, 2f,     TradePolicy.SellSurplus,
                     "Hops exist to become ale. Any hops you are not brewing are better off sold.");
-                case ResourceType.Ale:   return D(8f, 60, 1f,     TradePolicy.BuyAndSell,
+                case ResourceType.ale:   return D(8f, 60, 1f,     TradePolicy.BuyAndSell,
                     "Ale is a luxury: it lifts satisfaction rather than keeping anyone alive. It sells well, so there is a real choice between drinking it and banking it.");
-                case ResourceType.Weapons: return D(25f, 40, 0f,  TradePolicy.BuyDeficit,
+                case ResourceType.weapons: return D(25f, 40, 0f,  TradePolicy.BuyDeficit,
                     "Weapons are expensive war materiel. Selling them to raise gold is almost always a mistake right before a wave.");
-                case ResourceType.LightArmour: return D(30f, 30, 0f, TradePolicy.BuyDeficit,
+                case ResourceType.lightArmour: return D(30f, 30, 0f, TradePolicy.BuyDeficit,
                     "Light armour is the cheaper protection tier. Buying the gap is a fast way to field troops you could not otherwise equip.");
-                case ResourceType.HeavyArmour: return D(55f, 20, 0f, TradePolicy.BuyDeficit,
+                case ResourceType.heavyArmour: return D(55f, 20, 0f, TradePolicy.BuyDeficit,
                     "Heavy armour is the single most valuable thing your town makes. Keep a small reserve and never let caravans drain it.");
                 // Any commodity without its own case gets price 1, target 50, no spoilage and the
                 // Ignore policy. Its Flavour is empty, so its price and policy descriptions end

@@ -180,10 +180,10 @@ namespace UngodlyLivingEconomy
             float aleWant = Demand(C.AlePerPopPerDay.Value, seconds);
             float woodWant = Demand(C.WoodPerPopPerDay.Value, seconds);
 
-            float foodFill = ConsumeNeed(ResourceType.FOOD, foodWant);
-            float aleFill = ConsumeNeed(ResourceType.ALE, aleWant);
+            float foodFill = ConsumeNeed(ResourceType.food, foodWant);
+            float aleFill = ConsumeNeed(ResourceType.ale, aleWant);
             // Wood is consumed, but its fill does not feed mood.
-            ConsumeNeed(ResourceType.WOOD, woodWant);
+            ConsumeNeed(ResourceType.wood, woodWant);
 
             // The 0.999 tolerance absorbs float error in the fill. There is no starvation when no
             // food was wanted.

@@ -194,7 +194,7 @@ namespace UngodlyLivingEconomy
             }
 
             // Gold in the delivery is scaled by the same yield factors.
-            int goldAmount = res.GetResourceAmount(ResourceType.GOLD);
+            int goldAmount = res.GetResourceAmount(ResourceType.gold);
             if (goldAmount > 0)
             {
                 // Gold uses only the global multiplier, difficulty and efficiency. Per-resource

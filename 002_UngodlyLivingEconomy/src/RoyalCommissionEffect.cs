@@ -19,7 +19,7 @@ namespace UngodlyLivingEconomy
             int floor = C.TradeReserveFloor.Value;     // don't strip the armoury bare
             int sold = 0;
             float gold = 0f;
-            ResourceType[] offered = new ResourceType[] { ResourceType.ArrowheadBundle, ResourceType.SwordBlade, ResourceType.BrazierFuel };
+            ResourceType[] offered = new ResourceType[] { ResourceType.weapons, ResourceType.lightArmour, ResourceType.heavyArmour };
 
             for (int i = 0; i < offered.Length; i++)
             {

@@ -274,11 +274,11 @@ namespace UngodlyLivingEconomy
             if (wood <= 0 && stone <= 0) return;
 
             // Only what is in stock is spent. The rest of the repair is not carried over.
-            int spentWood = Mathf.Min(wood, Rt.Stock(ResourceType.Wood));
-            int spentStone = Mathf.Min(stone, Rt.Stock(ResourceType.Stone));
+            int spentWood = Mathf.Min(wood, Rt.Stock(ResourceType.wood));
+            int spentStone = Mathf.Min(stone, Rt.Stock(ResourceType.stone));
 
-            if (spentWood > 0) { Rt.AddStock(ResourceType.Wood, -spentWood); Econ.NoteLoss(ResourceType.Wood, spentWood); }
-            if (spentStone > 0) { Rt.AddStock(ResourceType.Stone, -spentStone); Econ.NoteLoss(ResourceType.Stone, spentStone); }
+            if (spentWood > 0) { Rt.AddStock(ResourceType.wood, -spentWood); Econ.NoteLoss(ResourceType.wood, spentWood); }
+            if (spentStone > 0) { Rt.AddStock(ResourceType.stone, -spentStone); Econ.NoteLoss(ResourceType.stone, spentStone); }
 
             // The shortfall message also appears when nothing at all could be spent.
             if (spentWood < wood || spentStone < stone)

@@ -278,7 +278,7 @@ namespace UngodlyReignfallAI
         /// </summary>
         private static void Publish(EntityManager em)
         {
-            // Player squads count as attackers and every other team as defenders. Squads without a
+            // Invader squads count as attackers and every other team as defenders. Squads without a
             // leader are skipped.
             if (em == null || em.allSquads == null) return;
             float defM = 0f, atkM = 0f, defS = 0f, atkS = 0f;
@@ -294,7 +294,7 @@ namespace UngodlyReignfallAI
                 // reports 1.
                 float m = st != null ? st.Morale : 1f;
                 float hp = Mathf.Max(0f, sq.stats.health);
-                if (sq.team == Team.Player)
+                if (sq.team == Team.Enemy)
                 {
                     atkM += m; atkN++; atkS += hp;
                     if (keep != null) nearest = Mathf.Min(nearest, MathX.FlatDist(sq.leader.myTransform.position, keep.centerPosition));
@@ -311,7 +311,7 @@ namespace UngodlyReignfallAI
             // Attacker share of total health. Example: 300 against 100 gives 0.75, and no health
             // at all gives 0.
             Link.Put("ai.pressure", atkS + defS > 0f ? atkS / (atkS + defS) : 0f);
-            // Stays 9999 when there is no keep or no player squad.
+            // Stays 9999 when there is no keep or no invader squad.
             Link.Put("ai.frontDistance", nearest);
             Link.Put("ai.routs", Telemetry.Routs);
             Link.Put("ai.version", "1.0.4");

@@ -756,8 +756,8 @@ namespace UngodlyReignfallAI
                 SquadState sst = Registry.SquadOrNull(sq);
                 if (sst == null) continue;
                 shown++;
-                // Every team other than Team1 is labelled "Yours".
-                string side = sq.team == Team.Team1 ? "Invader " : "Yours   ";
+                // Every team other than Enemy is labelled "Yours".
+                string side = sq.team == Team.Enemy ? "Invader " : "Yours   ";
                 GUILayout.Label(side + " " + Trim(sq.name, 26) + "   x" + sq.troops.Count + "   morale " +
                                 sst.Morale.ToString("F2") + (sst.Broken ? " (BROKEN)" : string.Empty) + "   " +
                                 sst.Intent + "   " + sst.LastWhy, sExplain);

@@ -24,7 +24,7 @@ namespace UngodlyReignfallAI {
         public static bool MoveToPosition_Prefix(CharacterAI __instance, ref bool __result,
             Vector3 position, bool warpOnInvalid, bool navPos,
             ref float ___movementUpdateTimer, NavMeshAgent ___navAgent, Character ___character) {
-            if (!ModConfig.Nav) {
+            if (!C.Nav) {
                 return true;
             }
             try {
@@ -36,7 +36,7 @@ namespace UngodlyReignfallAI {
                     __result = true;
                     return false;
                 }
-                ___movementUpdateTimer = ModConfig.RepathInterval.Value;
+                ___movementUpdateTimer = C.RepathInterval.Value;
                 __result = PathService.MoveTo(__instance, ___character, ___navAgent, position, navPos);
                 return false;
             } catch (Exception ex) {
@@ -49,7 +49,7 @@ namespace UngodlyReignfallAI {
             NavMeshAgent filterAgent) {
             // The path-distance override is active under either the performance or the bug-fix
             // setting.
-            if (!ModConfig.Perf && !ModConfig.Bugfix) {
+            if (!C.Perf && !C.Bugfix) {
                 return true;
             }
             try {
@@ -67,7 +67,7 @@ namespace UngodlyReignfallAI {
                 if (___navAgent == null || ___character == null) {
                     return;
                 }
-                if (!ModConfig.NoTeleport && !ModConfig.Nav) {
+                if (!C.NoTeleport && !C.Nav) {
                     return;
                 }
                 Character ch = ___character;
@@ -75,12 +75,12 @@ namespace UngodlyReignfallAI {
                 if (st == null || st.Held) {
                     return;
                 }
-                bool wantRoad = ModConfig.Nav && ModConfig.PreferRoads.Value && ch.squad != null;
+                bool wantRoad = C.Nav && C.PreferRoads.Value && ch.squad != null;
                 // Road costs are applied only while area 0 still has the default cost of 1. This
                 // leaves costs that were already changed alone. RoadCost records the change so
                 // that area 0 can be put back to 1 when roads are no longer wanted.
                 if (wantRoad && !st.RoadCost && Mathf.Approximately(___navAgent.GetAreaCost(0), 1f)) {
-                    ___navAgent.SetAreaCost(0, ModConfig.OffRoadCost.Value);
+                    ___navAgent.SetAreaCost(0, C.OffRoadCost.Value);
                     ___navAgent.SetAreaCost(3, 1f);
                     st.RoadCost = true;
                 } else if (!wantRoad && st.RoadCost) {
@@ -100,15 +100,15 @@ namespace UngodlyReignfallAI {
                 }
                 if (st.Regrouping && !ch.isSquadLeader) {
                     // Multiplying by timeScale keeps the regroup sprint in step with game speed.
-                    ___navAgent.speed = ch.stats.runSpeed * ModConfig.RegroupRunMult.Value * tm.timeScale;
+                    ___navAgent.speed = ch.stats.runSpeed * C.RegroupRunMult.Value * tm.timeScale;
                     return;
                 }
-                if (ch.isSquadLeader && ch.squad != null && ModConfig.LeaderWaitsForStragglers.Value) {
+                if (ch.isSquadLeader && ch.squad != null && C.LeaderWaitsForStragglers.Value) {
                     SquadState sq = Registry.SquadOrNull(ch.squad);
-                    if (sq != null && sq.StragglerFraction >= ModConfig.LeaderWaitFraction.Value) {
+                    if (sq != null && sq.StragglerFraction >= C.LeaderWaitFraction.Value) {
                         // This scales whatever speed the agent currently has. It does not set an
                         // absolute value.
-                        ___navAgent.speed = ___navAgent.speed * ModConfig.LeaderSlowdown.Value;
+                        ___navAgent.speed = ___navAgent.speed * C.LeaderSlowdown.Value;
                     }
                 }
             } catch (Exception ex) {
@@ -118,7 +118,7 @@ namespace UngodlyReignfallAI {
 
         public static bool WarpToPosition_Prefix(CharacterAI __instance, Vector3 position,
             Character ___character, NavMeshAgent ___navAgent) {
-            if (!ModConfig.NoTeleport) {
+            if (!C.NoTeleport) {
                 return true;
             }
             try {
@@ -144,7 +144,7 @@ namespace UngodlyReignfallAI {
         }
 
         public static bool WarpToNavMesh_Prefix(Character ___character) {
-            if (!ModConfig.NoTeleport) {
+            if (!C.NoTeleport) {
                 return true;
             }
             try {
@@ -155,7 +155,7 @@ namespace UngodlyReignfallAI {
                 Telemetry.WarpsBlocked++;
                 // The walk-out gets half the carve wait timeout as its limit.
                 NoTeleport.BeginWalkOut(___character, "stock WarpToNavMesh",
-                    ModConfig.CarveWaitTimeout.Value * 0.5f);
+                    C.CarveWaitTimeout.Value * 0.5f);
                 return false;
             } catch (Exception ex) {
                 Log.Ex("WarpToNavMesh", ex);
@@ -169,7 +169,7 @@ namespace UngodlyReignfallAI {
         /// instead of waiting out the repath throttle.
         /// </summary>
         public static bool WarpToSquad_Prefix(Character ___character, ref float ___movementUpdateTimer) {
-            if (!ModConfig.NoTeleport) {
+            if (!C.NoTeleport) {
                 return true;
             }
             try {
@@ -187,7 +187,7 @@ namespace UngodlyReignfallAI {
 
         public static bool SquadWarpLogic_Prefix() {
             // Stock squad-wide warping is disabled entirely while NoTeleport is on.
-            return !ModConfig.NoTeleport;
+            return !C.NoTeleport;
         }
 
         public static void Character_Start_Postfix(Character __instance) {
@@ -213,12 +213,12 @@ namespace UngodlyReignfallAI {
             try {
                 Registry.BumpWorld();
                 Spatial.Invalidate();
-                if (!ModConfig.NoTeleport || __instance == null) {
+                if (!C.NoTeleport || __instance == null) {
                     return;
                 }
                 int walkers = NoTeleport.WalkOutOfTiles(__instance.occupyingTiles,
                     "building placed: " + __instance.name, false);
-                if (walkers > 0 && ModConfig.LogWalkOuts.Value) {
+                if (walkers > 0 && C.LogWalkOuts.Value) {
                     Log.Info("Placing " + __instance.name + ": " + walkers + " unit(s) walk out of the footprint.");
                 }
             } catch (Exception ex) {
@@ -227,7 +227,7 @@ namespace UngodlyReignfallAI {
         }
 
         public static bool RepositionCharacters_Prefix(Building __instance) {
-            if (!ModConfig.NoTeleport) {
+            if (!C.NoTeleport) {
                 return true;
             }
             try {
@@ -245,7 +245,7 @@ namespace UngodlyReignfallAI {
                 Registry.BumpWorld();
                 // Only a closing gate that is not craftingReady has its occupants walked out.
                 // Every close still bumps the world version.
-                if (!ModConfig.NoTeleport || __instance == null || __instance.status.craftingReady) {
+                if (!C.NoTeleport || __instance == null || __instance.status.craftingReady) {
                     return;
                 }
                 Telemetry.GateWalkOuts += NoTeleport.WalkOutOfTiles(__instance.occupyingTiles,
@@ -278,7 +278,7 @@ namespace UngodlyReignfallAI {
             bool updateFormation, bool captain, Character charFab) {
             // Keep-march spawning applies only inside a reinforcement call. Other SpawnTroop
             // callers keep the stock behaviour.
-            if (!_inReinforce || !ModConfig.On || ModConfig.ReinforcementArrival.Value != ArrivalMode.MarchFromKeep) {
+            if (!_inReinforce || !C.On || C.ReinforcementArrival.Value != ArrivalMode.MarchFromKeep) {
                 return true;
             }
             // Captains and spawns with an explicit prefab always use the stock spawn.
@@ -319,7 +319,7 @@ namespace UngodlyReignfallAI {
         /// </summary>
         public static bool AILogic_Prefix(CharacterAI __instance, Character ___character,
             ref bool ___combatMoving) {
-            if (!ModConfig.On) {
+            if (!C.On) {
                 return true;
             }
             try {
@@ -339,7 +339,7 @@ namespace UngodlyReignfallAI {
                     return true;
                 }
                 // A specific player order beats owned intent on the player's own squads.
-                if (sq.team == Team.Player1 && SquadBrain.HasOrder(sq)) {
+                if (sq.team == Team.Defenders && SquadBrain.HasOrder(sq)) {
                     return true;
                 }
                 // Leaders either hold still for Regroup or head to the intent point. Followers run
@@ -376,8 +376,8 @@ namespace UngodlyReignfallAI {
         }
 
         public static bool CheckInvaderAttackTower_Prefix(Squad __instance) {
-            if (!ModConfig.On || ModConfig.TowerPick.Value != TowerSelection.Nearest ||
-                (!ModConfig.EnableSiegeAI.Value && !ModConfig.FixVanillaBugs.Value)) {
+            if (!C.On || C.TowerPick.Value != TowerSelection.Nearest ||
+                (!C.EnableSiegeAI.Value && !C.FixVanillaBugs.Value)) {
                 return true;
             }
             try {
@@ -391,7 +391,7 @@ namespace UngodlyReignfallAI {
 
         public static bool GetBuildingsInRange_Prefix(Squad __instance, ref List<Building> __result,
             float range, bool needLineOfSight) {
-            if (!ModConfig.Bugfix) {
+            if (!C.Bugfix) {
                 return true;
             }
             try {
@@ -405,7 +405,7 @@ namespace UngodlyReignfallAI {
 
         public static bool GetCombatTarget_Prefix(CharacterAI __instance, ref Character __result,
             Character ___character) {
-            if (!ModConfig.On || !ModConfig.EnableCombatAI.Value || ModConfig.Targeting.Value != TargetMode.Utility) {
+            if (!C.On || !C.EnableCombatAI.Value || C.Targeting.Value != TargetMode.Utility) {
                 return true;
             }
             try {
@@ -418,13 +418,13 @@ namespace UngodlyReignfallAI {
         }
 
         public static bool DecideCombatMove_Prefix(CharacterAI __instance, Character ___character) {
-            if (!ModConfig.On) {
+            if (!C.On) {
                 return true;
             }
             // With combat AI off the style is Vanilla. FixVanillaBugs still upgrades Vanilla to
             // Balanced, so the bug fixes apply without the full combat AI.
-            StrafeStyle style = ModConfig.EnableCombatAI.Value ? ModConfig.Strafe.Value : StrafeStyle.Vanilla;
-            if (style == StrafeStyle.Vanilla && ModConfig.FixVanillaBugs.Value) {
+            StrafeStyle style = C.EnableCombatAI.Value ? C.Strafe.Value : StrafeStyle.Vanilla;
+            if (style == StrafeStyle.Vanilla && C.FixVanillaBugs.Value) {
                 style = StrafeStyle.Balanced;
             }
             if (style == StrafeStyle.Vanilla) {
@@ -442,7 +442,7 @@ namespace UngodlyReignfallAI {
 
         public static bool GetRelocationPosition_Prefix(CharacterAI __instance, ref Vector3 __result,
             Character ___character) {
-            if (!ModConfig.On || !ModConfig.EnableCombatAI.Value || ModConfig.Relocation.Value != RelocationMode.Flank) {
+            if (!C.On || !C.EnableCombatAI.Value || C.Relocation.Value != RelocationMode.Flank) {
                 return true;
             }
             try {
@@ -461,7 +461,7 @@ namespace UngodlyReignfallAI {
         }
 
         public static bool GetRangedTarget_Prefix(ref Character __result, Character ___character) {
-            if (!ModConfig.On || !ModConfig.EnableCombatAI.Value || ModConfig.RangedTargeting.Value != TargetMode.Utility) {
+            if (!C.On || !C.EnableCombatAI.Value || C.RangedTargeting.Value != TargetMode.Utility) {
                 return true;
             }
             try {
@@ -474,7 +474,7 @@ namespace UngodlyReignfallAI {
         }
 
         public static bool DoRangedAttack_Prefix(CharacterAI __instance) {
-            if (!ModConfig.On || !ModConfig.EnableCoroutineBatching.Value || !ModConfig.RangedGameClock.Value) {
+            if (!C.On || !C.EnableCoroutineBatching.Value || !C.RangedGameClock.Value) {
                 return true;
             }
             try {
@@ -504,7 +504,7 @@ namespace UngodlyReignfallAI {
 
         public static bool GetEnemyCharactersInRange_Prefix(ref List<Character> __result,
             Character character, float range) {
-            if (!ModConfig.Perf || !ModConfig.SpatialGrid.Value) {
+            if (!C.Perf || !C.SpatialGrid.Value) {
                 return true;
             }
             try {
@@ -517,7 +517,7 @@ namespace UngodlyReignfallAI {
         }
 
         public static bool CharacterMovement_FixedUpdate_Prefix(CharacterMovement __instance, Transform ___myTransform) {
-            if (!ModConfig.On || !ModConfig.EnableCoroutineBatching.Value || !ModConfig.BatchMovementSampling.Value) {
+            if (!C.On || !C.EnableCoroutineBatching.Value || !C.BatchMovementSampling.Value) {
                 return true;
             }
             try {
@@ -548,7 +548,7 @@ namespace UngodlyReignfallAI {
                 AccessTools.Method(typeof(Projectile), "DistanceLogic"));
 
         public static bool Projectile_Update_Prefix(Projectile __instance, Transform ___myTransform) {
-            if (!ModConfig.On || !ModConfig.EnableCoroutineBatching.Value || !ModConfig.BatchProjectileSampling.Value) {
+            if (!C.On || !C.EnableCoroutineBatching.Value || !C.BatchProjectileSampling.Value) {
                 return true;
             }
             try {

@@ -68,7 +68,7 @@ namespace UngodlyReignfallAI {
             st.Goal = position;
             // Progress counts only when the unit gains at least StuckMinProgress. Example: with
             // BestDist 10 and a minimum of 0.5, flat must drop below 9.5.
-            if (flat < st.BestDist - ModConfig.StuckMinProgress.Value) {
+            if (flat < st.BestDist - C.StuckMinProgress.Value) {
                 st.BestDist = flat;
                 st.ProgressAt = now;
             }
@@ -81,7 +81,7 @@ namespace UngodlyReignfallAI {
                 // An exhausted goal is backed off for 3 seconds. After that the failure count
                 // resets and the goal is tried again.
                 if (now - st.ExhaustedAt < 3f) {
-                    if (ModConfig.Unreachable.Value == UnreachablePolicy.HoldPosition) {
+                    if (C.Unreachable.Value == UnreachablePolicy.HoldPosition) {
                         ai.StopNavAgent();
                     }
                     return false;
@@ -112,7 +112,7 @@ namespace UngodlyReignfallAI {
                     st.RouteActive = false;
                     st.Route.Clear();
                 } else {
-                    float reach = ModConfig.RouteWaypointReach.Value;
+                    float reach = C.RouteWaypointReach.Value;
                     // Skips every waypoint already within reach, so a unit that cut a corner does
                     // not walk back to it.
                     while (st.RouteIdx < st.Route.Count && MathX.FlatDist(from, st.Route[st.RouteIdx]) <= reach) {
@@ -126,25 +126,25 @@ namespace UngodlyReignfallAI {
                     }
                 }
             }
-            float arrival = ModConfig.ArrivalTolerance.Value;
+            float arrival = C.ArrivalTolerance.Value;
             // The extra 0.75 beyond arrival tolerance keeps units that are nearly there from being
             // judged stuck.
             bool chasing = flat > arrival + 0.75f;
-            if (chasing && now - st.ProgressAt > ModConfig.StuckSeconds.Value &&
+            if (chasing && now - st.ProgressAt > C.StuckSeconds.Value &&
                 !ch.status.isAttacking && ch.canMove) {
                 st.ProgressAt = now;    // a window is examined once, not every frame
                 // Side-steps are limited to UnstuckAttempts. After that, only a tile route, and
                 // only under the TileRoute policy, is tried.
-                if (st.UnstuckCount < ModConfig.UnstuckAttempts.Value && StartUnstick(ch, agent, st, position, now)) {
+                if (st.UnstuckCount < C.UnstuckAttempts.Value && StartUnstick(ch, agent, st, position, now)) {
                     Telemetry.StuckRescues++;
-                    if (ModConfig.LogNavFailures.Value) {
+                    if (C.LogNavFailures.Value) {
                         Log.Info("Stuck rescue #" + st.UnstuckCount + " for " + Name(ch));
                     }
                     ai.MoveNavAgent(st.UnstuckPoint);
                     return true;
                 }
                 if (!st.RouteActive && st.RouteReq == null &&
-                    ModConfig.Unreachable.Value == UnreachablePolicy.TileRoute) {
+                    C.Unreachable.Value == UnreachablePolicy.TileRoute) {
                     RequestRoute(ch, st, position);
                 }
             }
@@ -177,10 +177,10 @@ namespace UngodlyReignfallAI {
                 ai.MoveNavAgent(snapped);
                 return true;
             }
-            switch (ModConfig.Unreachable.Value) {
+            switch (C.Unreachable.Value) {
                 case UnreachablePolicy.TileRoute:
                 case UnreachablePolicy.ClosestReachablePoint:
-                    if (ModConfig.Unreachable.Value == UnreachablePolicy.TileRoute) {
+                    if (C.Unreachable.Value == UnreachablePolicy.TileRoute) {
                         if (st.RouteReq == null) {
                             RequestRoute(ch, st, position);
                         }
@@ -203,10 +203,10 @@ namespace UngodlyReignfallAI {
             st.Exhausted = true;
             st.ExhaustedAt = now;
             Telemetry.Unreachable++;
-            if (ModConfig.LogNavFailures.Value) {
+            if (C.LogNavFailures.Value) {
                 Log.Info("Unreachable destination for " + Name(ch) + " at " + position.ToString("F1") + " (" + status + ")");
             }
-            if (ModConfig.Unreachable.Value == UnreachablePolicy.HoldPosition) {
+            if (C.Unreachable.Value == UnreachablePolicy.HoldPosition) {
                 ai.StopNavAgent();
             }
             return false;
@@ -237,7 +237,7 @@ namespace UngodlyReignfallAI {
             // The radius grows by 2.5 times per attempt up to the cap. Example with a cap of 10:
             // 1.5, 3.75, 9.375, then 10. A cap below 1.5 gives a single try at 1.5.
             result = goal;
-            float max = ModConfig.DestinationSnapRadius.Value;
+            float max = C.DestinationSnapRadius.Value;
             float r = 1.5f;
             NavMeshQueryFilter filter = new NavMeshQueryFilter {areaMask = agent.areaMask, agentTypeID = agent.agentTypeID};
             while (true) {
@@ -265,7 +265,7 @@ namespace UngodlyReignfallAI {
             }
             // Perpendicular to the goal direction, with the side alternating between calls.
             Vector3 side = new Vector3(fwd.z, 0f, -fwd.x) * st.UnstuckSide;
-            float step = ModConfig.UnstuckStep.Value;
+            float step = C.UnstuckStep.Value;
             // Attempt variety: sidestep, diagonal back/side, hard back, repeat with new side.
             Vector3 dir = (st.UnstuckCount % 3 == 2) ? (-fwd * 0.8f + side * 0.2f) : (side * 0.85f - fwd * 0.15f);
             for (int attempt = 0; attempt < 2; attempt++) {
@@ -369,7 +369,7 @@ namespace UngodlyReignfallAI {
                 filter.areaMask = filterAgent.areaMask;
                 float roadCost = filterAgent.GetAreaCost(0);
                 // Without Bugfix, the area 3 cost comes from the fresh filter, not from the agent.
-                float actionCost = ModConfig.Bugfix ? filterAgent.GetAreaCost(3) : filter.GetAreaCost(3);
+                float actionCost = C.Bugfix ? filterAgent.GetAreaCost(3) : filter.GetAreaCost(3);
                 filter.SetAreaCost(0, roadCost);
                 filter.SetAreaCost(3, actionCost);
                 // Costs are folded in to hundredths, so agents with different masks or costs never
@@ -377,13 +377,13 @@ namespace UngodlyReignfallAI {
                 sig = filterAgent.areaMask * 31 + Mathf.RoundToInt(roadCost * 100f) * 7 +
                       Mathf.RoundToInt(actionCost * 100f);
             }
-            bool cache = ModConfig.Perf && ModConfig.PathCache.Value;
+            bool cache = C.Perf && C.PathCache.Value;
             long key = 0L;
             CacheEntry e = new CacheEntry();
             if (cache) {
                 // Horizontal positions are quantized to cells of at least 0.05, and height to
                 // 2-unit bands. Example with a cell of 2: x = 5.1 gives 3.
-                float inv = 1f / Mathf.Max(0.05f, ModConfig.PathCacheCell.Value);
+                float inv = 1f / Mathf.Max(0.05f, C.PathCacheCell.Value);
                 e.Fx = Mathf.RoundToInt(fromPos.x * inv);
                 e.Fy = Mathf.RoundToInt(fromPos.y * 0.5f);
                 e.Fz = Mathf.RoundToInt(fromPos.z * inv);
@@ -396,7 +396,7 @@ namespace UngodlyReignfallAI {
                 CacheEntry hit;
                 if (_cache.TryGetValue(key, out hit) && hit.Version == Registry.WorldVersion && hit.Fx == e.Fx &&
                     hit.Fz == e.Fz && hit.Tx == e.Tx && hit.Tz == e.Tz && hit.Fy == e.Fy && hit.Ty == e.Ty &&
-                    hit.Sig == sig && GameClock.Now - hit.Time <= ModConfig.PathCacheSeconds.Value) {
+                    hit.Sig == sig && GameClock.Now - hit.Time <= C.PathCacheSeconds.Value) {
                     Telemetry.PathCacheHits++;
                     return hit.Value;
                 }
@@ -411,7 +411,7 @@ namespace UngodlyReignfallAI {
             }
             if (cache) {
                 // A full cache is emptied all at once rather than evicted entry by entry.
-                if (_cache.Count >= ModConfig.PathCacheMaxEntries.Value) {
+                if (_cache.Count >= C.PathCacheMaxEntries.Value) {
                     _cache.Clear();
                 }
                 e.Value = result;
@@ -433,7 +433,7 @@ namespace UngodlyReignfallAI {
             float total = 0f;
             for (int i = 1; i < n; i++) {
                 // Height is ignored. The length is horizontal only.
-                total += VectorTools.FlatDistance(corners[i - 1], corners[i]);
+                total += MathX.FlatDist(corners[i - 1], corners[i]);
             }
             return total;
         }

@@ -209,6 +209,7 @@ namespace UngodlyReignfallAI
         public Squad Sq;
         public SquadIntent Intent;
         public float NextThink;
+        public float RegroupStart;
         public Vector3 IntentPoint;
         public float Morale = 1f;
         public int DecisionId = -1;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using HarmonyLib;
 using MapNavKit;
-using Planning;
 using UnityEngine;
 
 namespace UngodlyReignfallAI {
@@ -151,7 +150,7 @@ namespace UngodlyReignfallAI {
             _req.Problem = _problem;
             _req.Start = start;
             // The search is capped at PlannerMaxNodes, and a capped search can end Partial.
-            Sync.Solve(_req, C.PlannerMaxNodes.Value);
+            Planning.Sync.Solve(_req, C.PlannerMaxNodes.Value);
             Telemetry.BreachPlans++;
             if (_req.Status == PlanStatus.Partial) Telemetry.PartialPlans++;
             if (_req.Usable) {
@@ -236,7 +235,7 @@ namespace UngodlyReignfallAI {
             Vector3 position = sq.transform.position;
             list.RemoveAll(delegate (BuildingTower o) {
                 // A tower stays only if its turret range (range.y) reaches the squad's position.
-                return o == null || o.centerTile == null || o.turret == null || VectorTools.FlatDistance(position, o.transform.position) > o.turret.range.y;
+                return o == null || o.centerTile == null || o.turret == null || MathX.FlatDist(position, o.transform.position) > o.turret.range.y;
             });
             // Path costs use the squad's own InvaderAttackBuildingCallback, bound to this squad.
             MapNavBase.NodeCostCallback cb = (MapNavBase.NodeCostCallback)Delegate.CreateDelegate(
@@ -282,7 +281,7 @@ namespace UngodlyReignfallAI {
             List<Building> list = new List<Building>(); list.AddRange(EntityManager.instance.allBuildings);
             list.RemoveAll(delegate (Building o) {
                 // There are 10 units of slack past range, measured centre to centre.
-                return o == null || o.isTrap || VectorTools.FlatDistance(position, o.centerPosition) > range + 10f;
+                return o == null || o.isTrap || MathX.FlatDist(position, o.centerPosition) > range + 10f;
             });
             list.RemoveAll(delegate (Building o) {
                 // Wall pieces whose typeReference is not WALL are excluded.
@@ -297,7 +296,7 @@ namespace UngodlyReignfallAI {
                     return CharacterAI.GetPathDistance(position, leader.charAI.GetBuildingAttackPosition(o), null) == -1f;
                 });
             }
-            return list.OrderBy(o => VectorTools.FlatDistance(position, o.centerPosition)).ToList();
+            return list.OrderBy(o => MathX.FlatDist(position, o.centerPosition)).ToList();
         }
 
         private static readonly Func<Squad, Building, bool> IsValidInvaderAttackBuilding =

@@ -58,11 +58,11 @@ public static class SquadBrain
 			ss.Intent = SquadIntent.None;
 			why = "tactics off";
 		}
-		else if (sq.team == Team.ATTACKERS)
+		else if (sq.team == Team.Enemy)
 		{
 			why = InvaderThink(sq, ss);
 		}
-		else if (sq.team == Team.DEFENDERS)
+		else if (sq.team == Team.Defenders)
 		{
 			why = DefenderThink(sq, ss);
 		}
@@ -146,7 +146,7 @@ public static class SquadBrain
 		// when a regroup has already gone on for more than six seconds.
 		bool pushOnAlone = !C.Cohesion.Value
 			|| ss.StragglerFraction < C.LeaderWaitFraction.Value
-			|| (ss.Intent == SquadIntent.Regroup && (now - ss.BrokenAt) > 0f && (now - ss.NextThink) > 6f);
+			|| (ss.Intent == SquadIntent.Regroup && (now - ss.BrokenAt) > 0f && (now - ss.RegroupStart) > 6f);
 
 		// Once a regroup is under way, half the wait fraction is enough to move on.
 		if (ss.Intent == SquadIntent.Regroup && ss.StragglerFraction < C.LeaderWaitFraction.Value * 0.5f)
@@ -215,9 +215,9 @@ public static class SquadBrain
 
 		if (wantRegroup)
 		{
-			// The regroup start time is kept in NextThink. The six-second timeout above measures
+			// The regroup start time is kept in RegroupStart. The six-second timeout above measures
 			// from it.
-			if (ss.Intent != SquadIntent.Regroup) ss.NextThink = now;
+			if (ss.Intent != SquadIntent.Regroup) ss.RegroupStart = now;
 			ss.Intent = SquadIntent.Regroup;
 			return "regroup stragglers (" + (ss.StragglerFraction * 100f).ToString("F0") + "%)";
 		}
@@ -267,11 +267,11 @@ public static class SquadBrain
 		// Remember where this squad is standing as its post.
 		if (!ss.HasPost) { ss.Post = pos; ss.HasPost = true; }
 
-		// This runs before the stance check, so kiting also happens under VanillaLeash.
+		// This runs before the stance check, so kiting also happens under Vanilla.
 		if (KiteCheck(sq, ss)) return "archers step back";
 
 		PlayerStance stance = C.Stance.Value;
-		if (stance == PlayerStance.VanillaLeash)
+		if (stance == PlayerStance.Vanilla)
 		{
 			ss.Intent = SquadIntent.None;
 			// The post follows the squad every think under this stance. Switching stance later
@@ -302,7 +302,7 @@ public static class SquadBrain
 			{
 				Character c = _near[i];
 				// Only attackers that have a building target draw a guard response.
-				if (c.team != Team.ATTACKERS || c.charAI == null || c.charAI.targetBuilding == null) continue;
+				if (c.team != Team.Enemy || c.charAI == null || c.charAI.targetBuilding == null) continue;
 				float d = MathX.FlatDist(c.myTransform.position, ss.Post);
 				if (d < needDist) { needDist = d; need = c; }
 			}

@@ -1,4 +1,3 @@
-using Planning;
 using UnityEngine;
 
 namespace UngodlyReignfallAI {

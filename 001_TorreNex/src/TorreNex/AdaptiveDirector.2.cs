@@ -16,7 +16,7 @@ namespace TorreNex
         public string Display;            // Friendly name (cfg file keeps its original key).
         public string Explain;            // Long description.
         public SettingKind Kind;
-        public double Min, Max;           // Allowed range for numeric settings.
+        public float Min, Max;            // Allowed range for numeric settings.
         public ConfigEntryBase Entry;     // The real BepInEx entry.
         /// <summary>
         /// KeyCode settings made by Key() have EnumType set but EnumNames null, and their Min and

@@ -285,7 +285,7 @@ namespace TorreNex
             for (int i = 0; i < em.allSquads.Count; i++)
             {
                 Squad s = em.allSquads[i];
-                if (s != null && s.team == Team.Blue) count++;
+                if (s != null && s.team == Team.Defenders) count++;
             }
             return count;
         }

@@ -142,7 +142,7 @@ namespace TorreNex
             float budget = C.BudgetBase.Value + raw;
             budget *= DifficultyBudgetMultiplier(difficulty);
 
-            if (C.Director.Value != DirectorMode.Off && C.DirAffectsBudget.Value)
+            if (C.Director.Value != DirectorStrategy.Off && C.DirAffectsBudget.Value)
             {
                 // The floor of 0.05 keeps a very low director scalar from zeroing the wave.
                 budget *= Mathf.Max(0.05f, directorScalar);

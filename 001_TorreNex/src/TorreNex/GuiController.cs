@@ -427,7 +427,7 @@ namespace TorreNex
                     // Invaders are counted whatever their team. Non-invader squads count only when
                     // on the player team, and other teams are not shown.
                     if (s.isInvader) _sInvaders++;
-                    else if (s.team == Team.PLAYER) _sPlayerSquads++;
+                    else if (s.team == Team.Defenders) _sPlayerSquads++;
                 }
             }
         }
@@ -454,8 +454,8 @@ namespace TorreNex
             GUILayout.BeginHorizontal();
             GUI.color = CTextDim;
             // Compared as integers, so this holds as long as the stored value's Off member has the
-            // same number as DirectorMode.Off.
-            string dir = (int)C.Director.Value == (int)DirectorMode.Off
+            // same number as DirectorStrategy.Off.
+            string dir = (int)C.Director.Value == (int)DirectorStrategy.Off
                 ? "Director: off"
                 : "Director: x" + AdaptiveDirector.Scalar.ToString("0.00") + " — " + AdaptiveDirector.LastDecision;
             GUILayout.Label(dir, _stExplain, GUILayout.ExpandWidth(true));

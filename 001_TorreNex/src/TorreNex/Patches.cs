@@ -123,7 +123,7 @@ namespace TorreNex
             {
                 if (!Active || !C.EnableComposition.Value) return true;
                 // This mode leaves force generation entirely to the game.
-                if (C.Composition.Value == CompositionMode.VanillaWeighted) return true;
+                if (C.Composition.Value == CompositionMode.Vanilla) return true;
                 if (Global.instance == null || Global.instance.characters == null) return true;
 
                 bool boss = Runtime.IsBossWave(__instance);

@@ -1,0 +1,419 @@
+// Stand-in for Unity's engine core (UnityEngine): objects, components, the player loop, time,
+// input, maths. Plain: no rendering, physics or scenes. The example host drives the frames through
+// PlayerLoop.Frame.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public enum HideFlags { None = 0, DontSave = 52, HideAndDontSave = 61 }
+
+    public class Object
+    {
+        static int _nextId;
+        readonly int _id = ++_nextId;
+        internal bool destroyed;
+        string _name;
+        public virtual string name { get { return _name; } set { _name = value; } }
+        public HideFlags hideFlags;
+
+        public int GetInstanceID() { return _id; }
+        public override int GetHashCode() { return _id; }
+        public override bool Equals(object other) { return ReferenceEquals(this, other); }
+        public override string ToString() { return name ?? GetType().Name; }
+
+        // Unity's destroyed-equals-null.
+        static bool Alive(Object o) { return !ReferenceEquals(o, null) && !o.destroyed; }
+        public static bool operator ==(Object a, Object b)
+        {
+            bool la = Alive(a), lb = Alive(b);
+            if (!la || !lb) return la == lb;
+            return ReferenceEquals(a, b);
+        }
+        public static bool operator !=(Object a, Object b) { return !(a == b); }
+        public static implicit operator bool(Object o) { return Alive(o); }
+
+        public static T Instantiate<T>(T original) where T : Object
+        {
+            Vector3 p = original is Component c0 ? c0.transform.position : Vector3.zero;
+            return Instantiate(original, p, Quaternion.identity);
+        }
+
+        /// <summary>Copies a component (with its GameObject) the way Unity clones a prefab: fields
+        /// are copied, lists get their own copy, then the copy wakes.</summary>
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+        {
+            if (original is GameObject g)
+            {
+                var go = new GameObject(g.name + "(Clone)");
+                go.layer = g.layer; go.tag = g.tag;
+                go.transform.position = position; go.transform.rotation = rotation;
+                foreach (var comp in g.components) if (!(comp is Transform)) go.Attach(CloneFields(comp));
+                return go as T;
+            }
+            var src = original as Component;
+            if (src == null) throw new ArgumentException("Cannot instantiate " + original);
+            var obj = new GameObject(src.gameObject.name + "(Clone)");
+            obj.layer = src.gameObject.layer; obj.tag = src.gameObject.tag;
+            obj.transform.position = position; obj.transform.rotation = rotation;
+            var copy = CloneFields(src);
+            obj.Attach(copy);
+            return copy as T;
+        }
+
+        static Component CloneFields(Component src)
+        {
+            var copy = (Component)src.MemberwiseCloneObject();
+            copy.ResetIdentity();
+            for (Type t = copy.GetType(); t != null && t != typeof(Component); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var v = f.GetValue(copy);
+                    if (v is IList list && v.GetType().IsGenericType)
+                    {
+                        var fresh = (IList)Activator.CreateInstance(v.GetType());
+                        foreach (var item in list) fresh.Add(item);
+                        f.SetValue(copy, fresh);
+                    }
+                }
+            return copy;
+        }
+
+        internal object MemberwiseCloneObject() { return MemberwiseClone(); }
+
+        public static void Destroy(Object obj)
+        {
+            if (!Alive(obj)) return;
+            if (obj is Component c && !(obj is Transform)) { c.gameObject.Detach(c); return; }
+            var go = obj as GameObject ?? (obj as Component)?.gameObject;
+            if (go != null) go.DestroyAll();
+            else obj.destroyed = true;
+        }
+        public static void Destroy(Object obj, float t) { Destroy(obj); }
+        public static void DestroyImmediate(Object obj) { Destroy(obj); }
+        public static void DontDestroyOnLoad(Object obj) { }
+    }
+
+    public class GameObject : Object
+    {
+        internal static readonly List<GameObject> All = new List<GameObject>();
+        internal readonly List<Component> components = new List<Component>();
+        public Transform transform { get; private set; }
+        public int layer;
+        public string tag = "Untagged";
+        public bool activeSelf { get; private set; } = true;
+        public bool activeInHierarchy { get { return activeSelf; } }
+        public GameObject gameObject { get { return this; } }
+
+        public GameObject() : this("GameObject") { }
+        public GameObject(string name)
+        {
+            this.name = name;
+            transform = new Transform();
+            transform.go = this;
+            components.Add(transform);
+            All.Add(this);
+        }
+
+        public void SetActive(bool value) { activeSelf = value; }
+
+        public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+        public Component AddComponent(Type type)
+        {
+            var c = (Component)Activator.CreateInstance(type, true);
+            Attach(c);
+            return c;
+        }
+
+        internal void Attach(Component c)
+        {
+            c.go = this;
+            components.Add(c);
+            // Unity wakes a behaviour as soon as it is added to an active object (a prefab sleeps).
+            if (!activeSelf) return;
+            PlayerLoop.Send(c, "Awake");
+            if (c is Behaviour b && b.enabled) PlayerLoop.Send(c, "OnEnable");
+        }
+
+        internal void Detach(Component c)
+        {
+            if (!components.Remove(c)) return;
+            PlayerLoop.Send(c, "OnDestroy");
+            c.destroyed = true;
+        }
+
+        internal void DestroyAll()
+        {
+            foreach (var c in components.ToArray()) if (!(c is Transform)) Detach(c);
+            transform.destroyed = true;
+            destroyed = true;
+            All.Remove(this);
+        }
+
+        public T GetComponent<T>() where T : class
+        {
+            foreach (var c in components) if (c is T t && !c.destroyed) return t;
+            return null;
+        }
+        public Component GetComponent(Type type)
+        {
+            foreach (var c in components) if (type.IsInstanceOfType(c) && !c.destroyed) return c;
+            return null;
+        }
+        public T[] GetComponents<T>() where T : class
+        {
+            var r = new List<T>();
+            foreach (var c in components) if (c is T t && !c.destroyed) r.Add(t);
+            return r.ToArray();
+        }
+        public T GetComponentInChildren<T>() where T : class { return GetComponent<T>(); }
+        public T GetComponentInParent<T>() where T : class { return GetComponent<T>(); }
+
+        public static GameObject Find(string name)
+        {
+            foreach (var g in All) if (g.name == name) return g;
+            return null;
+        }
+    }
+
+    public class Component : Object
+    {
+        internal GameObject go;
+        public GameObject gameObject { get { return go; } }
+        public Transform transform { get { return go != null ? go.transform : null; } }
+        public override string name { get { return go != null ? go.name : base.name; } set { if (go != null) go.name = value; else base.name = value; } }
+        public string tag { get { return go.tag; } set { go.tag = value; } }
+        internal void ResetIdentity() { destroyed = false; go = null; }
+
+        public T GetComponent<T>() where T : class { return go != null ? go.GetComponent<T>() : null; }
+        public Component GetComponent(Type type) { return go != null ? go.GetComponent(type) : null; }
+        public T[] GetComponents<T>() where T : class { return go != null ? go.GetComponents<T>() : new T[0]; }
+        public T GetComponentInChildren<T>() where T : class { return GetComponent<T>(); }
+        public T GetComponentInParent<T>() where T : class { return GetComponent<T>(); }
+        public bool CompareTag(string t) { return go != null && go.tag == t; }
+    }
+
+    public class Behaviour : Component
+    {
+        bool _enabled = true;
+        public bool enabled
+        {
+            get { return _enabled; }
+            set
+            {
+                if (_enabled == value) return;
+                _enabled = value;
+                if (go != null) PlayerLoop.Send(this, value ? "OnEnable" : "OnDisable");
+            }
+        }
+        public bool isActiveAndEnabled { get { return _enabled && go != null && go.activeSelf && !destroyed; } }
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+        public void Invoke(string methodName, float time) { PlayerLoop.Send(this, methodName); }
+    }
+
+    public class Transform : Component, IEnumerable
+    {
+        public Vector3 position;
+        public Quaternion rotation = Quaternion.identity;
+        public Vector3 localScale = Vector3.one;
+        public Transform parent;
+        public Vector3 localPosition { get { return position; } set { position = value; } }
+        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+        public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
+        public Vector3 right { get { return rotation * Vector3.right; } }
+        public Vector3 up { get { return rotation * Vector3.up; } }
+        public int childCount { get { return 0; } }
+
+        public void LookAt(Vector3 worldPosition)
+        {
+            Vector3 d = worldPosition - position;
+            if (d.sqrMagnitude > 1e-9f) rotation = Quaternion.LookRotation(d);
+        }
+        public void LookAt(Transform target) { LookAt(target.position); }
+        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
+        public void Translate(Vector3 d) { position += d; }
+        public IEnumerator GetEnumerator() { yield break; }
+    }
+
+    /// <summary>The engine's frame order, run by the host: Update, FixedUpdate, LateUpdate, then
+    /// OnGUI; Start before a behaviour's first Update.</summary>
+    public static class PlayerLoop
+    {
+        static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
+        static readonly HashSet<Component> _started = new HashSet<Component>();
+        public static Action<Exception> OnException = e => Console.WriteLine("[Error  :  Unity] " + e);
+        /// <summary>Runs between LateUpdate and OnGUI (the host's game loop uses it) and after OnGUI.</summary>
+        public static event Action AfterLateUpdate, EndOfFrame;
+
+        internal static void Send(Component c, string message)
+        {
+            var key = (c.GetType(), message);
+            if (!_methods.TryGetValue(key, out var m))
+            {
+                for (Type t = c.GetType(); t != null && m == null; t = t.BaseType)
+                    m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                _methods[key] = m;
+            }
+            if (m == null) return;
+            try { m.Invoke(c, null); }
+            catch (TargetInvocationException e) { OnException(e.InnerException); }
+        }
+
+        static List<Behaviour> Live()
+        {
+            var r = new List<Behaviour>();
+            foreach (var g in GameObject.All.ToArray())
+                if (g.activeSelf)
+                    foreach (var c in g.components.ToArray())
+                        if (c is Behaviour b && b.isActiveAndEnabled) r.Add(b);
+            return r;
+        }
+
+        /// <summary>Runs one frame of dt seconds of real time.</summary>
+        public static void Frame(float dt)
+        {
+            Time.Advance(dt);
+            var live = Live();
+            foreach (var b in live) if (_started.Add(b)) Send(b, "Start");
+            foreach (var b in live) if (b.isActiveAndEnabled) Send(b, "Update");
+            foreach (var b in live) if (b.isActiveAndEnabled) Send(b, "FixedUpdate");
+            foreach (var b in live) if (b.isActiveAndEnabled) Send(b, "LateUpdate");
+            AfterLateUpdate?.Invoke();
+            GUI.BeginFrame();
+            if (Input.pressed.Count > 0)
+            {
+                // A key pressed this frame reaches OnGUI as its own KeyDown pass before the repaint.
+                foreach (var k in Input.pressed)
+                {
+                    Event.current = new Event { type = EventType.KeyDown, keyCode = k };
+                    foreach (var b in Live()) Send(b, "OnGUI");
+                }
+                GUI.BeginFrame();
+            }
+            Event.current = new Event { type = EventType.Repaint };
+            foreach (var b in Live()) Send(b, "OnGUI");
+            Event.current = null;
+            EndOfFrame?.Invoke();
+            Input.pressed.Clear();
+        }
+
+        /// <summary>Destroys every object, as when the player quits.</summary>
+        public static void Quit()
+        {
+            foreach (var g in GameObject.All.ToArray()) Object.Destroy(g);
+            _started.Clear();
+        }
+    }
+
+    public static class Time
+    {
+        public static float time, deltaTime, unscaledTime, unscaledDeltaTime, realtimeSinceStartup, fixedTime;
+        public static float timeScale = 1f, fixedDeltaTime = 0.02f;
+        public static int frameCount;
+        public static float fixedUnscaledDeltaTime { get { return fixedDeltaTime; } }
+        internal static void Advance(float dt)
+        {
+            frameCount++;
+            unscaledDeltaTime = dt;
+            unscaledTime += dt;
+            realtimeSinceStartup += dt;
+            deltaTime = dt * timeScale;
+            time += deltaTime;
+            fixedTime = time;
+        }
+    }
+
+    public static class Input
+    {
+        /// <summary>Keys the host presses this frame.</summary>
+        public static readonly List<KeyCode> pressed = new List<KeyCode>();
+        public static bool GetKeyDown(KeyCode key) { return pressed.Contains(key); }
+        public static bool GetKey(KeyCode key) { return pressed.Contains(key); }
+    }
+
+    public static class Application
+    {
+        public static string unityVersion = "stand-in";
+        public static bool isPlaying = true;
+        public static string persistentDataPath = System.IO.Directory.GetCurrentDirectory();
+    }
+
+    public static class Screen
+    {
+        public static int width = 1920, height = 1080;
+    }
+
+    public static class Debug
+    {
+        public static void Log(object m) { Console.WriteLine(m); }
+        public static void LogWarning(object m) { Console.WriteLine(m); }
+        public static void LogError(object m) { Console.WriteLine(m); }
+    }
+
+    public struct LayerMask
+    {
+        /// <summary>Unity's built-in layers, then the game's own.</summary>
+        static readonly string[] Names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Obstacle", "Building", "Unit" };
+        public int value;
+        public static implicit operator int(LayerMask m) { return m.value; }
+        public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
+        public static int NameToLayer(string name) { return string.IsNullOrEmpty(name) ? -1 : Array.IndexOf(Names, name); }
+        public static string LayerToName(int layer) { return layer >= 0 && layer < Names.Length ? Names[layer] : ""; }
+        public static int GetMask(params string[] names)
+        {
+            int m = 0;
+            foreach (var n in names) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; }
+            return m;
+        }
+    }
+
+    public static class Physics
+    {
+        /// <summary>True when a live object on a layer in the mask stands within the radius (objects
+        /// count as points).</summary>
+        public static bool CheckSphere(Vector3 position, float radius, int layerMask)
+        {
+            foreach (var g in GameObject.All)
+                if (g.activeSelf && (layerMask & (1 << g.layer)) != 0 && (g.transform.position - position).sqrMagnitude <= radius * radius)
+                    return true;
+            return false;
+        }
+        public static bool CheckSphere(Vector3 position, float radius) { return CheckSphere(position, radius, ~0); }
+    }
+
+    public static class Random
+    {
+        static System.Random _r = new System.Random(1);
+        public static void InitState(int seed) { _r = new System.Random(seed); }
+        public static float value { get { return (float)_r.NextDouble(); } }
+        public static int Range(int min, int max) { return max <= min ? min : _r.Next(min, max); }
+        public static float Range(float min, float max) { return min + (max - min) * (float)_r.NextDouble(); }
+        public static Vector3 insideUnitSphere
+        {
+            get
+            {
+                while (true)
+                {
+                    var v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
+                    if (v.sqrMagnitude <= 1f) return v;
+                }
+            }
+        }
+        public static Vector2 insideUnitCircle
+        {
+            get
+            {
+                while (true)
+                {
+                    var v = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
+                    if (v.x * v.x + v.y * v.y <= 1f) return v;
+                }
+            }
+        }
+    }
+}
