@@ -4,7 +4,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public sealed class World
+public sealed partial class World
 {
     public const int MapRadius = 12;
     public TimeManager Time;
@@ -29,6 +29,8 @@ public sealed class World
         Manager<GUIInvasionStatusPanel>("GUIInvasionStatusPanel");
         w.Town = Manager<TownManager>("TownManager");
         w.BuildTown();
+        w.BuildBattle();
+        w.BuildEconomy();
         w.Invasion = Manager<InvasionManager>("InvasionManager");
         w.Invasion.waveTimer = 20f;
         w.Invasion.waveDelay = 30f;
@@ -119,6 +121,15 @@ public sealed class World
         return g;
     }
 
+    // What the other sides of the game add to the world (World.*.cs).
+    partial void BuildBattle();
+    partial void BuildEconomy();
+    partial void EndEconomy();
+
     /// <summary>Ends the game, as the player quitting to the menu.</summary>
-    public void EndGame() { Debug.Log("[Game] Game over after wave " + Invasion.currentWave + "."); }
+    public void EndGame()
+    {
+        EndEconomy();
+        Debug.Log("[Game] Game over after wave " + Invasion.currentWave + ".");
+    }
 }
