@@ -8,6 +8,7 @@
 //   --set "LABEL=VALUE"@FRAME  sets the slider, toggle or text field drawn after LABEL in that frame
 //   --gui FRAME            prints all text that OnGUI drew in that frame
 //   --seed N               seeds the random numbers (default 1)
+//   --load                 starts the world from the game an earlier run saved here
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -42,6 +43,7 @@ public sealed class Host
             {
                 case "--frames": Frames = int.Parse(v); i++; break;
                 case "--seed": Seed = int.Parse(v); i++; break;
+                case "--load": World.LoadSave = true; break;
                 case "--gui": GuiFrames.Add(int.Parse(v)); i++; break;
                 case "--press": { var (t, f) = At(v); var key = (KeyCode)Enum.Parse(typeof(KeyCode), t, true); Actions.Add((f, () => Input.pressed.Add(key))); i++; break; }
                 case "--click": { var (t, f) = At(v); Actions.Add((f, () => GUI.Click(t))); i++; break; }

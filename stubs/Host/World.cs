@@ -78,7 +78,7 @@ public sealed partial class World
         Place<Building>("House", -1, 1);
         Place<Building>("House", 1, 1);
         Place<Building>("Storehouse", -1, -1);
-        Place<Building>("Farm", -2, 1);
+        Place<BuildingGrainField>("Farm", -2, 1);
         Place<Building>("Lumber Mill", 2, -2);
         for (int i = 0; i < 2; i++)
         {
