@@ -39,8 +39,9 @@ public static class HostRun
 
     public static string Run(params string[] args) { return Run(null, args); }
 
-    /// <summary>The working folder of the last run (its BepInEx/config holds the saved settings).</summary>
-    public static string LastDir;
+    /// <summary>The working folder of this thread's last run (its BepInEx/config holds the saved
+    /// settings); per thread, as test classes run in parallel.</summary>
+    [ThreadStatic] public static string LastDir;
 
     /// <summary>The text one --gui frame printed.</summary>
     public static string Gui(string output, int frame)
