@@ -165,7 +165,7 @@ public partial class InvasionManager : MonoBehaviour
     {
         var bosses = Global.instance.characters.bossSquadPrefabs;
         currentBoss = bosses.Count > 0 ? bosses[Random.Range(0, bosses.Count)] : null;
-        if (currentBoss != null) { lastBoss = currentBoss; usedBosses.Add(currentBoss); }
+        if (currentBoss != null) usedBosses.Add(currentBoss);
     }
 
     /// <summary>Two squads, one more each wave, of the stage's tier; the boss on a boss wave.</summary>

@@ -35,6 +35,7 @@ public sealed partial class World
         w.Invasion.waveTimer = 20f;
         w.Invasion.waveDelay = 30f;
         w.Invasion.bossWaveDelay = 40f;
+        w.BuildWaves();
         return w;
     }
 
@@ -124,6 +125,7 @@ public sealed partial class World
     // What the other sides of the game add to the world (World.*.cs).
     partial void BuildBattle();
     partial void BuildEconomy();
+    partial void BuildWaves();
     partial void EndEconomy();
 
     /// <summary>Ends the game, as the player quitting to the menu.</summary>

@@ -77,11 +77,15 @@ namespace UnityEngine
                         foreach (var item in list) fresh.Add(item);
                         f.SetValue(copy, fresh);
                     }
+                    // A plain (serialized) class held by value in Unity: the copy gets its own.
+                    else if (v != null && v.GetType().IsClass && !(v is Object) && !(v is string) && !(v is Delegate) && !(v is IEnumerable))
+                        f.SetValue(copy, CloneMethod.Invoke(v, null));
                 }
             return copy;
         }
 
         internal object MemberwiseCloneObject() { return MemberwiseClone(); }
+        static readonly MethodInfo CloneMethod = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
 
         public static void Destroy(Object obj)
         {

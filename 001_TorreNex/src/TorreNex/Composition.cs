@@ -142,11 +142,9 @@ namespace TorreNex
             float budget = C.BudgetBase.Value + raw;
             budget *= DifficultyBudgetMultiplier(difficulty);
 
-            if (C.Director.Value != DirectorStrategy.Off && C.DirAffectsBudget.Value)
-            {
-                // The floor of 0.05 keeps a very low director scalar from zeroing the wave.
-                budget *= Mathf.Max(0.05f, directorScalar);
-            }
+            // The scalar (AdaptiveDirector.BudgetScalar) already gates the director and carries
+            // the cross-mod factor. The floor of 0.05 keeps a very low scalar from zeroing the wave.
+            budget *= Mathf.Max(0.05f, directorScalar);
             // Negative settings yield a budget of zero rather than a negative one.
             return Mathf.Max(0f, budget);
         }

@@ -329,9 +329,12 @@ namespace TorreNex
             return list;
         }
 
+        /// <summary>The player's town centre (the keep); the world origin when there is no town.</summary>
         public static Vector3 TownCentre()
         {
-            return Vector3.zero;
+            TownManager town = TownManager.instance;
+            if (town == null || town.keep == null) return Vector3.zero;
+            return town.keep.transform.position;
         }
     }
 }

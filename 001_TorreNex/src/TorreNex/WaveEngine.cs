@@ -777,12 +777,10 @@ namespace TorreNex
         public static int ActiveSquadCap(InvasionManager im)
         {
             var entities = EntityManager.instance;
-            // Defaults to 15 without an EntityManager. A positive override replaces the cap,
-            // endless mode adds its bonus, and the result is at least 1.
+            // Defaults to 15 without an EntityManager. Runtime.ApplySquadCapOverride has already
+            // written the override and the endless bonus into maxActiveSquads, so the cap is read
+            // as it stands; the result is at least 1.
             int cap = entities != null ? entities.maxActiveSquads : 15;
-            int overrideCap = C.MaxActiveSquadsOverride.Value;
-            if (overrideCap > 0) cap = overrideCap;
-            if (im != null && im.endlessMode) cap += Mathf.Max(0, C.EndlessSquadCapBonus.Value);
             return Mathf.Max(1, cap);
         }
 
