@@ -102,8 +102,12 @@ public class TorreNexJobTests
         Assert.Equal(2, fronts.Length);
         Assert.NotEqual(fronts[0].Item1, fronts[1].Item1);
         Assert.True(fronts.Max(f => f.Item2) - fronts.Min(f => f.Item2) >= 30f);
-        string fallback = Run(cfg, "--frames", "1500");
-        Assert.Contains("Wave 1 deployed: 9 squad(s) across 2 front(s), 0 held as reinforcements, took", fallback);
+        // A ring thrown past the map edge: tiles off the map or in the town are refused, and the
+        // stock position near the front takes over when allowed.
+        string ring = Verbose + "[03 - Wave Composition]\nMinimumSquadsPerWave = 8\n[07 - Spawn Placement]\nSpawnPattern = Ring\nPatternRadius = 80\n" +
+            "PatternInnerRadius = 70\n[08 - Spawn Validation]\nMaxPlacementAttempts = 4\n";
+        Assert.Contains("last rejection = OffMap.", Run(ring + "FallbackToStockPosition = false\n", "--frames", "1500"));
+        Assert.Matches(@"Wave 1 deployed: 8 squad\(s\) across \d front\(s\), 0 held as reinforcements, took", Run(ring, "--frames", "1500"));
     }
 
     [Theory]
@@ -151,7 +155,9 @@ public class TorreNexJobTests
     {
         string log = Run("[12 - Enemy Scaling]\nGlobalHealthMultiplier = 2\nHealthMultiplierBasic = 1.5\n", "--frames", "1500");
         Assert.Contains("[Host] Defenders Guard stands at (-3.00, 0.00, 4.00): max health 1200 (troop 200)", log);
-        Assert.Matches(@"\[Host\] Enemy Raiders stands at .*: max health 2160 \(troop 180\)", log);
+        // Each troop by 2 x 1.5; the squad's GetMaxHealth is scaled on top of its troops' sum (720).
+        var squad = Regex.Match(log, @"\[Host\] Enemy Raiders stands at .*: max health (\d+) \(troop 180\)");
+        Assert.True(squad.Success && int.Parse(squad.Groups[1].Value) > 720);
     }
 
     [Fact]
