@@ -129,8 +129,8 @@ public class TorreNexJobTests
         string log = Run(Fast + "[02 - Wave Pacing]\nBossWaveDelaySeconds = 50\nDelayChangePerWave = -8\nMinimumWaveDelay = 35\nFirstWaveDelayMultiplier = 2\n" +
             "FinalWaveNumber = 3\n[03 - Wave Composition]\nCompositionMode = Vanilla\n[05 - Boss Rules]\nBossEveryNWaves = 2\nWavesPerStage = 2\n" +
             "[13 - Endless Mode]\nEndlessBossEveryNWaves = 0\nEndlessMinimumCountdown = 30\n[11 - Adaptive Director]\nDirectorStrategy = Off\n", "--frames", "40000");
-        Assert.Contains("[Info:TorreNex] Wave 1 incoming in 60s.", log);          // 30 x 2, first countdown
-        Assert.Contains("[Info:TorreNex] Wave 2 incoming in 42s (BOSS).", log);   // 50 - 8
+        Assert.Contains("[Info:TorreNex] Wave 1 incoming in 60s.", log);          // after wave 1: 30 x 2
+        Assert.Contains("[Info:TorreNex] Wave 2 incoming in 42s (BOSS).", log);   // wave 2 was the boss wave: 50 - 8
         Assert.Contains("[Game] Boss entrance sound:", log);
         Assert.Contains("[Host] Enemy Swordsmen", log);                           // wave 2 is stage 1: the game sends its Advanced tier
         Assert.Contains("[Game] Victory: endless mode.", log);
