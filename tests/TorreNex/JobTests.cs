@@ -65,8 +65,9 @@ public class TorreNexJobTests
     static Vector3[] FrontPositions(string mode)
     {
         string log = Run(Verbose + "[06 - Attack Fronts]\nFrontSelectionMode = " + mode + "\nAttackFrontsMin = 3\nAttackFrontsMax = 3\n" +
-            "[07 - Spawn Placement]\nSpawnPattern = RandomPoint\nRandomJitter = 0\nMinSquadSeparation = 0\n[03 - Wave Composition]\nMinimumSquadsPerWave = 9\n", "--frames", "1500");
-        Assert.Contains("Wave 1 deployed: 9 squad(s) across 3 front(s)", log);
+            "[07 - Spawn Placement]\nSpawnPattern = RandomPoint\nRandomJitter = 0\nMinSquadSeparation = 0\n[03 - Wave Composition]\nMinimumSquadsPerWave = 30\n" +
+            "[10 - Performance]\nActiveSquadLimit = 40\n", "--frames", "1500");
+        Assert.Contains("Wave 1 deployed: 30 squad(s) across 3 front(s)", log);
         return Regex.Matches(log, @"Spawned \w+ \[\w+\] at \(([-\d.]+), [-\d.]+, ([-\d.]+)\)")
             .Select(m => new Vector3(float.Parse(m.Groups[1].Value), 0f, float.Parse(m.Groups[2].Value))).Distinct().ToArray();
     }
@@ -164,7 +165,7 @@ public class TorreNexJobTests
     public void DirectorStepsWithinItsBoundsAndReachesBudgetHealthAndPacing()
     {
         string log = Run(Fast + "[02 - Wave Pacing]\nDelayChangePerWave = 0\n[05 - Boss Rules]\nBossEveryNWaves = 0\n[03 - Wave Composition]\nThreatBudgetBase = 3\n" +
-            "ThreatBudgetPerWave = 0\nMinimumSquadsPerWave = 1\n[12 - Enemy Scaling]\nHealthGainPerWave = 0\n[11 - Adaptive Director]\nHardestAllowed = 1.1\n" +
+            "ThreatBudgetPerWave = 0\nMinimumSquadsPerWave = 1\n[04 - Tier Balance]\nUnlockWaveAdvanced = 50\n[12 - Enemy Scaling]\nHealthGainPerWave = 0\n[11 - Adaptive Director]\nHardestAllowed = 1.1\n" +
             "AdjustEnemyHealth = true\nFastClearSeconds = 1800\nSlowClearSeconds = 3600\n[16 - Diagnostics]\nLogDirectorDecisions = true\n", "--frames", "20000");
         Assert.Contains("[Info:TorreNex] Director: x1.00 -> x1.08 (cleared fast", log);
         Assert.Contains("[Info:TorreNex] Director: x1.08 -> x1.10 (cleared fast", log);

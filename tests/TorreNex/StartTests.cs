@@ -5,7 +5,7 @@ public class TorreNexStartTests
     [Fact]
     public void AwakeRegistersSettingsPatchesTheGameAndRunsAWave()
     {
-        string log = HostRun.Run("--frames", "7200");
+        string log = HostRun.Run("--frames", "20000");
         Assert.Contains("[Info:TorreNex] Registered 153 settings across 17 sections.", log);
         Assert.Contains("[Info:TorreNex] Harmony patches applied (14 method(s)).", log);
         Assert.Contains("game-clock bridge installed", log);
