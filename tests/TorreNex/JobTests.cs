@@ -193,4 +193,14 @@ public class TorreNexJobTests
         Assert.Contains("next wave in 19s", HostRun.Gui(log, 600));
         Assert.Contains("next wave in 14s", HostRun.Gui(log, 1000));
     }
+
+    [Fact]
+    public void MasterSwitchOffLeavesTheGamesOwnWaves()
+    {
+        string log = Run("[01 - General]\nMasterEnable = false\nLogLevel = Verbose\n[10 - Performance]\nActiveSquadLimit = 2\n", "--frames", "7200");
+        Assert.Contains("[Game] Wave 1 attacks.", log);
+        Assert.Contains("attacks in 5.0s", log);                                  // the game's own placement
+        foreach (var line in new[] { "composed:", "deployed:", "incoming in", "Active squad limit" })
+            Assert.DoesNotContain(line, log);
+    }
 }
