@@ -40,16 +40,17 @@ public sealed partial class World
 
     void BuildMap()
     {
+        Map.origin = MapRadius;
         for (int q = -MapRadius; q <= MapRadius; q++)
             for (int r = Mathf.Max(-MapRadius, -q - MapRadius); r <= Mathf.Min(MapRadius, -q + MapRadius); r++)
             {
                 int ring = (Mathf.Abs(q) + Mathf.Abs(r) + Mathf.Abs(-q - r)) / 2;
-                var t = new WorldMapTile { q = q, r = r, position = Map.TileToWorld(q, r) };
+                var t = new WorldMapTile { q = q + MapRadius, r = r + MapRadius, position = Map.TileToWorld(q + MapRadius, r + MapRadius) };
                 t.isBorderTile = ring == MapRadius;
                 t.territory = ring <= 4;
                 t.hasRoad = r == 0;
                 t.isWater = q == MapRadius / 2 && r > 2;
-                Map.tiles[(q, r)] = t;
+                Map.tiles[(t.q, t.r)] = t;
                 if (t.isBorderTile) Map.entranceData.borderTiles.Add(t);
             }
     }
@@ -58,23 +59,25 @@ public sealed partial class World
     {
         var go = new GameObject(name);
         go.layer = LayerMask.NameToLayer("Building");
-        var tile = Map.tiles[(q, r)];
-        go.transform.position = tile.position;
+        var tile = Map.tiles[(q + MapRadius, r + MapRadius)];
         var b = go.AddComponent<T>();
-        b.tile = tile;
-        tile.building = b;
+        b.PlaceBuilding(tile, false);
         Entities.allBuildings.Add(b);
         return b;
     }
 
     void BuildTown()
     {
-        Town.keep = Place<Building>("Keep", 0, 0);
+        Town.keep = Place<BuildingKeep>("Keep", 0, 0);
         Town.keep.maxHealth = Town.keep.health = 3000f;
         foreach (var (q, r) in new[] { (3, -3), (3, 0), (0, 3), (-3, 3), (-3, 0) })
-            Place<Building>("Wall", q, r).isWall = true;
-        Place<Building>("Gate", 0, -3).isWall = true;
-        Place<Building>("Tower", 2, -1).isTower = true;
+        {
+            var wall = Place<Building>("Wall", q, r);
+            wall.isWall = true;
+            wall.typeReference = BuildingType.WALL;
+        }
+        Place<BuildingGate>("Gate", 0, -3).isWall = true;
+        Place<BuildingTower>("Tower", 2, -1).isTower = true;
         Place<Building>("House", -1, 1);
         Place<Building>("House", 1, 1);
         Place<Building>("Storehouse", -1, -1);

@@ -1,6 +1,7 @@
-// Stand-in for Unity's navigation (UnityEngine.AI): a flat walkable world. A sample finds the
-// point itself, a path is straight and complete, and an enabled agent walks to its destination at
-// its speed each frame.
+// Stand-in for Unity's navigation (UnityEngine.AI): a flat walkable world with round holes carved by
+// NavMeshObstacles (Carving.cs). A sample finds the nearest point outside the holes, a path is
+// straight and ends partial where it meets a hole, and an enabled agent on the mesh walks its path
+// at its speed each frame.
 using System.Collections.Generic;
 
 namespace UnityEngine.AI
@@ -34,22 +35,33 @@ namespace UnityEngine.AI
 
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
-            hit = new NavMeshHit { position = sourcePosition, normal = Vector3.up, distance = 0f, mask = 1, hit = true };
-            return true;
+            Vector3 p = NavMeshObstacle.PushOut(sourcePosition);
+            float d = Vector3.Distance(p, sourcePosition);
+            hit = new NavMeshHit { position = p, normal = Vector3.up, distance = d, mask = 1, hit = d <= maxDistance };
+            return hit.hit;
         }
 
+        /// <summary>No path from off the mesh; a straight line, partial up to the first hole it meets.</summary>
         public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
         {
-            path.corners = new[] { sourcePosition, targetPosition };
-            path.status = NavMeshPathStatus.PathComplete;
+            if (NavMeshObstacle.Inside(sourcePosition)) { path.ClearCorners(); return false; }
+            NavMeshHit hit;
+            bool blocked = Raycast(sourcePosition, targetPosition, out hit, areaMask);
+            path.corners = new[] { sourcePosition, blocked ? hit.position : targetPosition };
+            path.status = blocked ? NavMeshPathStatus.PathPartial : NavMeshPathStatus.PathComplete;
             return true;
         }
+        public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, NavMeshQueryFilter filter, NavMeshPath path) { return CalculatePath(sourcePosition, targetPosition, filter.areaMask, path); }
 
-        /// <summary>Nothing blocks a straight line on the flat world.</summary>
+        /// <summary>True when the straight line meets a hole; hit is where the walkable ground ends.</summary>
         public static bool Raycast(Vector3 sourcePosition, Vector3 targetPosition, out NavMeshHit hit, int areaMask)
         {
-            hit = new NavMeshHit { position = targetPosition, normal = Vector3.up, distance = Vector3.Distance(sourcePosition, targetPosition), mask = 1 };
-            return false;
+            float t = NavMeshObstacle.FirstHit(sourcePosition, targetPosition);
+            // A hit stops a little short of the hole's edge, on the walkable side.
+            Vector3 d = targetPosition - sourcePosition;
+            Vector3 at = t < 1f ? sourcePosition + d * Mathf.Max(0f, t - 0.05f / Mathf.Max(d.magnitude, 1e-4f)) : targetPosition;
+            hit = new NavMeshHit { position = at, normal = Vector3.up, distance = Vector3.Distance(sourcePosition, at), mask = 1, hit = t < 1f };
+            return hit.hit;
         }
     }
 
@@ -57,29 +69,32 @@ namespace UnityEngine.AI
     {
         public float speed = 3.5f, angularSpeed = 120f, acceleration = 8f, stoppingDistance, radius = 0.5f, height = 2f, baseOffset;
         public bool updatePosition = true, updateRotation = true, autoBraking = true, autoRepath = true, isStopped;
-        public int areaMask = NavMesh.AllAreas, avoidancePriority = 50;
+        public int areaMask = NavMesh.AllAreas, avoidancePriority = 50, agentTypeID;
+        readonly float[] _costs = NavMeshQueryFilter.DefaultCosts();
+        public float GetAreaCost(int area) { return _costs[area]; }
+        public void SetAreaCost(int area, float cost) { _costs[area] = cost; }
         public Vector3 velocity;
         public NavMeshPath path = new NavMeshPath();
         Vector3 _destination;
         bool _hasPath;
 
-        public bool isOnNavMesh { get { return isActiveAndEnabled; } }
+        public bool isOnNavMesh { get { return isActiveAndEnabled && !NavMeshObstacle.Inside(transform.position); } }
         public bool pathPending { get { return false; } }
         public bool hasPath { get { return _hasPath; } }
-        public NavMeshPathStatus pathStatus { get { return _hasPath ? NavMeshPathStatus.PathComplete : NavMeshPathStatus.PathInvalid; } }
+        public NavMeshPathStatus pathStatus { get { return _hasPath ? path.status : NavMeshPathStatus.PathInvalid; } }
+        Vector3 End { get { return path.corners.Length > 0 ? path.corners[path.corners.Length - 1] : _destination; } }
         public Vector3 destination { get { return _destination; } set { SetDestination(value); } }
         public Vector3 nextPosition { get { return transform.position; } set { transform.position = value; } }
         public Vector3 steeringTarget { get { return _destination; } }
-        public float remainingDistance { get { return _hasPath ? Vector3.Distance(transform.position, _destination) : 0f; } }
-        public Vector3 desiredVelocity { get { return _hasPath ? (_destination - transform.position).normalized * speed : Vector3.zero; } }
+        public float remainingDistance { get { return _hasPath ? Vector3.Distance(transform.position, End) : 0f; } }
+        public Vector3 desiredVelocity { get { return _hasPath ? (End - transform.position).normalized * speed : Vector3.zero; } }
 
         public bool SetDestination(Vector3 target)
         {
             if (!isOnNavMesh) return false;
             _destination = target;
-            _hasPath = true;
-            NavMesh.CalculatePath(transform.position, target, areaMask, path);
-            return true;
+            _hasPath = NavMesh.CalculatePath(transform.position, target, areaMask, path);
+            return _hasPath;
         }
         public bool SetPath(NavMeshPath p)
         {
@@ -93,12 +108,14 @@ namespace UnityEngine.AI
 
         void Update()
         {
+            // The path is found again each frame, so holes carved meanwhile are walked around.
+            if (_hasPath) SetDestination(_destination);
             if (!_hasPath || isStopped) { velocity = Vector3.zero; return; }
-            Vector3 to = _destination - transform.position;
+            Vector3 to = End - transform.position;
             float step = speed * Time.deltaTime;
             if (to.magnitude <= Mathf.Max(step, stoppingDistance))
             {
-                if (to.magnitude <= step) transform.position = _destination;
+                if (to.magnitude <= step) transform.position = End;
                 velocity = Vector3.zero;
                 return;
             }

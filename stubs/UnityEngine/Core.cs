@@ -13,7 +13,7 @@ namespace UnityEngine
     public class Object
     {
         static int _nextId;
-        readonly int _id = ++_nextId;
+        int _id = ++_nextId;
         internal bool destroyed;
         string _name;
         public virtual string name { get { return _name; } set { _name = value; } }
@@ -81,7 +81,7 @@ namespace UnityEngine
             return copy;
         }
 
-        internal object MemberwiseCloneObject() { return MemberwiseClone(); }
+        internal object MemberwiseCloneObject() { var copy = (Object)MemberwiseClone(); copy._id = ++_nextId; return copy; }
 
         public static void Destroy(Object obj)
         {
@@ -237,6 +237,7 @@ namespace UnityEngine
         public void LookAt(Transform target) { LookAt(target.position); }
         public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
         public void Translate(Vector3 d) { position += d; }
+        public Vector3 InverseTransformDirection(Vector3 d) { return new Quaternion(-rotation.x, -rotation.y, -rotation.z, rotation.w) * d; }
         public IEnumerator GetEnumerator() { yield break; }
     }
 
