@@ -165,7 +165,7 @@ public class CharacterAI : MonoBehaviour
         if (squad == null) return;
         // The game warps anyone whose path fails.
         if (character.isSquadLeader) MoveToPosition(squad.GetGoalPosition(), true, true);
-        else if (!MoveToPosition(GetFormationPosition(), false, true)) WarpToSquad();
+        else if (!MoveToPosition(GetFormationPosition(), false, false)) WarpToSquad();
     }
 
     /// <summary>Closes in on the target, hits it when in reach, and every two seconds either takes a

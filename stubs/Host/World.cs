@@ -128,11 +128,13 @@ public sealed partial class World
     partial void BuildBattle();
     partial void BuildEconomy();
     partial void EndEconomy();
+    partial void EndBattle();
 
     /// <summary>Ends the game, as the player quitting to the menu.</summary>
     public void EndGame()
     {
         EndEconomy();
+        EndBattle();
         Debug.Log("[Game] Game over after wave " + Invasion.currentWave + ".");
     }
 }
