@@ -16,14 +16,17 @@ public class ReignfallAiTests
         return HostRun.Run(cfgs, "--frames", frames.ToString(), "--press", "F9@" + (frames - 2), "--gui", (frames - 1).ToString());
     }
 
-    /// <summary>The first number shown on the Status page after the label.</summary>
-    static int N(string log, string label)
+    /// <summary>The k-th number ("a / b / c") shown on the Status page after the label.</summary>
+    static int N(string log, string label, int k = 0)
     {
         var lines = log.Split('\n').Select(l => l.Trim()).ToList();
         int i = lines.LastIndexOf(label);
         Assert.True(i >= 0, "no status line " + label);
-        return int.Parse(lines[i + 1].Split(' ', '/')[0]);
+        return int.Parse(lines[i + 1].Split('/')[k].Trim().Split(' ')[0]);
     }
+
+    const string Warps = "Warps blocked (unit kept walking instead)", Jumps = "Teleport sentinel: jumps detected";
+    const string Picks = "Melee / archer / tower target picks", Moves = "Moves evaluated", Routes = "Tile routes requested / walked / failed";
 
     [Fact]
     public void AwakePatchesTheGameAndAuditsItself()
@@ -67,5 +70,104 @@ public class ReignfallAiTests
         Assert.Contains("<slider 0.5 in 0.1..3>", typed);
         Assert.Contains("<slider 3 in 0.05..3>", typed);
         Assert.DoesNotContain("[Status]", HostRun.Gui(log, 37));
+    }
+
+    [Fact]
+    public void NoTeleportWarpsBecomeWalks()
+    {
+        string log = Run("");
+        Assert.Contains(Tag + "Placing Barracks: ", log);
+        Assert.Contains("Walk-out started for Guard troop(Clone) (gate closing)", log);
+        Assert.True(N(log, Warps) > 0);
+        int started = N(log, "Walk-outs started / finished"), done = N(log, "Walk-outs started / finished", 1);
+        Assert.True(started > 0 && done == started, started + " / " + done);
+        Assert.True(N(log, "Units walked out of closing gates") > 0);
+        Assert.True(N(log, "Reinforcements marched from the keep") > 0);
+        Assert.Equal(0, N(log, Jumps));
+        // With enforcement off the game's own warps come back, and the sentinel sees them.
+        string off = Run("[01 - General]\nEnforceNoTeleport = false\n");
+        Assert.Equal(0, N(off, Warps));
+        Assert.True(N(off, Jumps) > 0);
+        Assert.Contains("Teleport sentinel: Guard troop(Clone) jumped", off);
+    }
+
+    [Fact]
+    public void NavigationRepathsSnapsRescuesAndPlansRoutes()
+    {
+        string log = Run("");
+        foreach (var label in new[] { "Destinations moved onto walkable ground", "Stuck rescues", "Destinations proven unreachable", "Path cache hits / misses" })
+            Assert.True(N(log, label) > 0, label);
+        Assert.True(N(log, Routes, 1) > 0);
+        // A longer re-path interval evaluates far fewer moves; holding position plans no routes.
+        string lazy = Run("[02 - Navigation]\nRepathInterval = 3\n"), hold = Run("[02 - Navigation]\nUnreachablePolicy = HoldPosition\n");
+        Assert.True(N(lazy, Moves) * 2 < N(log, Moves), N(lazy, Moves) + " vs " + N(log, Moves));
+        Assert.Equal(0, N(hold, Routes));
+        Assert.True(N(hold, "Destinations proven unreachable") > N(log, "Destinations proven unreachable"));
+    }
+
+    [Fact]
+    public void CombatPicksScoredTargetsStepsAndShootsOnTheGameClock()
+    {
+        string log = Run("");
+        Assert.True(N(log, Picks) > 0 && N(log, Picks, 1) > 0);
+        Assert.True(N(log, "Footwork left / right  (the game: right only)") > 0 && N(log, "Footwork left / right  (the game: right only)", 1) > 0);
+        Assert.True(N(log, "Flanking moves") > 0);
+        Assert.True(N(log, "Archer shots scheduled on the game clock") > 0);
+        // Certain back-steps leave no sideways footwork.
+        string back = Run("[05 - Combat AI]\nBackstepChance = 100\nBackstepChanceClose = 100\n");
+        Assert.Equal(0, N(back, "Footwork left / right  (the game: right only)") + N(back, "Footwork left / right  (the game: right only)", 1));
+    }
+
+    [Fact]
+    public void FormationsTakeEachStyleAndAdaptiveChooses()
+    {
+        Assert.Contains("Guard(Clone) (Defenders, 6 troops): formation rows 6 spacing 1.5", Run("[04 - Formations]\nFormationStyle = Line\n", 600));
+        Assert.Contains("Guard(Clone) (Defenders, 6 troops): formation rows 1-3-2 spacing 1.3", Run("[04 - Formations]\nFormationStyle = Wedge\n", 600));
+        Assert.Contains("Guard(Clone) (Defenders, 6 troops): formation rows 2-2-2 spacing 1.5", Run("[04 - Formations]\nFormationStyle = Column\n", 600));
+        // Adaptive: archers loose, guards standing in a box, invaders marching in a column.
+        string log = Run("[04 - Formations]\nColumnWidth = 1\n", 1800);
+        Assert.Contains("Bowmen(Clone) (Defenders, 5 troops): formation rows 3-2 spacing 2.0", log);
+        Assert.Contains("Guard(Clone) (Defenders, 6 troops): formation rows 3-3 spacing 1.5", log);
+        Assert.Contains("troops): formation rows 1-1-1-1 spacing 1.5; goal", log);
+    }
+
+    [Fact]
+    public void SiegePlansBreachesTakesTheNearestTowerAndHitsBuildingsInRange()
+    {
+        string log = Run("", 3000);
+        Assert.True(N(log, "Breach routes planned") > 0);
+        Assert.Matches(@"attack building (Wall|Gate|Tower|House), tower Tower, hitting \w+", log);
+    }
+
+    [Fact]
+    public void TowersPickScoredStickyTargets()
+    {
+        int fickle = N(Run("[10 - Towers]\nTowerStickiness = 0\n"), Picks, 2), loyal = N(Run("[10 - Towers]\nTowerStickiness = 1\n"), Picks, 2);
+        Assert.True(loyal > 0 && loyal < fickle, loyal + " vs " + fickle);
+    }
+
+    [Fact]
+    public void SquadsKiteRegroupEscortGuardLeashBreakAndRally()
+    {
+        string log = Run("[16 - Diagnostics]\nLogDecisions = true\n", 7200, "[04 - Tier Balance]\nUnlockWaveSiege = 1\nWeightSiegeEarly = 20\nCostSiege = 1\n");
+        foreach (var s in new[] { "-> Escort (escort siege engine)", "-> Kite (archers step back)" }) Assert.Contains(s, log);
+        log = Run("[16 - Diagnostics]\nLogDecisions = true\n[03 - No Teleport]\nRegroupDistance = 8\n[08 - Morale]\nBreakThreshold = 0.6\nRoutSeconds = 3\nRecoverThreshold = 0.3\n" +
+                  "[09 - Player Squads]\nPlayerStance = Guard\nGuardRadius = 40\nLeashDistance = 10\n");
+        foreach (var s in new[] { "-> Regroup (regroup stragglers", "-> None (advance)", "-> Guard (defend building)", "-> ReturnToPost (leash: return to post)", "-> None (back at post)",
+                                  ") breaks (morale", "-> Retreat (morale broke)", ") rallies" })
+            Assert.Contains(s, log);
+    }
+
+    [Fact]
+    public void SpatialGridAnswersAsTheGameAndSamplersRunAtEndOfFrame()
+    {
+        string grid = Run("", 3000), scan = Run("[12 - Performance]\nSpatialGrid = false\n", 3000);
+        Assert.True(N(grid, "Grid rebuilds / enemy queries", 1) > 0);
+        Assert.Equal(0, N(scan, "Grid rebuilds / enemy queries", 1));
+        // The same enemies in the same order: the same battle, pick for pick.
+        Assert.Equal(N(scan, Picks), N(grid, Picks));
+        Assert.Equal(string.Join("\n", scan.Split('\n').Where(l => l.StartsWith("[Game]"))), string.Join("\n", grid.Split('\n').Where(l => l.StartsWith("[Game]"))));
+        Assert.True(N(grid, "Soldier speed samples batched") > 0 && N(grid, "Arrow samples batched") > 0);
+        Assert.Equal(0, N(grid, Jumps));
     }
 }
