@@ -48,9 +48,12 @@ public partial class Squad : MonoBehaviour
     float formationTimer, thinkTimer, reinforceTimer;
     bool spawned;
 
+    /// <summary>Each squad gets its own copy of the prefab's stats and traits, as Unity's copy of a
+    /// prefab does.</summary>
     void Awake()
     {
         stats = stats.Copy();
+        traits = new SquadTraits { isRanged = traits.isRanged };
         status = new SquadStatus();
         command = new SquadCommand();
     }
