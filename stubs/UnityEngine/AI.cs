@@ -108,7 +108,7 @@ namespace UnityEngine.AI
 
         void Update()
         {
-            // The path is found again each frame, so holes carved meanwhile are walked around.
+            // The path is found again each frame, so a hole carved meanwhile stops the agent at its edge.
             if (_hasPath) SetDestination(_destination);
             if (!_hasPath || isStopped) { velocity = Vector3.zero; return; }
             Vector3 to = End - transform.position;
