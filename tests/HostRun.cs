@@ -3,6 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using Xunit;
 
+// Each test runs the host as its own process; one at a time, so none is slowed by another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>Runs the example host as its own process in a fresh working folder, as the README's
 /// start command does, and gives back what it printed.</summary>
 public static class HostRun

@@ -9,7 +9,6 @@ using System.IO;
 using UnityEngine;
 
 public enum ResourceType { none, gold, wood, stone, iron, food, grain, flour, skins, hops, ale, weapons, lightArmour, heavyArmour }
-public enum BuildingType { NONE, KEEP, STORE, HOUSE, PRODUCTION, SERVICE }
 
 /// <summary>An amount of each resource: a town's stores, a delivery or a cost.</summary>
 public class ResourceData
@@ -164,7 +163,7 @@ public static class SaveLoad
     }
 }
 
-public class BuildingStatus { public bool placed = true, isDisabled; }
+public partial class BuildingStatus { public bool isDisabled; }
 public class UpgradeData { public bool isUpgraded; }
 public class VillagerTraits { public bool isResident; }
 public class VillagerStatus { public bool isAlive = true; }
@@ -175,8 +174,6 @@ public class WorkerData { public bool workerLogic; public Villager workerPrefab,
 
 public partial class Building
 {
-    public BuildingStatus status = new BuildingStatus();
-    public BuildingType typeReference;
     public WorkerData workerData;
     public BuildingHousing housingScript;
     public UpgradeData upgradeData = new UpgradeData();

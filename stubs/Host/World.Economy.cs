@@ -27,7 +27,7 @@ public sealed partial class World
         }
         House(Place<Building>("House", 0, 2));
         House(Place<Building>("House", -2, 2));
-        var tavern = Place<Building>("Tavern", -1, 0);
+        var tavern = Place<Building>("Tavern", -1, 2);
         tavern.typeReference = BuildingType.SERVICE;
         tavern.workerData = new WorkerData { workerLogic = true, workerPrefab = new Villager { traits = { isResident = true } }, worker = new Villager() };
         var farm = (BuildingProduction)Entities.allBuildings.Find(b => b.name == "Farm");

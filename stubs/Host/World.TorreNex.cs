@@ -23,9 +23,9 @@ public class SquadWatch : MonoBehaviour
     {
         foreach (var s in EntityManager.instance.allSquads)
         {
-            if (s == null || s.members.Count == 0 || !_seen.Add(s)) continue;
+            if (s == null || s.troops.Count == 0 || !_seen.Add(s)) continue;
             Debug.Log("[Host] " + s.team + " " + s.squadID + " stands at " + s.transform.position + ": max health "
-                + s.GetMaxHealth().ToString("0") + " (troop " + s.members[0].stats.maxHealth.ToString("0") + ")"
+                + s.GetMaxHealth().ToString("0") + " (troop " + s.troops[0].stats.maxHealth.ToString("0") + ")"
                 + (s.isInvader ? ", goal " + (s.invaderAttackGoal != null ? s.invaderAttackGoal.name : "none")
                     + ", attacks in " + s.invaderAttackDelay.ToString("0.0") + "s" : string.Empty));
         }

@@ -155,7 +155,7 @@ public class TorreNexJobTests
     public void HealthScalesEnemiesOnly()
     {
         string log = Run("[12 - Enemy Scaling]\nGlobalHealthMultiplier = 2\nHealthMultiplierBasic = 1.5\n", "--frames", "1500");
-        Assert.Contains("[Host] Defenders Guard stands at (-3.00, 0.00, 4.00): max health 1200 (troop 200)", log);
+        Assert.Matches(@"\[Host\] Defenders Guard stands at .*: max health 1200 \(troop 200\)", log);
         // Each troop by 2 x 1.5; the squad's GetMaxHealth is scaled on top of its troops' sum (720).
         var squad = Regex.Match(log, @"\[Host\] Enemy Raiders stands at .*: max health (\d+) \(troop 180\)");
         Assert.True(squad.Success && int.Parse(squad.Groups[1].Value) > 720);
