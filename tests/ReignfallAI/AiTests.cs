@@ -27,6 +27,8 @@ public class ReignfallAiTests
 
     const string Warps = "Warps blocked (unit kept walking instead)", Jumps = "Teleport sentinel: jumps detected";
     const string Picks = "Melee / archer / tower target picks", Moves = "Moves evaluated", Routes = "Tile routes requested / walked / failed";
+    /// <summary>TorreNex settings: rams in wave 1, this weight against basic troops' 10.</summary>
+    const string Rams = "[04 - Tier Balance]\nUnlockWaveSiege = 1\nCostSiege = 1\nWeightSiegeEarly = ";
 
     [Fact]
     public void AwakePatchesTheGameAndAuditsItself()
@@ -75,7 +77,8 @@ public class ReignfallAiTests
     [Fact]
     public void NoTeleportWarpsBecomeWalks()
     {
-        string log = Run("");
+        // Rams break in and kill defenders, whose replacements march from the keep.
+        string log = Run("", 7200, Rams + "20\n");
         Assert.Contains(Tag + "Placing Barracks: ", log);
         Assert.Contains("Walk-out started for Guard troop(Clone) (gate closing)", log);
         Assert.True(N(log, Warps) > 0);
@@ -149,7 +152,8 @@ public class ReignfallAiTests
     [Fact]
     public void SquadsKiteRegroupEscortGuardLeashBreakAndRally()
     {
-        string log = Run("[16 - Diagnostics]\nLogDecisions = true\n", 7200, "[04 - Tier Balance]\nUnlockWaveSiege = 1\nWeightSiegeEarly = 20\nCostSiege = 1\n");
+        // Two raider squads and two rams: a raider squad still stands when the rams come under attack.
+        string log = Run("[16 - Diagnostics]\nLogDecisions = true\n", 7200, Rams + "10\n");
         foreach (var s in new[] { "-> Escort (escort siege engine)", "-> Kite (archers step back)" }) Assert.Contains(s, log);
         log = Run("[16 - Diagnostics]\nLogDecisions = true\n[03 - No Teleport]\nRegroupDistance = 8\n[08 - Morale]\nBreakThreshold = 0.6\nRoutSeconds = 3\nRecoverThreshold = 0.3\n" +
                   "[09 - Player Squads]\nPlayerStance = Guard\nGuardRadius = 40\nLeashDistance = 10\n");
