@@ -21,8 +21,10 @@ public partial class WorldMapManager : MonoBehaviour
 {
     public static WorldMapManager instance;
     public float tileSize = 4f;
-    /// <summary>Tile coordinates are axial ones shifted by origin, so they start at 0.</summary>
+    /// <summary>Tile coordinates are axial ones shifted by origin, so they start at 0; the map's
+    /// centre stands at centre in the world.</summary>
     public int origin;
+    public Vector3 centre;
     public WorldMapNav mapNav;
     public EntranceData entranceData = new EntranceData();
     public Dictionary<(int, int), WorldMapTile> tiles = new Dictionary<(int, int), WorldMapTile>();
@@ -30,10 +32,11 @@ public partial class WorldMapManager : MonoBehaviour
     void Awake() { instance = this; }
 
     /// <summary>Pointy hexes: axial (q, r) to the world plane and back.</summary>
-    public Vector3 TileToWorld(int q, int r) { q -= origin; r -= origin; return new Vector3(tileSize * Mathf.Sqrt(3f) * (q + r / 2f), 0f, tileSize * 1.5f * r); }
+    public Vector3 TileToWorld(int q, int r) { q -= origin; r -= origin; return centre + new Vector3(tileSize * Mathf.Sqrt(3f) * (q + r / 2f), 0f, tileSize * 1.5f * r); }
 
     public WorldMapTile GetTileAtPosition(Vector3 pos)
     {
+        pos -= centre;
         float fr = pos.z / (tileSize * 1.5f);
         float fq = pos.x / (tileSize * Mathf.Sqrt(3f)) - fr / 2f;
         // Cube rounding.

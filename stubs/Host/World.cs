@@ -42,6 +42,7 @@ public sealed partial class World
     void BuildMap()
     {
         Map.origin = MapRadius;
+        Map.centre = new Vector3(96f, 0f, 48f);
         for (int q = -MapRadius; q <= MapRadius; q++)
             for (int r = Mathf.Max(-MapRadius, -q - MapRadius); r <= Mathf.Min(MapRadius, -q + MapRadius); r++)
             {

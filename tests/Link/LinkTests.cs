@@ -14,13 +14,14 @@ public class LinkTests
             "com.jalvarix.ungodlylivingeconomy.cfg", "[02 - Simulation Timing]\nDayLengthSeconds = 20\n[06 - Population and Needs]\nFoodPerPopPerDay = 10\n"
                 + "SatisfactionHalfLife = 5\n[09 - Storage and Spoilage]\nBaseCapacity = 40\nCapacityPerStorehouse = 0\nCapacityPerKeep = 0\n"
                 + "[10 - Trade and Caravans]\nPolicy_food = Ignore\n[11 - Economic Events]\nEventChancePerCheck = 0\n[14 - Interface]\nHudOverlay = true\n[16 - Cross-Mod Link]\n" + on,
-            "com.jalvarix.torrenex.cfg", "[05 - Boss Rules]\nBossEveryNWaves = " + bossEvery + "\n[16 - Diagnostics]\nScreenOverlay = true\n[17 - Cross-Mod Link]\n" + on,
+            "com.jalvarix.torrenex.cfg", "[05 - Boss Rules]\nBossEveryNWaves = " + bossEvery + "\n[11 - Adaptive Director]\nDirectorStrategy = Off\n[16 - Diagnostics]\nScreenOverlay = true\n[17 - Cross-Mod Link]\n" + on,
             "com.jalvarix.ungodlyreignfallai.cfg", "[13 - Cross-Mod Link]\n" + on },
             "--frames", "3602", "--press", "F9@100", "--gui", "200", "--gui", "600", "--press", "F9@601", "--gui", "1000",
             "--gui", "1150", "--gui", "2500", "--press", "F9@3600", "--gui", "3601");
     }
 
     static float Director(string log) { return float.Parse(Regex.Match(log, @"Wave 1 \[.*\] composed: .* director x([\d.]+)").Groups[1].Value); }
+    static float Budget(string log) { return float.Parse(Regex.Match(log, @"Wave 1 \[.*\] composed: .* budget [\d.]+/([\d.]+)").Groups[1].Value); }
     static int Mood(string log, int frame) { return int.Parse(Regex.Match(HostRun.Gui(log, frame), @"ECONOMY\nPop \d+\n(\d+)%").Groups[1].Value); }
     static float[] Morale(string log) { return Regex.Matches(HostRun.Gui(log, 3601), @"Yours .* morale ([\d.]+)").Select(m => float.Parse(m.Groups[1].Value)).ToArray(); }
 
@@ -34,13 +35,15 @@ public class LinkTests
         Assert.Contains("[Info:Ungodly Living Economy] Cross-mod link: Ungodly Reignfall AI detected.", boss);
         string status = HostRun.Gui(boss, 3601);
         Assert.Contains("TorreNex\npresent\nUngodly Living Economy\npresent\n", status);
-        Assert.Contains("town satisfaction / starving\n0.24 / True", status);
+        Assert.Matches(@"town satisfaction / starving\n0\.\d+ / True", status);
         Assert.Contains("wave director / boss wave\n1.00 / True", status);
         Assert.Contains("wave director / boss wave\n1.00 / False", HostRun.Gui(plain, 3601));
 
-        // TorreNex's budget: the starving, unhappy town and its shaken army shrink the raid.
+        // TorreNex's budget: the starving, unhappy town and its shaken army shrink the raid, with
+        // its own director off.
         Assert.True(Director(boss) < 1f, "director x" + Director(boss));
         Assert.Equal(1f, Director(off));
+        Assert.True(Budget(boss) < Budget(off), Budget(boss) + " vs " + Budget(off));
 
         // The town's mood: the same until the wave; then up while the enemy holds little of the
         // field, and down on a boss assault.

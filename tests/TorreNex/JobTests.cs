@@ -62,6 +62,9 @@ public class TorreNexJobTests
         Assert.Matches(@"Wave 3 \[Medium\] composed: .* scripted=2 \(total 4\)", hybrid);   // final-wave filler
     }
 
+    /// <summary>The host's keep, at the map's centre, away from the world's origin.</summary>
+    static readonly Vector3 Keep = new Vector3(96f, 0f, 48f);
+
     static Vector3[] FrontPositions(string mode)
     {
         string log = Run(Verbose + "[06 - Attack Fronts]\nFrontSelectionMode = " + mode + "\nAttackFrontsMin = 3\nAttackFrontsMax = 3\n" +
@@ -80,9 +83,10 @@ public class TorreNexJobTests
         Assert.True(spread.All(a => spread.All(b => a == b || (a - b).Length() > 60f)));
         var cluster = FrontPositions("Clustered");
         Assert.True(cluster.All(a => cluster.All(b => (a - b).Length() < 15f)));
-        Assert.Equal(2, FrontPositions("RoadBiased").Count(p => p.Z == 0f));   // both road ends of the border
+        Assert.Equal(2, FrontPositions("RoadBiased").Count(p => p.Z == Keep.Z));   // both road ends of the border
+        // Opposite sides of the town: the first two fronts mirror each other about the keep.
         var opposite = FrontPositions("OppositeSides");
-        Assert.True((opposite[0] + opposite[1]).Length() < 0.1f);
+        Assert.True((opposite[0] + opposite[1] - 2f * Keep).Length() < 0.1f);
     }
 
     [Fact]
