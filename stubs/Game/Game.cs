@@ -1,5 +1,5 @@
-// Stand-in for the game's own assembly (Assembly-CSharp): the managers, squads, characters,
-// buildings and map tiles that the plug-ins read and patch. Plain vanilla work only, just enough
+// Stand-in for the game's own assembly (Assembly-CSharp): the clock, the roster, the entity
+// registry and the invasion that the plug-ins read and patch. Plain vanilla work only, just enough
 // that the game's loop calls, in the game's order, each method a plug-in patches. The classes are
 // partial: each file of this folder holds what one side of the game needs.
 using System.Collections.Generic;
