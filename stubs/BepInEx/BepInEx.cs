@@ -42,7 +42,6 @@ namespace BepInEx
     {
         public static string BepInExRootPath { get { return Path.Combine(Directory.GetCurrentDirectory(), "BepInEx"); } }
         public static string ConfigPath { get { return Path.Combine(BepInExRootPath, "config"); } }
-        public static string PluginPath { get { return Path.Combine(BepInExRootPath, "plugins"); } }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour
@@ -80,12 +79,9 @@ namespace BepInEx.Logging
         public string SourceName { get; }
         public ManualLogSource(string sourceName) { SourceName = sourceName; }
         public void Log(LogLevel level, object data) { Console.WriteLine("[" + level + ":" + SourceName + "] " + data); }
-        public void LogFatal(object data) { Log(LogLevel.Fatal, data); }
         public void LogError(object data) { Log(LogLevel.Error, data); }
         public void LogWarning(object data) { Log(LogLevel.Warning, data); }
-        public void LogMessage(object data) { Log(LogLevel.Message, data); }
         public void LogInfo(object data) { Log(LogLevel.Info, data); }
-        public void LogDebug(object data) { Log(LogLevel.Debug, data); }
     }
 }
 

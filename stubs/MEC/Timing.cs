@@ -59,11 +59,8 @@ namespace MEC
         }
 
         public int UpdateCoroutines { get { return Count(Segment.Update); } }
-        public int FixedUpdateCoroutines { get { return Count(Segment.FixedUpdate); } }
-        public int LateUpdateCoroutines { get { return Count(Segment.LateUpdate); } }
         public int SlowUpdateCoroutines { get { return Count(Segment.SlowUpdate); } }
         public int RealtimeUpdateCoroutines { get { return Count(Segment.RealtimeUpdate); } }
-        public int EndOfFrameCoroutines { get { return Count(Segment.EndOfFrame); } }
         public int ManualTimeframeCoroutines { get { return Count(Segment.ManualTimeframe); } }
         int Count(Segment s) { int n = 0; foreach (var r in _routines) if (r.segment == s) n++; return n; }
 

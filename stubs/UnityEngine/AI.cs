@@ -84,10 +84,7 @@ namespace UnityEngine.AI
         public NavMeshPathStatus pathStatus { get { return _hasPath ? path.status : NavMeshPathStatus.PathInvalid; } }
         Vector3 End { get { return path.corners.Length > 0 ? path.corners[path.corners.Length - 1] : _destination; } }
         public Vector3 destination { get { return _destination; } set { SetDestination(value); } }
-        public Vector3 nextPosition { get { return transform.position; } set { transform.position = value; } }
-        public Vector3 steeringTarget { get { return _destination; } }
         public float remainingDistance { get { return _hasPath ? Vector3.Distance(transform.position, End) : 0f; } }
-        public Vector3 desiredVelocity { get { return _hasPath ? (End - transform.position).normalized * speed : Vector3.zero; } }
 
         public bool SetDestination(Vector3 target)
         {
@@ -96,15 +93,9 @@ namespace UnityEngine.AI
             _hasPath = NavMesh.CalculatePath(transform.position, target, areaMask, path);
             return _hasPath;
         }
-        public bool SetPath(NavMeshPath p)
-        {
-            if (p == null || p.corners.Length == 0) return false;
-            return SetDestination(p.corners[p.corners.Length - 1]);
-        }
         public bool CalculatePath(Vector3 target, NavMeshPath p) { return NavMesh.CalculatePath(transform.position, target, areaMask, p); }
         public void ResetPath() { _hasPath = false; velocity = Vector3.zero; path.ClearCorners(); }
         public bool Warp(Vector3 newPosition) { transform.position = newPosition; ResetPath(); return true; }
-        public void Move(Vector3 offset) { transform.position += offset; }
 
         void Update()
         {

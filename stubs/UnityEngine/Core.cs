@@ -96,8 +96,6 @@ namespace UnityEngine
             else obj.destroyed = true;
         }
         public static void Destroy(Object obj, float t) { Destroy(obj); }
-        public static void DestroyImmediate(Object obj) { Destroy(obj); }
-        public static void DontDestroyOnLoad(Object obj) { }
     }
 
     public class GameObject : Object
@@ -108,7 +106,6 @@ namespace UnityEngine
         public int layer;
         public string tag = "Untagged";
         public bool activeSelf { get; private set; } = true;
-        public bool activeInHierarchy { get { return activeSelf; } }
         public GameObject gameObject { get { return this; } }
 
         public GameObject() : this("GameObject") { }
@@ -196,7 +193,6 @@ namespace UnityEngine
         public T[] GetComponents<T>() where T : class { return go != null ? go.GetComponents<T>() : new T[0]; }
         public T GetComponentInChildren<T>() where T : class { return GetComponent<T>(); }
         public T GetComponentInParent<T>() where T : class { return GetComponent<T>(); }
-        public bool CompareTag(string t) { return go != null && go.tag == t; }
     }
 
     public class Behaviour : Component
@@ -220,18 +216,14 @@ namespace UnityEngine
         public void Invoke(string methodName, float time) { PlayerLoop.Send(this, methodName); }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         public Vector3 position;
         public Quaternion rotation = Quaternion.identity;
-        public Vector3 localScale = Vector3.one;
-        public Transform parent;
-        public Vector3 localPosition { get { return position; } set { position = value; } }
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
         public Vector3 right { get { return rotation * Vector3.right; } }
         public Vector3 up { get { return rotation * Vector3.up; } }
-        public int childCount { get { return 0; } }
 
         public void LookAt(Vector3 worldPosition)
         {
@@ -239,10 +231,7 @@ namespace UnityEngine
             if (d.sqrMagnitude > 1e-9f) rotation = Quaternion.LookRotation(d);
         }
         public void LookAt(Transform target) { LookAt(target.position); }
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public void Translate(Vector3 d) { position += d; }
         public Vector3 InverseTransformDirection(Vector3 d) { return new Quaternion(-rotation.x, -rotation.y, -rotation.z, rotation.w) * d; }
-        public IEnumerator GetEnumerator() { yield break; }
     }
 
     /// <summary>The engine's frame order, run by the host: Update, FixedUpdate, LateUpdate, then
@@ -320,7 +309,6 @@ namespace UnityEngine
         public static float time, deltaTime, unscaledTime, unscaledDeltaTime, realtimeSinceStartup, fixedTime;
         public static float timeScale = 1f, fixedDeltaTime = 0.02f;
         public static int frameCount;
-        public static float fixedUnscaledDeltaTime { get { return fixedDeltaTime; } }
         internal static void Advance(float dt)
         {
             frameCount++;
@@ -338,13 +326,11 @@ namespace UnityEngine
         /// <summary>Keys the host presses this frame.</summary>
         public static readonly List<KeyCode> pressed = new List<KeyCode>();
         public static bool GetKeyDown(KeyCode key) { return pressed.Contains(key); }
-        public static bool GetKey(KeyCode key) { return pressed.Contains(key); }
     }
 
     public static class Application
     {
         public static string unityVersion = "stand-in";
-        public static bool isPlaying = true;
         public static string persistentDataPath = System.IO.Directory.GetCurrentDirectory();
     }
 
@@ -368,7 +354,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask m) { return m.value; }
         public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
         public static int NameToLayer(string name) { return string.IsNullOrEmpty(name) ? -1 : Array.IndexOf(Names, name); }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < Names.Length ? Names[layer] : ""; }
         public static int GetMask(params string[] names)
         {
             int m = 0;
@@ -406,17 +391,6 @@ namespace UnityEngine
                 {
                     var v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
                     if (v.sqrMagnitude <= 1f) return v;
-                }
-            }
-        }
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                while (true)
-                {
-                    var v = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
-                    if (v.x * v.x + v.y * v.y <= 1f) return v;
                 }
             }
         }

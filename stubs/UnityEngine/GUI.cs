@@ -16,9 +16,6 @@ namespace UnityEngine
         public EventType type;
         public KeyCode keyCode;
         public char character;
-        public Vector2 mousePosition;
-        public bool shift, control, alt;
-        public bool isKey { get { return type == EventType.KeyDown || type == EventType.KeyUp; } }
         public void Use() { type = EventType.Used; }
     }
 
@@ -34,8 +31,6 @@ namespace UnityEngine
         public int left, right, top, bottom;
         public RectOffset() { }
         public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
-        public int horizontal { get { return left + right; } }
-        public int vertical { get { return top + bottom; } }
     }
 
     public class GUIStyleState
@@ -46,7 +41,6 @@ namespace UnityEngine
 
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum TextClipping { Overflow, Clip }
 
     public class GUIStyle
     {
@@ -59,8 +53,6 @@ namespace UnityEngine
         public TextAnchor alignment;
         public bool wordWrap, richText = true, stretchWidth = true, stretchHeight;
         public float fixedWidth, fixedHeight;
-        public TextClipping clipping;
-        public Vector2 contentOffset;
         public GUIStyle() { }
         public GUIStyle(GUIStyle other)
         {
@@ -69,8 +61,6 @@ namespace UnityEngine
             richText = other.richText; fixedWidth = other.fixedWidth; fixedHeight = other.fixedHeight;
         }
         public static GUIStyle none { get { return new GUIStyle(); } }
-        public Vector2 CalcSize(GUIContent c) { return new Vector2((c.text ?? "").Length * 7f, 20f); }
-        public float CalcHeight(GUIContent c, float width) { return 20f; }
     }
 
     public sealed class GUISkin
@@ -102,8 +92,6 @@ namespace UnityEngine
             _px = new Color[Math.Max(1, width * height)];
         }
         public void SetPixel(int x, int y, Color c) { _px[y * width + x] = c; }
-        public Color GetPixel(int x, int y) { return _px[y * width + x]; }
-        public void SetPixels(Color[] c) { Array.Copy(c, _px, Math.Min(c.Length, _px.Length)); }
         public void Apply() { }
     }
 
@@ -119,7 +107,6 @@ namespace UnityEngine
 
         public static Color color = Color.white, backgroundColor = Color.white, contentColor = Color.white;
         public static bool enabled = true, changed;
-        public static int depth;
         public static GUISkin skin = new GUISkin();
         public static Matrix4x4 matrix = Matrix4x4.identity;
 
@@ -217,12 +204,9 @@ namespace UnityEngine
         public static void DrawTexture(Rect r, Texture t) { }
         public static void DragWindow() { }
         public static void DragWindow(Rect r) { }
-        public static void FocusControl(string name) { }
-        public static void SetNextControlName(string name) { }
         public static Rect Window(int id, Rect r, WindowFunction func, string title) { DoWindow(id, func, title); return r; }
         public static Rect Window(int id, Rect r, WindowFunction func, string title, GUIStyle style) { DoWindow(id, func, title); return r; }
         public static Rect Window(int id, Rect r, WindowFunction func, GUIContent title, GUIStyle style) { DoWindow(id, func, title.text); return r; }
-        public static void BringWindowToFront(int id) { }
     }
 
     public static class GUILayout
@@ -231,8 +215,6 @@ namespace UnityEngine
         public static GUILayoutOption Height(float h) { return new GUILayoutOption("h", h); }
         public static GUILayoutOption MinWidth(float w) { return new GUILayoutOption("minw", w); }
         public static GUILayoutOption MinHeight(float h) { return new GUILayoutOption("minh", h); }
-        public static GUILayoutOption MaxWidth(float w) { return new GUILayoutOption("maxw", w); }
-        public static GUILayoutOption MaxHeight(float h) { return new GUILayoutOption("maxh", h); }
         public static GUILayoutOption ExpandWidth(bool e) { return new GUILayoutOption("xw", e ? 1 : 0); }
         public static GUILayoutOption ExpandHeight(bool e) { return new GUILayoutOption("xh", e ? 1 : 0); }
 
