@@ -103,7 +103,6 @@ namespace BepInEx.Configuration
         public Type ValueType { get; }
         protected AcceptableValueBase(Type valueType) { ValueType = valueType; }
         public abstract object Clamp(object value);
-        public abstract bool IsValid(object value);
         public abstract string ToDescriptionString();
     }
 
@@ -122,7 +121,6 @@ namespace BepInEx.Configuration
             if (MaxValue.CompareTo(value) < 0) return MaxValue;
             return value;
         }
-        public override bool IsValid(object value) { return MinValue.CompareTo(value) <= 0 && MaxValue.CompareTo(value) >= 0; }
         public override string ToDescriptionString() { return "# Acceptable value range: From " + ConfigFile.Write(MinValue) + " to " + ConfigFile.Write(MaxValue); }
     }
 
@@ -169,7 +167,6 @@ namespace BepInEx.Configuration
     public sealed class ConfigEntry<T> : ConfigEntryBase
     {
         T _value;
-        public event EventHandler SettingChanged;
 
         internal ConfigEntry(ConfigFile file, ConfigDefinition def, T defaultValue, ConfigDescription desc)
             : base(file, def, typeof(T), defaultValue, desc)
@@ -185,7 +182,6 @@ namespace BepInEx.Configuration
                 value = (T)ClampValue(value);
                 if (Equals(_value, value)) return;
                 _value = value;
-                SettingChanged?.Invoke(this, EventArgs.Empty);
                 ConfigFile.OnSettingChanged();
             }
         }
@@ -203,10 +199,7 @@ namespace BepInEx.Configuration
 
         public string ConfigFilePath { get; }
         public bool SaveOnConfigSet { get; set; } = true;
-        public int Count { get { return _entries.Count; } }
-        public IEnumerable<ConfigDefinition> Keys { get { return _order; } }
 
-        public ConfigFile(string configPath, bool saveOnInit) : this(configPath, saveOnInit, null) { }
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata)
         {
             ConfigFilePath = Path.GetFullPath(configPath);
@@ -215,8 +208,6 @@ namespace BepInEx.Configuration
             else if (saveOnInit) Save();
         }
 
-        public bool ContainsKey(ConfigDefinition key) { return _entries.ContainsKey(key); }
-        public ConfigEntryBase this[ConfigDefinition key] { get { return _entries[key]; } }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {

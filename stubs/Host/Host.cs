@@ -24,7 +24,6 @@ public sealed class Host
     public int Frames = 7200, Seed = 1, Frame;
     public readonly List<(int frame, Action act)> Actions = new List<(int, Action)>();
     public readonly HashSet<int> GuiFrames = new HashSet<int>();
-    public readonly List<BaseUnityPlugin> Plugins = new List<BaseUnityPlugin>();
     public World World;
 
     public static int Main(string[] args)
@@ -79,7 +78,6 @@ public sealed class Host
             var go = new GameObject(meta.Name);
             var plugin = (BaseUnityPlugin)go.AddComponent(type);
             Chainloader.PluginInfos[meta.GUID] = plugin.Info;
-            Plugins.Add(plugin);
         }
         World = World.Build();
     }

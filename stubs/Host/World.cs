@@ -7,7 +7,6 @@ using UnityEngine;
 public sealed partial class World
 {
     public const int MapRadius = 12;
-    public TimeManager Time;
     public InvasionManager Invasion;
     public EntityManager Entities;
     public WorldMapManager Map;
@@ -19,7 +18,7 @@ public sealed partial class World
     public static World Build()
     {
         var w = new World();
-        w.Time = Manager<TimeManager>("TimeManager");
+        Manager<TimeManager>("TimeManager");
         w.Entities = Manager<EntityManager>("EntityManager");
         w.Map = Manager<WorldMapManager>("WorldMapManager");
         w.BuildMap();

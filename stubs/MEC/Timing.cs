@@ -76,9 +76,6 @@ namespace MEC
             }
         }
 
-        public static CoroutineHandle RunCoroutine(IEnumerator<float> coroutine) { return RunCoroutine(coroutine, Segment.Update, null); }
-        public static CoroutineHandle RunCoroutine(IEnumerator<float> coroutine, Segment segment) { return RunCoroutine(coroutine, segment, null); }
-        public static CoroutineHandle RunCoroutine(IEnumerator<float> coroutine, string tag) { return RunCoroutine(coroutine, Segment.Update, tag); }
         /// <summary>Starts a coroutine; its first step runs at once.</summary>
         public static CoroutineHandle RunCoroutine(IEnumerator<float> coroutine, Segment segment, string tag)
         {
@@ -95,18 +92,6 @@ namespace MEC
         {
             if (_instance == null) return 0;
             return _instance._routines.RemoveAll(r => r.tag == tag);
-        }
-        public static int KillCoroutines(CoroutineHandle handle)
-        {
-            if (_instance == null) return 0;
-            return _instance._routines.RemoveAll(r => r.id == handle.id);
-        }
-        public static int KillCoroutines()
-        {
-            if (_instance == null) return 0;
-            int n = _instance._routines.Count;
-            _instance._routines.Clear();
-            return n;
         }
 
         public static bool IsRunning(CoroutineHandle handle)

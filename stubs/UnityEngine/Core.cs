@@ -35,28 +35,14 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) { return !(a == b); }
         public static implicit operator bool(Object o) { return Alive(o); }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            Vector3 p = original is Component c0 ? c0.transform.position : Vector3.zero;
-            return Instantiate(original, p, Quaternion.identity);
-        }
-
         /// <summary>Copies a component (with its GameObject) the way Unity clones a prefab: fields
         /// are copied, lists get their own copy, then the copy wakes.</summary>
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            if (original is GameObject g)
-            {
-                var go = new GameObject(g.name + "(Clone)");
-                go.layer = g.layer; go.tag = g.tag;
-                go.transform.position = position; go.transform.rotation = rotation;
-                foreach (var comp in g.components) if (!(comp is Transform)) go.Attach(CloneFields(comp));
-                return go as T;
-            }
             var src = original as Component;
             if (src == null) throw new ArgumentException("Cannot instantiate " + original);
             var obj = new GameObject(src.gameObject.name + "(Clone)");
-            obj.layer = src.gameObject.layer; obj.tag = src.gameObject.tag;
+            obj.layer = src.gameObject.layer;
             obj.transform.position = position; obj.transform.rotation = rotation;
             var copy = CloneFields(src);
             obj.Attach(copy);
@@ -95,7 +81,6 @@ namespace UnityEngine
             if (go != null) go.DestroyAll();
             else obj.destroyed = true;
         }
-        public static void Destroy(Object obj, float t) { Destroy(obj); }
     }
 
     public class GameObject : Object
@@ -104,7 +89,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         public Transform transform { get; private set; }
         public int layer;
-        public string tag = "Untagged";
         public bool activeSelf { get; private set; } = true;
         public GameObject gameObject { get { return this; } }
 
@@ -158,25 +142,7 @@ namespace UnityEngine
             foreach (var c in components) if (c is T t && !c.destroyed) return t;
             return null;
         }
-        public Component GetComponent(Type type)
-        {
-            foreach (var c in components) if (type.IsInstanceOfType(c) && !c.destroyed) return c;
-            return null;
-        }
-        public T[] GetComponents<T>() where T : class
-        {
-            var r = new List<T>();
-            foreach (var c in components) if (c is T t && !c.destroyed) r.Add(t);
-            return r.ToArray();
-        }
-        public T GetComponentInChildren<T>() where T : class { return GetComponent<T>(); }
-        public T GetComponentInParent<T>() where T : class { return GetComponent<T>(); }
 
-        public static GameObject Find(string name)
-        {
-            foreach (var g in All) if (g.name == name) return g;
-            return null;
-        }
     }
 
     public class Component : Object
@@ -185,14 +151,9 @@ namespace UnityEngine
         public GameObject gameObject { get { return go; } }
         public Transform transform { get { return go != null ? go.transform : null; } }
         public override string name { get { return go != null ? go.name : base.name; } set { if (go != null) go.name = value; else base.name = value; } }
-        public string tag { get { return go.tag; } set { go.tag = value; } }
         internal void ResetIdentity() { destroyed = false; go = null; }
 
         public T GetComponent<T>() where T : class { return go != null ? go.GetComponent<T>() : null; }
-        public Component GetComponent(Type type) { return go != null ? go.GetComponent(type) : null; }
-        public T[] GetComponents<T>() where T : class { return go != null ? go.GetComponents<T>() : new T[0]; }
-        public T GetComponentInChildren<T>() where T : class { return GetComponent<T>(); }
-        public T GetComponentInParent<T>() where T : class { return GetComponent<T>(); }
     }
 
     public class Behaviour : Component
@@ -213,7 +174,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public void Invoke(string methodName, float time) { PlayerLoop.Send(this, methodName); }
     }
 
     public class Transform : Component
@@ -306,18 +266,15 @@ namespace UnityEngine
 
     public static class Time
     {
-        public static float time, deltaTime, unscaledTime, unscaledDeltaTime, realtimeSinceStartup, fixedTime;
-        public static float timeScale = 1f, fixedDeltaTime = 0.02f;
+        public static float time, deltaTime, realtimeSinceStartup;
+        public static float timeScale = 1f;
         public static int frameCount;
         internal static void Advance(float dt)
         {
             frameCount++;
-            unscaledDeltaTime = dt;
-            unscaledTime += dt;
             realtimeSinceStartup += dt;
             deltaTime = dt * timeScale;
             time += deltaTime;
-            fixedTime = time;
         }
     }
 

@@ -60,7 +60,6 @@ namespace UnityEngine
             fontSize = other.fontSize; fontStyle = other.fontStyle; alignment = other.alignment; wordWrap = other.wordWrap;
             richText = other.richText; fixedWidth = other.fixedWidth; fixedHeight = other.fixedHeight;
         }
-        public static GUIStyle none { get { return new GUIStyle(); } }
     }
 
     public sealed class GUISkin
@@ -192,8 +191,6 @@ namespace UnityEngine
         public static void Label(Rect r, string text) { ShowLabel(text); }
         public static void Label(Rect r, string text, GUIStyle style) { ShowLabel(text); }
         public static void Label(Rect r, GUIContent c, GUIStyle style) { ShowLabel(c.text); }
-        public static void Box(Rect r, string text) { ShowLabel(text); }
-        public static void Box(Rect r, string text, GUIStyle style) { ShowLabel(text); }
         public static bool Button(Rect r, string text) { return DoButton(text); }
         public static bool Button(Rect r, string text, GUIStyle style) { return DoButton(text); }
         public static bool Toggle(Rect r, bool value, string text) { return DoToggle(value, text); }
@@ -221,8 +218,6 @@ namespace UnityEngine
         public static void Label(string text, params GUILayoutOption[] o) { GUI.ShowLabel(text); }
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] o) { GUI.ShowLabel(text); }
         public static void Label(GUIContent c, GUIStyle style, params GUILayoutOption[] o) { GUI.ShowLabel(c.text); }
-        public static void Box(string text, params GUILayoutOption[] o) { GUI.ShowLabel(text); }
-        public static void Box(string text, GUIStyle style, params GUILayoutOption[] o) { GUI.ShowLabel(text); }
         public static bool Button(string text, params GUILayoutOption[] o) { return GUI.DoButton(text); }
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] o) { return GUI.DoButton(text); }
         public static bool Toggle(bool value, string text, params GUILayoutOption[] o) { return GUI.DoToggle(value, text); }
@@ -234,8 +229,6 @@ namespace UnityEngine
         public static string TextField(string text, int maxLength, GUIStyle style, params GUILayoutOption[] o) { return GUI.DoTextField(text); }
         public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] o) { return GUI.DoGrid(selected, texts); }
         public static int SelectionGrid(int selected, string[] texts, int xCount, GUIStyle style, params GUILayoutOption[] o) { return GUI.DoGrid(selected, texts); }
-        public static int Toolbar(int selected, string[] texts, params GUILayoutOption[] o) { return GUI.DoGrid(selected, texts); }
-        public static int Toolbar(int selected, string[] texts, GUIStyle style, params GUILayoutOption[] o) { return GUI.DoGrid(selected, texts); }
 
         public static Rect Window(int id, Rect r, GUI.WindowFunction func, string title, params GUILayoutOption[] o) { GUI.DoWindow(id, func, title); return r; }
         public static Rect Window(int id, Rect r, GUI.WindowFunction func, string title, GUIStyle style, params GUILayoutOption[] o) { GUI.DoWindow(id, func, title); return r; }
