@@ -92,8 +92,9 @@ namespace UngodlyLivingEconomy
         private static void F(string key, ref float v)
         {
             string s;
+            float read;
             if (_out != null) _out.Append(key).Append('=').Append(v.ToString("R", CultureInfo.InvariantCulture)).Append('\n');
-            else if (_in.TryGetValue(key, out s)) float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v);
+            else if (_in.TryGetValue(key, out s) && float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out read)) v = read;
         }
 
         private static void B(string key, ref bool v)

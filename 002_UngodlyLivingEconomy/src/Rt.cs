@@ -194,8 +194,8 @@ namespace UngodlyLivingEconomy
             }
 
             // Writes the gold field directly rather than through AddResource, and may go negative
-            // down to -500. Example: 100 gold and -800 leaves -500.
-            tm.resources.gold = Mathf.Clamp(tm.resources.gold + amount, -500f, 999999f);
+            // down to GoldFloor and up to GoldCeiling. Example: 100 gold, floor -500 and -800 leaves -500.
+            tm.resources.gold = Mathf.Clamp(tm.resources.gold + amount, C.GoldFloor.Value, C.GoldCeiling.Value);
         }
 
         public static float Gold

@@ -112,6 +112,7 @@ namespace UngodlyLivingEconomy
 
                 Rt.AddStock(t, -send);
                 Rt.AddGold(net);
+                if (tax > 0f) Rt.AddGold(tax); // tariff paid into the treasury
 
                 room -= send;
                 r.UnitsSold += send;

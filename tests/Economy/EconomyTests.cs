@@ -36,7 +36,8 @@ public class EconomyTests
         "--frames", "1600", "--press", "F8@300", "--click", "▸ Trade@301", "--click", "Sell 10  (+16g)@302",
         "--click", "Buy 10  (-24g)@303", "--click", "10 - Trade and Caravans@310", "--set", "Manual Trading=0@311",
         "--click", "▸ Trade@312", "--gui", "313", "--click", "10 - Trade and Caravans@320", "--set", "Manual Trading=1@321",
-        "--click", "▸ Market@1100", "--gui", "1101", "--click", "▸ Trade@1102", "--click", "Sell 10  (+16g)@1500", "--gui", "1501"));
+        "--click", "▸ Market@1100", "--gui", "1101", "--click", "▸ Trade@1102", "--click", "Sell 10  (+16g)@1500", "--gui", "1501",
+        "--click", "▸ Event Feed@1502", "--click", "Refugees@1503", "--gui", "1504"));
 
     /// <summary>Hunger, dear wages, a short day and small stores.</summary>
     static readonly Lazy<string> Hard = new Lazy<string>(() => Run(
@@ -64,8 +65,10 @@ public class EconomyTests
         "--click", "14 - Interface@104", "--click", "Rebind@106", "--press", "F9@108", "--gui", "109",
         "--click", "Reset EVERYTHING@110", "--gui", "111", "--click", "Restart coroutines@112", "--click", "Close  [F8]@114", "--gui", "115"));
 
-    /// <summary>The world started with --load from the game the Day run saved, beside its economy file.</summary>
-    static readonly Lazy<string> Loaded = new Lazy<string>(() => HostRun.Run(new[] { "../../slot1.sav", Day.Value.sav, "../../slot1.economy", Day.Value.econ },
+    /// <summary>The world started with --load from the game the Day run saved, beside its economy
+    /// file, in which a hand edit has left the satisfaction malformed.</summary>
+    static readonly Lazy<string> Loaded = new Lazy<string>(() => HostRun.Run(new[] { "../../slot1.sav", Day.Value.sav, "../../slot1.economy",
+        System.Text.RegularExpressions.Regex.Replace(Day.Value.econ, @"\nSatisfaction=[^\n]*", "\nSatisfaction=0,84") },
         "--load", "--frames", "600", "--press", "F8@60", "--click", "▸ Market@61", "--gui", "62"));
 
     static string Gui(string log, int frame) { return HostRun.Gui(log, frame); }
@@ -142,7 +145,7 @@ public class EconomyTests
         Assert.Contains("[ECON] Bought 10 Wood for 24g.", log);
         Assert.Contains("Manual trading is switched off in section 10", Gui(log, 313));
         Assert.Contains("The roads are closed while an attack is in progress.", Gui(log, 1501));
-        Assert.Single(log.Split("Sold 10 Wood").Skip(1));
+        Assert.Single(log.Split("[ECON] Sold 10 Wood").Skip(1));
     }
 
     [Fact]
@@ -254,6 +257,14 @@ public class EconomyTests
         Assert.Matches(@"A merchant caravan sold us \d+ Wood", log);
         Assert.DoesNotMatch(@"sold us \d+ Grain", log);
         Assert.Contains("[ECON] A merchant caravan traded: sold ", log);
+        // A convoy that only buys from us pays the sale and a 25% tariff on it into the treasury.
+        log = Run("[04 - Supply and Demand]\nTargetStock_wood = 10\n[10 - Trade and Caravans]\nTariffPercent = 25\n"
+            + string.Concat(new[] { "stone", "iron", "food", "ale", "weapons", "lightArmour", "heavyArmour" }.Select(g => "Policy_" + g + " = Ignore\n"))
+            + "[11 - Economic Events]\nEventChancePerCheck = 0\n",
+            "--frames", "700", "--press", "F8@500", "--click", "▸ Event Feed@501", "--gui", "599", "--click", "Merchant Convoy@600", "--gui", "601");
+        float sale = F(log.Split("The convoy traded: sold ")[1].Split(", bought 0 (")[1].Split('g')[0]);
+        float gold = F(Gui(log, 601).Split("Gold ")[1].Split('\n')[0]) - F(Gui(log, 599).Split("Gold ")[1].Split('\n')[0]);
+        Assert.True(sale > 0 && Math.Abs(gold - 1.25f * sale) <= 2f, "sold for " + sale + ", gold rose " + gold);
     }
 
     [Fact]
@@ -281,8 +292,17 @@ public class EconomyTests
         string ledger = Gui(Day.Value.log, 7004);
         Assert.StartsWith("+", Row(ledger, "TREASURY, PER DAY", "Tax collected", 1)[0]);
         Assert.StartsWith("-", Row(ledger, "TREASURY, PER DAY", "Military upkeep", 1)[0]);
-        // Accrual at 20 times the game's, up to the treasury's own cap of 1000.
+        // Accrual at 20 times the game's, up to the treasury's own cap of 1000, which the
+        // refugees' 90 gold during the wave, when nothing accrues, does not pass.
         Assert.Contains("Gold 1000", Gui(Trading.Value, 1101));
+        Assert.Contains("Gold 1000", Gui(Trading.Value, 1504));
+        Assert.Contains("Refugees from the countryside", Gui(Trading.Value, 1504));
+        // With a Debt Limit of -3000 wages and upkeep take the treasury below the stock -500 and on down.
+        string debt = Run("[02 - Simulation Timing]\nDayLengthSeconds = 20\n[07 - Wages and Labour]\nWagePerWorkerPerDay = 50\n"
+            + "[08 - Taxation and Treasury]\nGoldFloor = -3000\nBuildingUpkeepMultiplier = 10\n[11 - Economic Events]\nEventChancePerCheck = 0\n"
+            + "[14 - Interface]\nPauseWhenOpen = false\n", "--frames", "3600", "--press", "F8@10", "--gui", "3000", "--gui", "3599");
+        float before = F(Gui(debt, 3000).Split("Gold ")[1].Split('\n')[0]), after = F(Gui(debt, 3599).Split("Gold ")[1].Split('\n')[0]);
+        Assert.True(before < -500 && after < before, "gold " + before + ", then " + after);
     }
 
     [Fact]
@@ -308,11 +328,11 @@ public class EconomyTests
         Assert.Contains("[Game] Loaded slot 1.", log);
         Assert.Matches(@"Economy state restored from slot1\.economy \(\d+ values\)\.", log);
         Assert.Contains(Src + "Economy resumed from save.", log);
-        // The saved mood and wood price come back instead of a new game's 70% and base price.
-        float sat = F(Day.Value.econ.Split("\nSatisfaction=")[1].Split('\n')[0]);
+        // The saved wood price comes back instead of the base price; the malformed mood stays at a
+        // new game's 70%.
         float wood = F(Day.Value.econ.Split("wood.Price=")[1].Split('\n')[0]);
         string gui = Gui(log, 62);
-        Assert.Contains("Mood " + (sat * 100f).ToString("F0") + "%", gui);
+        Assert.Contains("Mood 70%", gui);
         Assert.Equal(wood.ToString("F2"), Row(gui, "STATE", "Wood", 4)[3]);
         // A save without its economy file leaves a new game's economy.
         log = HostRun.Run(new[] { "../../slot1.sav", Day.Value.sav }, "--load", "--frames", "120");
