@@ -42,6 +42,10 @@ public static class HostRun
 
     public static string Run(params string[] args) { return Run(null, args); }
 
+    /// <summary>TorreNex's pacing for a new game whose first wave comes at 20 s (200 s x 0.1), not
+    /// after its default 900 s; the later countdowns take 200 s.</summary>
+    public const string FirstWaveAt20s = "[02 - Wave Pacing]\nWaveDelaySeconds = 200\nBossWaveDelaySeconds = 200\nMinimumWaveDelay = 20\nFirstWaveDelayMultiplier = 0.1\n";
+
     /// <summary>The working folder of this thread's last run (its BepInEx/config holds the saved
     /// settings); per thread, as test classes run in parallel.</summary>
     [ThreadStatic] public static string LastDir;

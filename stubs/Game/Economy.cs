@@ -106,13 +106,16 @@ public class GameManager : MonoBehaviour
     void Awake() { instance = this; }
     void Start() { StartGame(loadSavedData); }
 
-    /// <summary>Opens a world: a new town, or the current save slot's.</summary>
+    /// <summary>Opens a world: a new town, or the current save slot's; the invasion starts at
+    /// wave 0, and a new game's first countdown is set as every later one, by EndAttack.</summary>
     public void StartGame(bool load)
     {
         isLoading = true;
         loadSavedData = load;
         TownManager.instance.Reset();
+        InvasionManager.instance.Reset();
         if (load) SaveLoad.LoadGame();
+        else InvasionManager.instance.EndAttack();
         isLoading = false;
         gameInProgress = true;
     }

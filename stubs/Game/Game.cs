@@ -104,8 +104,9 @@ public class AppendForce
     public List<Squad> squads = new List<Squad>();
 }
 
-/// <summary>The invasion: counts waveTimer down, then generates, spawns and starts a wave, checks
-/// reinforcements during the attack and ends it when the invaders are gone.</summary>
+/// <summary>The invasion: counts waveTimer down, then generates, spawns and starts the wave
+/// currentWave, checks reinforcements during the attack and ends it when the invaders are gone;
+/// EndAttack moves to the next wave and sets its countdown, a new game's first one too.</summary>
 public partial class InvasionManager : MonoBehaviour
 {
     public static InvasionManager instance;
@@ -152,7 +153,6 @@ public partial class InvasionManager : MonoBehaviour
 
     void NextWave()
     {
-        currentWave++;
         if (IsBossWave()) PickRandomBoss();
         invasionForce = GenerateInvasionForce();
         SpawnInvasionWave();
@@ -226,14 +226,14 @@ public partial class InvasionManager : MonoBehaviour
         if (prefab != null) SpawnSquad(prefab);
     }
 
+    /// <summary>Ends the wave fought (none at a new game's wave 0), then counts down to the next.</summary>
     public void EndAttack()
     {
         attackInProgress = false;
+        if (currentWave > 0) Debug.Log("[Game] Wave " + currentWave + " repelled.");
+        if (!endlessMode && currentWave >= endWave) VictoryToEndlessMode();
         currentWave++;
         waveTimer = IsBossWave() ? bossWaveDelay : waveDelay;
-        currentWave--;
-        Debug.Log("[Game] Wave " + currentWave + " repelled.");
-        if (!endlessMode && currentWave >= endWave) VictoryToEndlessMode();
     }
 
     public void VictoryToEndlessMode()

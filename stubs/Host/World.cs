@@ -31,7 +31,6 @@ public sealed partial class World
         w.BuildBattle();
         w.BuildEconomy();
         w.Invasion = Manager<InvasionManager>("InvasionManager");
-        w.Invasion.waveTimer = 20f;
         w.Invasion.waveDelay = 30f;
         w.Invasion.bossWaveDelay = 40f;
         w.BuildWaves();
@@ -137,6 +136,6 @@ public sealed partial class World
     {
         EndEconomy();
         EndBattle();
-        Debug.Log("[Game] Game over after wave " + Invasion.currentWave + ".");
+        Debug.Log("[Game] Game over at wave " + Invasion.currentWave + ".");
     }
 }

@@ -12,7 +12,8 @@ public class EconomyTests
     const string CfgFile = "com.jalvarix.ungodlylivingeconomy.cfg";
     static readonly string[] EventNames = { "Famine", "Bumper Harvest", "Merchant Convoy", "Price Shock", "Festival", "Mine Collapse", "Refugees", "Bandit Toll", "Royal Commission" };
 
-    static string Run(string cfg, params string[] args) { return HostRun.Run(new[] { CfgFile, cfg }, args); }
+    /// <summary>The economy's settings, the first wave at 20 s.</summary>
+    static string Run(string cfg, params string[] args) { return HostRun.Run(new[] { CfgFile, cfg, "com.jalvarix.torrenex.cfg", HostRun.FirstWaveAt20s }, args); }
 
     /// <summary>Two minutes of a town, with a wave; the window opens at the end on Market, Ledger
     /// and the Event Feed, where every event is fired. Gives the log and the save it left.</summary>

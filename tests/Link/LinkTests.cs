@@ -14,7 +14,7 @@ public class LinkTests
             "com.jalvarix.ungodlylivingeconomy.cfg", "[02 - Simulation Timing]\nDayLengthSeconds = 20\n[06 - Population and Needs]\nFoodPerPopPerDay = 10\n"
                 + "SatisfactionHalfLife = 5\n[09 - Storage and Spoilage]\nBaseCapacity = 40\nCapacityPerStorehouse = 0\nCapacityPerKeep = 0\n"
                 + "[10 - Trade and Caravans]\nPolicy_food = Ignore\n[11 - Economic Events]\nEventChancePerCheck = 0\n[14 - Interface]\nHudOverlay = true\n[16 - Cross-Mod Link]\n" + on,
-            "com.jalvarix.torrenex.cfg", "[05 - Boss Rules]\nBossEveryNWaves = " + bossEvery + "\n[11 - Adaptive Director]\nDirectorStrategy = Off\n[16 - Diagnostics]\nScreenOverlay = true\n[17 - Cross-Mod Link]\n" + on,
+            "com.jalvarix.torrenex.cfg", HostRun.FirstWaveAt20s + "[05 - Boss Rules]\nBossEveryNWaves = " + bossEvery + "\n[11 - Adaptive Director]\nDirectorStrategy = Off\n[16 - Diagnostics]\nScreenOverlay = true\n[17 - Cross-Mod Link]\n" + on,
             "com.jalvarix.ungodlyreignfallai.cfg", "[13 - Cross-Mod Link]\n" + on },
             "--frames", "3602", "--press", "F9@100", "--gui", "200", "--gui", "600", "--press", "F9@601", "--gui", "1000",
             "--gui", "1150", "--gui", "2500", "--press", "F9@3600", "--gui", "3601");

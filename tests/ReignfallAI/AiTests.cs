@@ -9,10 +9,10 @@ public class ReignfallAiTests
     const string Cfg = "com.jalvarix.ungodlyreignfallai.cfg";
     const string Tag = "[Info:Ungodly Reignfall AI] ";
 
-    /// <summary>Runs the host with these settings and opens the window on the Status page at the end.</summary>
-    static string Run(string settings, int frames = 7200, string torreNex = null)
+    /// <summary>Runs the host with these settings (the first wave at 20 s) and opens the window on the Status page at the end.</summary>
+    static string Run(string settings, int frames = 7200, string torreNex = "")
     {
-        var cfgs = torreNex == null ? new[] { Cfg, settings } : new[] { Cfg, settings, "com.jalvarix.torrenex.cfg", torreNex };
+        var cfgs = new[] { Cfg, settings, "com.jalvarix.torrenex.cfg", HostRun.FirstWaveAt20s + torreNex };
         return HostRun.Run(cfgs, "--frames", frames.ToString(), "--press", "F9@" + (frames - 2), "--gui", (frames - 1).ToString());
     }
 

@@ -11,6 +11,8 @@ public class TorreNexJobTests
     const string Small = "[03 - Wave Composition]\nThreatBudgetBase = 1\nThreatBudgetPerWave = 0\nMinimumSquadsPerWave = 1\nMaximumSquadsPerWave = 2\n";
     const string Verbose = "[01 - General]\nLogLevel = Verbose\n[16 - Diagnostics]\nLogEverySpawn = true\n";
 
+    const string Opening = HostRun.FirstWaveAt20s;
+
     static string Run(string cfg, params string[] args) { return HostRun.Run(new[] { "com.jalvarix.torrenex.cfg", cfg }, args); }
 
     [Fact]
@@ -49,10 +51,10 @@ public class TorreNexJobTests
     [Fact]
     public void CompositionVanillaBudgetCurveAndHybrid()
     {
-        string vanilla = Run("[03 - Wave Composition]\nCompositionMode = Vanilla\n[05 - Boss Rules]\nBossEveryNWaves = 1\n", "--frames", "1500");
+        string vanilla = Run(Opening + "[03 - Wave Composition]\nCompositionMode = Vanilla\n[05 - Boss Rules]\nBossEveryNWaves = 1\n", "--frames", "1500");
         Assert.DoesNotContain("composed:", vanilla);
         Assert.Contains("Wave 1 deployed: 3 squad(s)", vanilla);          // the game's two squads and its boss
-        string budget = Run("[03 - Wave Composition]\nThreatBudgetBase = 40\nMaximumSquadsPerWave = 5\n[04 - Tier Balance]\nWeightBasicEarly = 0\n" +
+        string budget = Run(Opening + "[03 - Wave Composition]\nThreatBudgetBase = 40\nMaximumSquadsPerWave = 5\n[04 - Tier Balance]\nWeightBasicEarly = 0\n" +
             "WeightAdvancedEarly = 0\nWeightEliteEarly = 1\nUnlockWaveElite = 1\nMaxElitesPerWave = 2\n[05 - Boss Rules]\nBossEveryNWaves = 1\n" +
             "BossesPerBossWave = 2\nBossEscortSquads = 1\n", "--frames", "1500");
         Assert.Contains("Wave 1 [Medium/BOSS] composed: basic=1 adv=0 elite=2 siege=0 boss=2 scripted=1 (total 6)", budget);
@@ -67,7 +69,7 @@ public class TorreNexJobTests
 
     static Vector3[] FrontPositions(string mode)
     {
-        string log = Run(Verbose + "[06 - Attack Fronts]\nFrontSelectionMode = " + mode + "\nAttackFrontsMin = 3\nAttackFrontsMax = 3\n" +
+        string log = Run(Opening + Verbose + "[06 - Attack Fronts]\nFrontSelectionMode = " + mode + "\nAttackFrontsMin = 3\nAttackFrontsMax = 3\n" +
             "[07 - Spawn Placement]\nSpawnPattern = RandomPoint\nRandomJitter = 0\nMinSquadSeparation = 0\n[03 - Wave Composition]\nMinimumSquadsPerWave = 30\n" +
             "[10 - Performance]\nActiveSquadLimit = 40\n", "--frames", "1500");
         Assert.Contains("Wave 1 deployed: 30 squad(s) across 3 front(s)", log);
@@ -92,7 +94,7 @@ public class TorreNexJobTests
     [Fact]
     public void PlacementValidatesPingsStaggersAndFallsBack()
     {
-        string cfg = Verbose + "[05 - Boss Rules]\nBossEveryNWaves = 1\n[10 - Performance]\nMaxPingsPerWave = 3\n[06 - Attack Fronts]\nAttackFrontsMin = 2\n" +
+        string cfg = Opening + Verbose + "[05 - Boss Rules]\nBossEveryNWaves = 1\n[10 - Performance]\nMaxPingsPerWave = 3\n[06 - Attack Fronts]\nAttackFrontsMin = 2\n" +
             "AttackFrontsMax = 2\n[03 - Wave Composition]\nMinimumSquadsPerWave = 8\n[07 - Spawn Placement]\nSpawnPattern = Grid\nGridSpacing = 2\n" +
             "MinSquadSeparation = 0\nBorderSearchRadius = 0\n[08 - Spawn Validation]\nObstacleLayerNames = Default, Rocks\nObstacleCheckRadius = 2.5\nMaxPlacementAttempts = 4\n";
         string log = Run(cfg + "FallbackToStockPosition = false\n", "--frames", "1500");
@@ -109,7 +111,7 @@ public class TorreNexJobTests
         Assert.True(fronts.Max(f => f.Item2) - fronts.Min(f => f.Item2) >= 30f);
         // A ring thrown past the map edge: tiles off the map or in the town are refused, and the
         // stock position near the front takes over when allowed.
-        string ring = Verbose + "[03 - Wave Composition]\nMinimumSquadsPerWave = 8\n[07 - Spawn Placement]\nSpawnPattern = Ring\nPatternRadius = 80\n" +
+        string ring = Opening + Verbose + "[03 - Wave Composition]\nMinimumSquadsPerWave = 8\n[07 - Spawn Placement]\nSpawnPattern = Ring\nPatternRadius = 80\n" +
             "PatternInnerRadius = 70\n[08 - Spawn Validation]\nMaxPlacementAttempts = 4\n";
         Assert.Contains("last rejection = OffMap.", Run(ring + "FallbackToStockPosition = false\n", "--frames", "1500"));
         Assert.Matches(@"Wave 1 deployed: 8 squad\(s\) across \d front\(s\), 0 held as reinforcements, took", Run(ring, "--frames", "1500"));
@@ -134,8 +136,9 @@ public class TorreNexJobTests
         string log = Run(Fast + "[02 - Wave Pacing]\nBossWaveDelaySeconds = 50\nDelayChangePerWave = -8\nMinimumWaveDelay = 35\nFirstWaveDelayMultiplier = 2\n" +
             "FinalWaveNumber = 3\n[03 - Wave Composition]\nCompositionMode = Vanilla\n[05 - Boss Rules]\nBossEveryNWaves = 2\nWavesPerStage = 2\n" +
             "[13 - Endless Mode]\nEndlessBossEveryNWaves = 0\nEndlessMinimumCountdown = 30\n[11 - Adaptive Director]\nDirectorStrategy = Off\n", "--frames", "40000");
-        Assert.Contains("[Info:TorreNex] Wave 1 incoming in 60s.", log);          // after wave 1: 30 x 2
-        Assert.Contains("[Info:TorreNex] Wave 2 incoming in 42s (BOSS).", log);   // wave 2 was the boss wave: 50 - 8
+        // A new game's first countdown: 30 x 2, set as TorreNex's reset patch ran.
+        Assert.Contains("[Info:TorreNex] Invasion reset — mod state cleared.\n[Info:TorreNex] Wave 1 incoming in 60s.\n", log);
+        Assert.Contains("[Game] Wave 1 repelled.\n[Info:TorreNex] Wave 2 incoming in 42s (BOSS).\n", log);   // boss wave 2 next: 50 - 8
         Assert.Contains("[Game] Boss entrance sound:", log);
         Assert.Contains("[Host] Enemy Swordsmen", log);                           // wave 2 is stage 1: the game sends its Advanced tier
         Assert.Contains("[Game] Victory: endless mode.", log);
@@ -158,7 +161,7 @@ public class TorreNexJobTests
     [Fact]
     public void HealthScalesEnemiesOnly()
     {
-        string log = Run("[12 - Enemy Scaling]\nGlobalHealthMultiplier = 2\nHealthMultiplierBasic = 1.5\n", "--frames", "1500");
+        string log = Run(Opening + "[12 - Enemy Scaling]\nGlobalHealthMultiplier = 2\nHealthMultiplierBasic = 1.5\n", "--frames", "1500");
         Assert.Matches(@"\[Host\] Defenders Guard stands at .*: max health 1200 \(troop 200\)", log);
         // Each troop by 2 x 1.5; the squad's GetMaxHealth is scaled on top of its troops' sum (720).
         var squad = Regex.Match(log, @"\[Host\] Enemy Raiders stands at .*: max health (\d+) \(troop 180\)");
@@ -173,7 +176,7 @@ public class TorreNexJobTests
             "AdjustEnemyHealth = true\nFastClearSeconds = 1800\nSlowClearSeconds = 3600\n[16 - Diagnostics]\nLogDirectorDecisions = true\n", "--frames", "20000");
         Assert.Contains("[Info:TorreNex] Director: x1.00 -> x1.08 (cleared fast", log);
         Assert.Contains("[Info:TorreNex] Director: x1.08 -> x1.10 (cleared fast", log);
-        Assert.Contains("[Info:TorreNex] Wave 1 incoming in 28s.", log);                 // 30 / 1.08
+        Assert.Contains("[Info:TorreNex] Wave 2 incoming in 28s.", log);                 // 30 / 1.08
         Assert.Matches(@"Wave 2 \[Medium\] composed: .* budget [\d.]+/2\.3 director x1\.08", log);
         Assert.Matches(@"\[Host\] Enemy (Raiders .*\(troop 65\)|Spearmen .*\(troop 87\))", log);   // x1.08
     }
@@ -191,7 +194,7 @@ public class TorreNexJobTests
     [Fact]
     public void OpenWindowPausesTheGameClock()
     {
-        string log = Run("[15 - Interface]\nPauseGameWhileOpen = true\n[16 - Diagnostics]\nScreenOverlay = true\n",
+        string log = Run(Opening + "[15 - Interface]\nPauseGameWhileOpen = true\n[16 - Diagnostics]\nScreenOverlay = true\n",
             "--press", "F7@60", "--gui", "100", "--gui", "600", "--click", "Close@601", "--gui", "1000", "--frames", "1000");
         Assert.Contains("next wave in 19s", HostRun.Gui(log, 100));
         Assert.Contains("next wave in 19s", HostRun.Gui(log, 600));
