@@ -201,6 +201,7 @@ public partial class Squad : MonoBehaviour
         Character c = Instantiate(charFab != null ? charFab : troopFab, p, transform.rotation);
         AssignTroop(c);
         c.InitDifficultyHealth();
+        c.stats.health = c.stats.maxHealth;
         c.traits.isCaptain = captain;
         if (updateFormation) UpdateFormation();
         if (atSlot) c.charAI.WarpToPosition(c.charAI.GetFormationPosition());
@@ -239,11 +240,13 @@ public partial class Squad : MonoBehaviour
         formationPositions.Add(tr.position);
     }
 
+    /// <summary>The leader's max health, or the troops' health as the prefab gives it (before
+    /// difficulty).</summary>
     public float GetMaxHealth()
     {
         if (stats.onlyCountLeaderHealth && leader != null) return leader.stats.maxHealth;
         float sum = 0f;
-        foreach (var m in troops) if (m != null) sum += m.stats.maxHealth;
+        foreach (var m in troops) if (m != null) sum += troopFab.stats.maxHealth;
         return sum;
     }
 }

@@ -75,7 +75,7 @@ public partial class Character : MonoBehaviour
         return Mathf.Max(0f, Vector3.Distance(myTransform.position, other.myTransform.position) - other.characterRadius);
     }
 
-    /// <summary>Sets max health by difficulty for the invaders, then fills health.</summary>
+    /// <summary>Sets max health by difficulty for the invaders.</summary>
     public void InitDifficultyHealth()
     {
         var im = InvasionManager.instance;
@@ -84,7 +84,6 @@ public partial class Character : MonoBehaviour
             if (im.difficulty == DifficultyLevel.Easy) stats.maxHealth = Mathf.CeilToInt(stats.maxHealth * 0.8f);
             if (im.difficulty == DifficultyLevel.Brutal) stats.maxHealth = Mathf.CeilToInt(stats.maxHealth * 1.5f);
         }
-        stats.health = stats.maxHealth;
     }
 
     public void PlayBossEntranceSound() { Debug.Log("[Game] Boss entrance sound: " + name); }

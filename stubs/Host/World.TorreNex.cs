@@ -1,6 +1,7 @@
 // The example host's world, the waves' side: the map's designated final boss and final-wave squad,
-// and a watcher that prints each squad once its troops stand (side, max health, goal, attack
-// delay) and, when the game quits, the active-squad cap the game is left with.
+// and a watcher that prints each squad once its troops stand (side, max health, a troop's max
+// health and health, goal, attack delay) and, when the game quits, the active-squad cap the
+// game is left with.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -25,7 +26,8 @@ public class SquadWatch : MonoBehaviour
         {
             if (s == null || s.troops.Count == 0 || !_seen.Add(s)) continue;
             Debug.Log("[Host] " + s.team + " " + s.squadID + " stands at " + s.transform.position + ": max health "
-                + s.GetMaxHealth().ToString("0") + " (troop " + s.troops[0].stats.maxHealth.ToString("0") + ")"
+                + s.GetMaxHealth().ToString("0") + " (troop " + s.troops[0].stats.maxHealth.ToString("0")
+                + ", health " + s.troops[0].stats.health.ToString("0") + ")"
                 + (s.isInvader ? ", goal " + (s.invaderAttackGoal != null ? s.invaderAttackGoal.name : "none")
                     + ", attacks in " + s.invaderAttackDelay.ToString("0.0") + "s" : string.Empty));
         }

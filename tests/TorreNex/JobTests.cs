@@ -162,10 +162,9 @@ public class TorreNexJobTests
     public void HealthScalesEnemiesOnly()
     {
         string log = Run(Opening + "[12 - Enemy Scaling]\nGlobalHealthMultiplier = 2\nHealthMultiplierBasic = 1.5\n", "--frames", "1500");
-        Assert.Matches(@"\[Host\] Defenders Guard stands at .*: max health 1200 \(troop 200\)", log);
-        // Each troop by 2 x 1.5; the squad's GetMaxHealth is scaled on top of its troops' sum (720).
-        var squad = Regex.Match(log, @"\[Host\] Enemy Raiders stands at .*: max health (\d+) \(troop 180\)");
-        Assert.True(squad.Success && int.Parse(squad.Groups[1].Value) > 720);
+        Assert.Matches(@"\[Host\] Defenders Guard stands at .*: max health 1200 \(troop 200, health 200\)", log);
+        // Each troop by 2 x 1.5, a fresh one at full health; the squad's max is its four troops' scaled total.
+        Assert.Matches(@"\[Host\] Enemy Raiders stands at .*: max health 720 \(troop 180, health 180\)", log);
     }
 
     [Fact]
@@ -178,7 +177,7 @@ public class TorreNexJobTests
         Assert.Contains("[Info:TorreNex] Director: x1.08 -> x1.10 (cleared fast", log);
         Assert.Contains("[Info:TorreNex] Wave 2 incoming in 28s.", log);                 // 30 / 1.08
         Assert.Matches(@"Wave 2 \[Medium\] composed: .* budget [\d.]+/2\.3 director x1\.08", log);
-        Assert.Matches(@"\[Host\] Enemy (Raiders .*\(troop 65\)|Spearmen .*\(troop 87\))", log);   // x1.08
+        Assert.Matches(@"\[Host\] Enemy (Raiders .*\(troop 65,|Spearmen .*\(troop 87,)", log);   // x1.08
     }
 
     [Fact]
