@@ -184,9 +184,11 @@ public class TorreNexJobTests
     public void SquadCapOverrideTakesTheEndlessBonusOnceAndIsRestored()
     {
         string log = Run(Verbose + Fast + Small + "[02 - Wave Pacing]\nFinalWaveNumber = 3\n[05 - Boss Rules]\nBossEveryNWaves = 0\n" +
-            "[10 - Performance]\nActiveSquadLimit = 3\n[13 - Endless Mode]\nEndlessExtraSquadSlots = 2\n", "--frames", "40000");
+            "[10 - Performance]\nActiveSquadLimit = 3\n[13 - Endless Mode]\nEndlessExtraSquadSlots = 2\n[16 - Diagnostics]\nScreenOverlay = true\n",
+            "--press", "F7@29990", "--set", "Master Enable=false@30000", "--gui", "30060", "--set", "Master Enable=true@30061", "--frames", "40000");
         Assert.Contains("[Info:TorreNex] Active squad limit set to 3 (game default was 10).", log);
         Assert.Contains("[Info:TorreNex] Endless mode engaged — squad cap now 5.", log);
+        Assert.Contains("cap 10", HostRun.Gui(log, 30060));                       // the master switch off: the game's own cap within a second
         Assert.Contains("[Host] Active squad cap at quit: 10.", log);
     }
 

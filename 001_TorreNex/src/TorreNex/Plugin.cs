@@ -158,8 +158,8 @@ namespace TorreNex
             // Real time is used, so housekeeping still runs while game time is paused or scaled.
             if (Time.realtimeSinceStartup < _nextHousekeeping) return;
             _nextHousekeeping = Time.realtimeSinceStartup + 1f;
-            if (!C.MasterEnable.Value) return;
             ApplySquadCapOverride();
+            if (!C.MasterEnable.Value) return;
             GameClock.ApplyLiveSettings();
         }
     }
