@@ -252,6 +252,7 @@ namespace UnityEngine
             Event.current = new Event { type = EventType.Repaint };
             foreach (var b in Live()) Send(b, "OnGUI");
             Event.current = null;
+            GUI.EndFrame();
             EndOfFrame?.Invoke();
             Input.pressed.Clear();
         }

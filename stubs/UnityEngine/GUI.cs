@@ -115,12 +115,14 @@ namespace UnityEngine
         static readonly Dictionary<string, string> _sets = new Dictionary<string, string>();
         static string _lastLabel;
 
-        /// <summary>The host clicks the next button, toggle or grid cell that shows this text.</summary>
+        /// <summary>The host clicks the next button, toggle or grid cell that shows this text in this frame.</summary>
         public static void Click(string text) { _clicks.Add(text); }
         /// <summary>The host sets the next slider, toggle or text field drawn after this label (or
-        /// showing this text) to the value.</summary>
+        /// showing this text) in this frame to the value.</summary>
         public static void Set(string label, string value) { _sets[label] = value; }
         internal static void BeginFrame() { Shown.Clear(); _lastLabel = null; enabled = true; color = Color.white; matrix = Matrix4x4.identity; }
+        /// <summary>What no control took in its frame is dropped.</summary>
+        internal static void EndFrame() { _clicks.Clear(); _sets.Clear(); }
 
         internal static void Show(string s) { Shown.Add(s); }
         internal static void ShowLabel(string s) { if (!string.IsNullOrEmpty(s)) { Shown.Add(s); _lastLabel = s.Trim(); } }
