@@ -194,8 +194,8 @@ namespace UnityEngine
         public Vector3 InverseTransformDirection(Vector3 d) { return new Quaternion(-rotation.x, -rotation.y, -rotation.z, rotation.w) * d; }
     }
 
-    /// <summary>The engine's frame order, run by the host: Update, FixedUpdate, LateUpdate, then
-    /// OnGUI; Start before a behaviour's first Update.</summary>
+    /// <summary>The engine's frame order, run by the host: FixedUpdate, Update, LateUpdate, then
+    /// OnGUI; Start before a behaviour's first FixedUpdate.</summary>
     public static class PlayerLoop
     {
         static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
@@ -234,8 +234,8 @@ namespace UnityEngine
             Time.Advance(dt);
             var live = Live();
             foreach (var b in live) if (_started.Add(b)) Send(b, "Start");
-            foreach (var b in live) if (b.isActiveAndEnabled) Send(b, "Update");
             foreach (var b in live) if (b.isActiveAndEnabled) Send(b, "FixedUpdate");
+            foreach (var b in live) if (b.isActiveAndEnabled) Send(b, "Update");
             foreach (var b in live) if (b.isActiveAndEnabled) Send(b, "LateUpdate");
             AfterLateUpdate?.Invoke();
             GUI.BeginFrame();
