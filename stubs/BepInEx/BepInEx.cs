@@ -33,9 +33,6 @@ namespace BepInEx
 
     public class PluginInfo
     {
-        public BepInPlugin Metadata { get; internal set; }
-        public BaseUnityPlugin Instance { get; internal set; }
-        public string Location { get; internal set; }
     }
 
     public static class Paths
@@ -54,7 +51,7 @@ namespace BepInEx
         {
             var meta = (BepInPlugin)Attribute.GetCustomAttribute(GetType(), typeof(BepInPlugin));
             if (meta == null) throw new InvalidOperationException("No BepInPlugin attribute on " + GetType().FullName);
-            Info = new PluginInfo { Metadata = meta, Instance = this, Location = GetType().Assembly.Location };
+            Info = new PluginInfo();
             Logger = new ManualLogSource(meta.Name);
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, meta.GUID + ".cfg"), false, meta);
         }
@@ -71,7 +68,7 @@ namespace BepInEx.Bootstrap
 
 namespace BepInEx.Logging
 {
-    public enum LogLevel { None = 0, Fatal = 1, Error = 2, Warning = 4, Message = 8, Info = 16, Debug = 32, All = 63 }
+    public enum LogLevel { Error = 2, Warning = 4, Info = 16 }
 
     /// <summary>Writes "[Level:Source] text" lines to the console.</summary>
     public class ManualLogSource
@@ -100,8 +97,6 @@ namespace BepInEx.Configuration
 
     public abstract class AcceptableValueBase
     {
-        public Type ValueType { get; }
-        protected AcceptableValueBase(Type valueType) { ValueType = valueType; }
         public abstract object Clamp(object value);
         public abstract string ToDescriptionString();
     }
@@ -110,7 +105,7 @@ namespace BepInEx.Configuration
     {
         public T MinValue { get; }
         public T MaxValue { get; }
-        public AcceptableValueRange(T minValue, T maxValue) : base(typeof(T))
+        public AcceptableValueRange(T minValue, T maxValue)
         {
             if (maxValue.CompareTo(minValue) < 0) throw new ArgumentException("maxValue has to be higher than minValue");
             MinValue = minValue; MaxValue = maxValue;
@@ -129,10 +124,9 @@ namespace BepInEx.Configuration
         public static ConfigDescription Empty { get; } = new ConfigDescription("");
         public string Description { get; }
         public AcceptableValueBase AcceptableValues { get; }
-        public object[] Tags { get; }
         public ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags)
         {
-            Description = description ?? ""; AcceptableValues = acceptableValues; Tags = tags;
+            Description = description ?? ""; AcceptableValues = acceptableValues;
         }
     }
 

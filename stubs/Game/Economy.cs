@@ -260,13 +260,8 @@ public static class GUIMessageLog
     public static void Message(string text, Vector3 position, Color color) { Debug.Log("[Game] Message: " + text); }
 }
 
-/// <summary>The floating "+N" over the stores or a building; the last one shown is kept.</summary>
+/// <summary>The floating "+N" over the stores or a building; nothing is drawn.</summary>
 public static class GUIResourceDepositIndicator
 {
-    public static string last;
-
-    public static void SpawnIndicator(ResourceType type, int amount, Building building, Vector3 offset)
-    {
-        last = (amount > 0 ? "+" : "") + amount + " " + type + (building != null ? " at " + building.name : "");
-    }
+    public static void SpawnIndicator(ResourceType type, int amount, Building building, Vector3 offset) { }
 }

@@ -88,13 +88,8 @@ public class Minimap : MonoBehaviour
 public class GUIInvasionStatusPanel : MonoBehaviour
 {
     public static GUIInvasionStatusPanel instance;
-    public string text = "";
     void Awake() { instance = this; }
-    public void UpdateDisplay()
-    {
-        var im = InvasionManager.instance;
-        text = im == null ? "" : "Wave " + im.currentWave + ", " + im.invasionReinforcements.Count + " reinforcements";
-    }
+    public void UpdateDisplay() { }
 }
 
 /// <summary>Extra squads a map adds on a given wave.</summary>

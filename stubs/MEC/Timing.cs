@@ -8,16 +8,11 @@ using UnityEngine;
 
 namespace MEC
 {
-    public struct CoroutineHandle : IEquatable<CoroutineHandle>
+    public struct CoroutineHandle
     {
         internal readonly int id;
         internal CoroutineHandle(int id) { this.id = id; }
         public bool IsValid { get { return id != 0; } }
-        public bool Equals(CoroutineHandle o) { return id == o.id; }
-        public override bool Equals(object o) { return o is CoroutineHandle h && h.id == id; }
-        public override int GetHashCode() { return id; }
-        public static bool operator ==(CoroutineHandle a, CoroutineHandle b) { return a.id == b.id; }
-        public static bool operator !=(CoroutineHandle a, CoroutineHandle b) { return a.id != b.id; }
     }
 
     public class Timing : MonoBehaviour

@@ -67,8 +67,8 @@ namespace UnityEngine.AI
 
     public class NavMeshAgent : Behaviour
     {
-        public float speed = 3.5f, angularSpeed = 120f, acceleration = 8f, stoppingDistance, radius = 0.5f, height = 2f, baseOffset;
-        public bool updatePosition = true, updateRotation = true, autoBraking = true, autoRepath = true, isStopped;
+        public float speed = 3.5f, angularSpeed = 120f, acceleration = 8f, stoppingDistance, radius = 0.5f, height = 2f;
+        public bool updatePosition = true, updateRotation = true, isStopped;
         public int areaMask = NavMesh.AllAreas, avoidancePriority = 50, agentTypeID;
         readonly float[] _costs = NavMeshQueryFilter.DefaultCosts();
         public float GetAreaCost(int area) { return _costs[area]; }
@@ -83,7 +83,6 @@ namespace UnityEngine.AI
         public bool hasPath { get { return _hasPath; } }
         public NavMeshPathStatus pathStatus { get { return _hasPath ? path.status : NavMeshPathStatus.PathInvalid; } }
         Vector3 End { get { return path.corners.Length > 0 ? path.corners[path.corners.Length - 1] : _destination; } }
-        public Vector3 destination { get { return _destination; } set { SetDestination(value); } }
         public float remainingDistance { get { return _hasPath ? Vector3.Distance(transform.position, End) : 0f; } }
 
         public bool SetDestination(Vector3 target)
@@ -93,7 +92,6 @@ namespace UnityEngine.AI
             _hasPath = NavMesh.CalculatePath(transform.position, target, areaMask, path);
             return _hasPath;
         }
-        public bool CalculatePath(Vector3 target, NavMeshPath p) { return NavMesh.CalculatePath(transform.position, target, areaMask, p); }
         public void ResetPath() { _hasPath = false; velocity = Vector3.zero; path.ClearCorners(); }
         public bool Warp(Vector3 newPosition) { transform.position = newPosition; ResetPath(); return true; }
 

@@ -8,7 +8,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { HideAndDontSave = 61 }
 
     public class Object
     {
@@ -180,17 +180,14 @@ namespace UnityEngine
     {
         public Vector3 position;
         public Quaternion rotation = Quaternion.identity;
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
         public Vector3 right { get { return rotation * Vector3.right; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
 
         public void LookAt(Vector3 worldPosition)
         {
             Vector3 d = worldPosition - position;
             if (d.sqrMagnitude > 1e-9f) rotation = Quaternion.LookRotation(d);
         }
-        public void LookAt(Transform target) { LookAt(target.position); }
         public Vector3 InverseTransformDirection(Vector3 d) { return new Quaternion(-rotation.x, -rotation.y, -rotation.z, rotation.w) * d; }
     }
 
@@ -300,17 +297,12 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object m) { Console.WriteLine(m); }
-        public static void LogWarning(object m) { Console.WriteLine(m); }
-        public static void LogError(object m) { Console.WriteLine(m); }
     }
 
     public struct LayerMask
     {
         /// <summary>Unity's built-in layers, then the game's own.</summary>
         static readonly string[] Names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Obstacle", "Building", "Unit" };
-        public int value;
-        public static implicit operator int(LayerMask m) { return m.value; }
-        public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
         public static int NameToLayer(string name) { return string.IsNullOrEmpty(name) ? -1 : Array.IndexOf(Names, name); }
         public static int GetMask(params string[] names)
         {
@@ -331,7 +323,6 @@ namespace UnityEngine
                     return true;
             return false;
         }
-        public static bool CheckSphere(Vector3 position, float radius) { return CheckSphere(position, radius, ~0); }
     }
 
     public static class Random

@@ -8,14 +8,13 @@ using System.Globalization;
 
 namespace UnityEngine
 {
-    public enum EventType { MouseDown = 0, MouseUp = 1, MouseDrag = 3, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8, Used = 12 }
+    public enum EventType { KeyDown = 4, Repaint = 7, Used = 12 }
 
     public class Event
     {
         public static Event current;
         public EventType type;
         public KeyCode keyCode;
-        public char character;
         public void Use() { type = EventType.Used; }
     }
 
@@ -39,8 +38,8 @@ namespace UnityEngine
         public Color textColor = Color.white;
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum TextAnchor { MiddleLeft, MiddleRight }
+    public enum FontStyle { Normal, Bold, Italic }
 
     public class GUIStyle
     {
@@ -51,7 +50,7 @@ namespace UnityEngine
         public int fontSize;
         public FontStyle fontStyle;
         public TextAnchor alignment;
-        public bool wordWrap, richText = true, stretchWidth = true, stretchHeight;
+        public bool wordWrap, richText = true, stretchWidth = true;
         public float fixedWidth, fixedHeight;
         public GUIStyle() { }
         public GUIStyle(GUIStyle other)
@@ -71,8 +70,8 @@ namespace UnityEngine
     }
 
     public enum TextureWrapMode { Repeat, Clamp }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum FilterMode { Point }
+    public enum TextureFormat { RGBA32 = 4 }
 
     public class Texture : Object
     {
@@ -84,7 +83,6 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         readonly Color[] _px;
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, false) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain)
         {
             this.width = width; this.height = height;
@@ -190,21 +188,12 @@ namespace UnityEngine
             func(id);
         }
 
-        public static void Label(Rect r, string text) { ShowLabel(text); }
         public static void Label(Rect r, string text, GUIStyle style) { ShowLabel(text); }
         public static void Label(Rect r, GUIContent c, GUIStyle style) { ShowLabel(c.text); }
-        public static bool Button(Rect r, string text) { return DoButton(text); }
         public static bool Button(Rect r, string text, GUIStyle style) { return DoButton(text); }
-        public static bool Toggle(Rect r, bool value, string text) { return DoToggle(value, text); }
-        public static bool Toggle(Rect r, bool value, string text, GUIStyle style) { return DoToggle(value, text); }
         public static float HorizontalSlider(Rect r, float value, float min, float max) { return DoSlider(value, min, max); }
-        public static string TextField(Rect r, string text) { return DoTextField(text); }
-        public static string TextField(Rect r, string text, GUIStyle style) { return DoTextField(text); }
         public static void DrawTexture(Rect r, Texture t) { }
-        public static void DragWindow() { }
         public static void DragWindow(Rect r) { }
-        public static Rect Window(int id, Rect r, WindowFunction func, string title) { DoWindow(id, func, title); return r; }
-        public static Rect Window(int id, Rect r, WindowFunction func, string title, GUIStyle style) { DoWindow(id, func, title); return r; }
         public static Rect Window(int id, Rect r, WindowFunction func, GUIContent title, GUIStyle style) { DoWindow(id, func, title.text); return r; }
     }
 
@@ -217,19 +206,15 @@ namespace UnityEngine
         public static GUILayoutOption ExpandWidth(bool e) { return new GUILayoutOption("xw", e ? 1 : 0); }
         public static GUILayoutOption ExpandHeight(bool e) { return new GUILayoutOption("xh", e ? 1 : 0); }
 
-        public static void Label(string text, params GUILayoutOption[] o) { GUI.ShowLabel(text); }
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] o) { GUI.ShowLabel(text); }
         public static void Label(GUIContent c, GUIStyle style, params GUILayoutOption[] o) { GUI.ShowLabel(c.text); }
-        public static bool Button(string text, params GUILayoutOption[] o) { return GUI.DoButton(text); }
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] o) { return GUI.DoButton(text); }
         public static bool Toggle(bool value, string text, params GUILayoutOption[] o) { return GUI.DoToggle(value, text); }
         public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] o) { return GUI.DoToggle(value, text); }
         public static float HorizontalSlider(float value, float min, float max, params GUILayoutOption[] o) { return GUI.DoSlider(value, min, max); }
         public static float HorizontalSlider(float value, float min, float max, GUIStyle s, GUIStyle thumb, params GUILayoutOption[] o) { return GUI.DoSlider(value, min, max); }
-        public static string TextField(string text, params GUILayoutOption[] o) { return GUI.DoTextField(text); }
         public static string TextField(string text, GUIStyle style, params GUILayoutOption[] o) { return GUI.DoTextField(text); }
         public static string TextField(string text, int maxLength, GUIStyle style, params GUILayoutOption[] o) { return GUI.DoTextField(text); }
-        public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] o) { return GUI.DoGrid(selected, texts); }
         public static int SelectionGrid(int selected, string[] texts, int xCount, GUIStyle style, params GUILayoutOption[] o) { return GUI.DoGrid(selected, texts); }
 
         public static Rect Window(int id, Rect r, GUI.WindowFunction func, string title, params GUILayoutOption[] o) { GUI.DoWindow(id, func, title); return r; }
@@ -245,13 +230,8 @@ namespace UnityEngine
         public static void EndVertical() { }
         public static void BeginArea(Rect r) { }
         public static void BeginArea(Rect r, GUIStyle style) { }
-        public static void BeginArea(Rect r, string text, GUIStyle style) { GUI.ShowLabel(text); }
-        public static void BeginArea(Rect r, Texture image, GUIStyle style) { }
         public static void EndArea() { }
         public static Vector2 BeginScrollView(Vector2 pos, params GUILayoutOption[] o) { return pos; }
-        public static Vector2 BeginScrollView(Vector2 pos, GUIStyle style, params GUILayoutOption[] o) { return pos; }
-        public static Vector2 BeginScrollView(Vector2 pos, bool h, bool v, params GUILayoutOption[] o) { return pos; }
-        public static Vector2 BeginScrollView(Vector2 pos, GUIStyle h, GUIStyle v, params GUILayoutOption[] o) { return pos; }
         public static void EndScrollView() { }
         public static void Space(float px) { }
         public static void FlexibleSpace() { }
@@ -279,7 +259,6 @@ namespace UnityEngine
     public static class GUILayoutUtility
     {
         public static Rect GetRect(float width, float height, params GUILayoutOption[] o) { return new Rect(0f, 0f, width, height); }
-        public static Rect GetRect(float width, float height, GUIStyle style, params GUILayoutOption[] o) { return new Rect(0f, 0f, width, height); }
     }
 
     public static class Cursor
