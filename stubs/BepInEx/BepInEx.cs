@@ -68,7 +68,7 @@ namespace BepInEx.Bootstrap
 
 namespace BepInEx.Logging
 {
-    public enum LogLevel { Error = 2, Warning = 4, Info = 16 }
+    public enum LogLevel { Error, Warning, Info }
 
     /// <summary>Writes "[Level:Source] text" lines to the console.</summary>
     public class ManualLogSource
@@ -107,7 +107,7 @@ namespace BepInEx.Configuration
         public T MaxValue { get; }
         public AcceptableValueRange(T minValue, T maxValue)
         {
-            if (maxValue.CompareTo(minValue) < 0) throw new ArgumentException("maxValue has to be higher than minValue");
+            if (maxValue.CompareTo(minValue) < 0) throw new ArgumentException("the range ends below its start");
             MinValue = minValue; MaxValue = maxValue;
         }
         public override object Clamp(object value)
@@ -116,7 +116,7 @@ namespace BepInEx.Configuration
             if (MaxValue.CompareTo(value) < 0) return MaxValue;
             return value;
         }
-        public override string ToDescriptionString() { return "# Acceptable value range: From " + ConfigFile.Write(MinValue) + " to " + ConfigFile.Write(MaxValue); }
+        public override string ToDescriptionString() { return "# Range: " + ConfigFile.Write(MinValue) + " to " + ConfigFile.Write(MaxValue); }
     }
 
     public class ConfigDescription
@@ -259,7 +259,7 @@ namespace BepInEx.Configuration
         public void Save()
         {
             var sb = new StringBuilder();
-            if (_owner != null) sb.Append("## Settings file was created by plugin ").Append(_owner.Name).Append(" v").Append(_owner.Version).Append('\n').Append("## Plugin GUID: ").Append(_owner.GUID).Append("\n\n");
+            if (_owner != null) sb.Append("## Settings of ").Append(_owner.Name).Append(' ').Append(_owner.Version).Append(" (").Append(_owner.GUID).Append(")\n\n");
             var sections = new List<string>();
             foreach (var d in _order) if (!sections.Contains(d.Section)) sections.Add(d.Section);
             foreach (var d in _orphans.Keys) if (!sections.Contains(d.Section)) sections.Add(d.Section);
@@ -271,10 +271,10 @@ namespace BepInEx.Configuration
                     if (d.Section != s) continue;
                     var e = _entries[d];
                     foreach (var l in e.Description.Description.Split('\n')) if (l.Length > 0) sb.Append("## ").Append(l).Append('\n');
-                    sb.Append("# Setting type: ").Append(e.SettingType.Name).Append('\n');
-                    sb.Append("# Default value: ").Append(Write(e.DefaultValue)).Append('\n');
+                    sb.Append("# Type: ").Append(e.SettingType.Name).Append('\n');
+                    sb.Append("# Default: ").Append(Write(e.DefaultValue)).Append('\n');
                     if (e.Description.AcceptableValues != null) sb.Append(e.Description.AcceptableValues.ToDescriptionString()).Append('\n');
-                    else if (e.SettingType.IsEnum) sb.Append("# Acceptable values: ").Append(string.Join(", ", Enum.GetNames(e.SettingType))).Append('\n');
+                    else if (e.SettingType.IsEnum) sb.Append("# One of: ").Append(string.Join(", ", Enum.GetNames(e.SettingType))).Append('\n');
                     sb.Append(d.Key).Append(" = ").Append(e.GetSerializedValue()).Append("\n\n");
                 }
                 foreach (var kv in _orphans) if (kv.Key.Section == s) sb.Append(kv.Key.Key).Append(" = ").Append(kv.Value).Append("\n\n");

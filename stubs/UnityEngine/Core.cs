@@ -8,7 +8,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum HideFlags { HideAndDontSave = 61 }
+    public enum HideFlags { HideAndDontSave }
 
     public class Object
     {
@@ -301,8 +301,8 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        /// <summary>Unity's built-in layers, then the game's own.</summary>
-        static readonly string[] Names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Obstacle", "Building", "Unit" };
+        /// <summary>The layers the parts and the host name; every object starts on Default.</summary>
+        static readonly string[] Names = { "Default", "Obstacle", "Building" };
         public static int NameToLayer(string name) { return string.IsNullOrEmpty(name) ? -1 : Array.IndexOf(Names, name); }
         public static int GetMask(params string[] names)
         {
