@@ -10,10 +10,10 @@ public class ReignfallAiTests
     const string Tag = "[Info:Ungodly Reignfall AI] ";
 
     /// <summary>Runs the host with these settings and opens the window on the Status page at the end.</summary>
-    static string Run(string settings, int frames = 7200, string torreNex = null)
+    static string Run(string settings, int frames = 7200, string torreNex = null, int seed = 1)
     {
         var cfgs = torreNex == null ? new[] { Cfg, settings } : new[] { Cfg, settings, "com.jalvarix.torrenex.cfg", torreNex };
-        return HostRun.Run(cfgs, "--frames", frames.ToString(), "--press", "F9@" + (frames - 2), "--gui", (frames - 1).ToString());
+        return HostRun.Run(cfgs, "--frames", frames.ToString(), "--press", "F9@" + (frames - 2), "--gui", (frames - 1).ToString(), "--seed", seed.ToString());
     }
 
     /// <summary>The k-th number ("a / b / c") shown on the Status page after the label.</summary>
@@ -29,6 +29,9 @@ public class ReignfallAiTests
     const string Picks = "Melee / archer / tower target picks", Moves = "Moves evaluated", Routes = "Tile routes requested / walked / failed";
     /// <summary>TorreNex settings: rams in wave 1, this weight against basic troops' 10.</summary>
     const string Rams = "[04 - Tier Balance]\nUnlockWaveSiege = 1\nCostSiege = 1\nWeightSiegeEarly = ";
+    /// <summary>A battle that repeats run for run: squads think one a frame and TorreNex spawns by
+    /// count, neither on a budget of wall-clock time.</summary>
+    const string Repeat = "[06 - Squad Tactics]\nSquadsPerFrame = 1\n", SpawnByCount = "[10 - Performance]\nFrameTimeBudgetMs = 0\n";
 
     [Fact]
     public void AwakePatchesTheGameAndAuditsItself()
@@ -152,8 +155,8 @@ public class ReignfallAiTests
     [Fact]
     public void SquadsKiteRegroupEscortGuardLeashBreakAndRally()
     {
-        // Two raider squads and two rams: a raider squad still stands when the rams come under attack.
-        string log = Run("[16 - Diagnostics]\nLogDecisions = true\n", 7200, Rams + "10\n");
+        // Two raider squads and two rams: in the battle of seed 3 a raider squad still stands when the rams come under attack.
+        string log = Run(Repeat + "[16 - Diagnostics]\nLogDecisions = true\n", 7200, Rams + "10\n" + SpawnByCount, 3);
         foreach (var s in new[] { "-> Escort (escort siege engine)", "-> Kite (archers step back)" }) Assert.Contains(s, log);
         log = Run("[16 - Diagnostics]\nLogDecisions = true\n[03 - No Teleport]\nRegroupDistance = 8\n[08 - Morale]\nBreakThreshold = 0.6\nRoutSeconds = 3\nRecoverThreshold = 0.3\n" +
                   "[09 - Player Squads]\nPlayerStance = Guard\nGuardRadius = 40\nLeashDistance = 10\n");
@@ -165,7 +168,7 @@ public class ReignfallAiTests
     [Fact]
     public void SpatialGridAnswersAsTheGameAndSamplersRunAtEndOfFrame()
     {
-        string grid = Run("", 3000), scan = Run("[12 - Performance]\nSpatialGrid = false\n", 3000);
+        string grid = Run(Repeat, 3000, SpawnByCount), scan = Run(Repeat + "[12 - Performance]\nSpatialGrid = false\n", 3000, SpawnByCount);
         Assert.True(N(grid, "Grid rebuilds / enemy queries", 1) > 0);
         Assert.Equal(0, N(scan, "Grid rebuilds / enemy queries", 1));
         // The same enemies in the same order: the same battle, pick for pick.

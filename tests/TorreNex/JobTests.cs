@@ -120,7 +120,7 @@ public class TorreNexJobTests
     [InlineData("false")]
     public void ReinforcementsWaitForRoomUnderTheCap(string mec)
     {
-        string log = Run(Verbose + Fast + "[10 - Performance]\nActiveSquadLimit = 2\n[09 - Reinforcements]\nGracePeriodAfterWaveStart = 5\n" +
+        string log = Run(Verbose + Fast + "[10 - Performance]\nActiveSquadLimit = 2\nFrameTimeBudgetMs = 0\n[09 - Reinforcements]\nGracePeriodAfterWaveStart = 5\nSquadsPerBatch = 1\n" +
             "[14 - Coroutines (MEC Pro)]\nUseMecCoroutines = " + mec + "\n", "--frames", "7200");
         Assert.Contains("Wave 1 deployed: 2 squad(s)", log);
         Assert.Contains("2 held as reinforcements", log);
