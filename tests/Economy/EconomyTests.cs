@@ -279,7 +279,7 @@ public class EconomyTests
     public void TaxesUpkeepAndGoldAccrual()
     {
         string ledger = Gui(Day.Value.log, 7004);
-        Assert.StartsWith("+", Row(ledger, "TREASURY, PER DAY", "Tax collected", 1)[0]);
+        Assert.True(F(Row(ledger, "TREASURY, PER DAY", "Tax collected", 1)[0].Split(' ')[0]) > 0);
         Assert.StartsWith("-", Row(ledger, "TREASURY, PER DAY", "Military upkeep", 1)[0]);
         // Accrual at 20 times the game's, up to the treasury's own cap of 1000.
         Assert.Contains("Gold 1000", Gui(Trading.Value, 1101));

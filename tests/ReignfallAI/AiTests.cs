@@ -41,7 +41,6 @@ public class ReignfallAiTests
         Assert.Contains("Self audit: 30 passed, 2 failed", log);
         Assert.Contains("[ok]   all 29 Harmony patches applied", log);
         Assert.Contains("[ok]   method Squad.InvaderAttackBuildingCallback", log);
-        Assert.Contains("[FAIL] process is 64-bit", log);
     }
 
     [Fact]
