@@ -33,9 +33,6 @@ namespace BepInEx
 
     public class PluginInfo
     {
-        public BepInPlugin Metadata { get; internal set; }
-        public BaseUnityPlugin Instance { get; internal set; }
-        public string Location { get; internal set; }
     }
 
     public static class Paths
@@ -54,7 +51,7 @@ namespace BepInEx
         {
             var meta = (BepInPlugin)Attribute.GetCustomAttribute(GetType(), typeof(BepInPlugin));
             if (meta == null) throw new InvalidOperationException("No BepInPlugin attribute on " + GetType().FullName);
-            Info = new PluginInfo { Metadata = meta, Instance = this, Location = GetType().Assembly.Location };
+            Info = new PluginInfo();
             Logger = new ManualLogSource(meta.Name);
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, meta.GUID + ".cfg"), false, meta);
         }
@@ -71,7 +68,7 @@ namespace BepInEx.Bootstrap
 
 namespace BepInEx.Logging
 {
-    public enum LogLevel { None = 0, Fatal = 1, Error = 2, Warning = 4, Message = 8, Info = 16, Debug = 32, All = 63 }
+    public enum LogLevel { Error, Warning, Info }
 
     /// <summary>Writes "[Level:Source] text" lines to the console.</summary>
     public class ManualLogSource
@@ -100,8 +97,6 @@ namespace BepInEx.Configuration
 
     public abstract class AcceptableValueBase
     {
-        public Type ValueType { get; }
-        protected AcceptableValueBase(Type valueType) { ValueType = valueType; }
         public abstract object Clamp(object value);
         public abstract string ToDescriptionString();
     }
@@ -110,9 +105,9 @@ namespace BepInEx.Configuration
     {
         public T MinValue { get; }
         public T MaxValue { get; }
-        public AcceptableValueRange(T minValue, T maxValue) : base(typeof(T))
+        public AcceptableValueRange(T minValue, T maxValue)
         {
-            if (maxValue.CompareTo(minValue) < 0) throw new ArgumentException("maxValue has to be higher than minValue");
+            if (maxValue.CompareTo(minValue) < 0) throw new ArgumentException("the range ends below its start");
             MinValue = minValue; MaxValue = maxValue;
         }
         public override object Clamp(object value)
@@ -121,7 +116,7 @@ namespace BepInEx.Configuration
             if (MaxValue.CompareTo(value) < 0) return MaxValue;
             return value;
         }
-        public override string ToDescriptionString() { return "# Acceptable value range: From " + ConfigFile.Write(MinValue) + " to " + ConfigFile.Write(MaxValue); }
+        public override string ToDescriptionString() { return "# Range: " + ConfigFile.Write(MinValue) + " to " + ConfigFile.Write(MaxValue); }
     }
 
     public class ConfigDescription
@@ -129,10 +124,9 @@ namespace BepInEx.Configuration
         public static ConfigDescription Empty { get; } = new ConfigDescription("");
         public string Description { get; }
         public AcceptableValueBase AcceptableValues { get; }
-        public object[] Tags { get; }
-        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags)
+        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null)
         {
-            Description = description ?? ""; AcceptableValues = acceptableValues; Tags = tags;
+            Description = description ?? ""; AcceptableValues = acceptableValues;
         }
     }
 
@@ -265,7 +259,7 @@ namespace BepInEx.Configuration
         public void Save()
         {
             var sb = new StringBuilder();
-            if (_owner != null) sb.Append("## Settings file was created by plugin ").Append(_owner.Name).Append(" v").Append(_owner.Version).Append('\n').Append("## Plugin GUID: ").Append(_owner.GUID).Append("\n\n");
+            if (_owner != null) sb.Append("## Settings of ").Append(_owner.Name).Append(' ').Append(_owner.Version).Append(" (").Append(_owner.GUID).Append(")\n\n");
             var sections = new List<string>();
             foreach (var d in _order) if (!sections.Contains(d.Section)) sections.Add(d.Section);
             foreach (var d in _orphans.Keys) if (!sections.Contains(d.Section)) sections.Add(d.Section);
@@ -277,10 +271,10 @@ namespace BepInEx.Configuration
                     if (d.Section != s) continue;
                     var e = _entries[d];
                     foreach (var l in e.Description.Description.Split('\n')) if (l.Length > 0) sb.Append("## ").Append(l).Append('\n');
-                    sb.Append("# Setting type: ").Append(e.SettingType.Name).Append('\n');
-                    sb.Append("# Default value: ").Append(Write(e.DefaultValue)).Append('\n');
+                    sb.Append("# Type: ").Append(e.SettingType.Name).Append('\n');
+                    sb.Append("# Default: ").Append(Write(e.DefaultValue)).Append('\n');
                     if (e.Description.AcceptableValues != null) sb.Append(e.Description.AcceptableValues.ToDescriptionString()).Append('\n');
-                    else if (e.SettingType.IsEnum) sb.Append("# Acceptable values: ").Append(string.Join(", ", Enum.GetNames(e.SettingType))).Append('\n');
+                    else if (e.SettingType.IsEnum) sb.Append("# One of: ").Append(string.Join(", ", Enum.GetNames(e.SettingType))).Append('\n');
                     sb.Append(d.Key).Append(" = ").Append(e.GetSerializedValue()).Append("\n\n");
                 }
                 foreach (var kv in _orphans) if (kv.Key.Section == s) sb.Append(kv.Key.Key).Append(" = ").Append(kv.Value).Append("\n\n");

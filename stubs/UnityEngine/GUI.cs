@@ -8,14 +8,13 @@ using System.Globalization;
 
 namespace UnityEngine
 {
-    public enum EventType { MouseDown = 0, MouseUp = 1, MouseDrag = 3, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8, Used = 12 }
+    public enum EventType { KeyDown, Repaint, Used }
 
     public class Event
     {
         public static Event current;
         public EventType type;
         public KeyCode keyCode;
-        public char character;
         public void Use() { type = EventType.Used; }
     }
 
@@ -39,8 +38,8 @@ namespace UnityEngine
         public Color textColor = Color.white;
     }
 
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum TextAnchor { MiddleLeft, MiddleRight }
+    public enum FontStyle { Normal, Bold, Italic }
 
     public class GUIStyle
     {
@@ -51,7 +50,7 @@ namespace UnityEngine
         public int fontSize;
         public FontStyle fontStyle;
         public TextAnchor alignment;
-        public bool wordWrap, richText = true, stretchWidth = true, stretchHeight;
+        public bool wordWrap, richText = true, stretchWidth = true;
         public float fixedWidth, fixedHeight;
         public GUIStyle() { }
         public GUIStyle(GUIStyle other)
@@ -71,8 +70,8 @@ namespace UnityEngine
     }
 
     public enum TextureWrapMode { Repeat, Clamp }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum FilterMode { Point }
+    public enum TextureFormat { RGBA32 }
 
     public class Texture : Object
     {
@@ -84,7 +83,6 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         readonly Color[] _px;
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, false) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain)
         {
             this.width = width; this.height = height;
@@ -115,12 +113,14 @@ namespace UnityEngine
         static readonly Dictionary<string, string> _sets = new Dictionary<string, string>();
         static string _lastLabel;
 
-        /// <summary>The host clicks the next button, toggle or grid cell that shows this text.</summary>
+        /// <summary>The host clicks the next button, toggle or grid cell that shows this text in this frame.</summary>
         public static void Click(string text) { _clicks.Add(text); }
         /// <summary>The host sets the next slider, toggle or text field drawn after this label (or
-        /// showing this text) to the value.</summary>
+        /// showing this text) in this frame to the value.</summary>
         public static void Set(string label, string value) { _sets[label] = value; }
         internal static void BeginFrame() { Shown.Clear(); _lastLabel = null; enabled = true; color = Color.white; matrix = Matrix4x4.identity; }
+        /// <summary>What no control took in its frame is dropped.</summary>
+        internal static void EndFrame() { _clicks.Clear(); _sets.Clear(); }
 
         internal static void Show(string s) { Shown.Add(s); }
         internal static void ShowLabel(string s) { if (!string.IsNullOrEmpty(s)) { Shown.Add(s); _lastLabel = s.Trim(); } }
@@ -188,21 +188,12 @@ namespace UnityEngine
             func(id);
         }
 
-        public static void Label(Rect r, string text) { ShowLabel(text); }
         public static void Label(Rect r, string text, GUIStyle style) { ShowLabel(text); }
         public static void Label(Rect r, GUIContent c, GUIStyle style) { ShowLabel(c.text); }
-        public static bool Button(Rect r, string text) { return DoButton(text); }
         public static bool Button(Rect r, string text, GUIStyle style) { return DoButton(text); }
-        public static bool Toggle(Rect r, bool value, string text) { return DoToggle(value, text); }
-        public static bool Toggle(Rect r, bool value, string text, GUIStyle style) { return DoToggle(value, text); }
         public static float HorizontalSlider(Rect r, float value, float min, float max) { return DoSlider(value, min, max); }
-        public static string TextField(Rect r, string text) { return DoTextField(text); }
-        public static string TextField(Rect r, string text, GUIStyle style) { return DoTextField(text); }
         public static void DrawTexture(Rect r, Texture t) { }
-        public static void DragWindow() { }
         public static void DragWindow(Rect r) { }
-        public static Rect Window(int id, Rect r, WindowFunction func, string title) { DoWindow(id, func, title); return r; }
-        public static Rect Window(int id, Rect r, WindowFunction func, string title, GUIStyle style) { DoWindow(id, func, title); return r; }
         public static Rect Window(int id, Rect r, WindowFunction func, GUIContent title, GUIStyle style) { DoWindow(id, func, title.text); return r; }
     }
 
@@ -215,19 +206,15 @@ namespace UnityEngine
         public static GUILayoutOption ExpandWidth(bool e) { return new GUILayoutOption("xw", e ? 1 : 0); }
         public static GUILayoutOption ExpandHeight(bool e) { return new GUILayoutOption("xh", e ? 1 : 0); }
 
-        public static void Label(string text, params GUILayoutOption[] o) { GUI.ShowLabel(text); }
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] o) { GUI.ShowLabel(text); }
         public static void Label(GUIContent c, GUIStyle style, params GUILayoutOption[] o) { GUI.ShowLabel(c.text); }
-        public static bool Button(string text, params GUILayoutOption[] o) { return GUI.DoButton(text); }
         public static bool Button(string text, GUIStyle style, params GUILayoutOption[] o) { return GUI.DoButton(text); }
         public static bool Toggle(bool value, string text, params GUILayoutOption[] o) { return GUI.DoToggle(value, text); }
         public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] o) { return GUI.DoToggle(value, text); }
         public static float HorizontalSlider(float value, float min, float max, params GUILayoutOption[] o) { return GUI.DoSlider(value, min, max); }
         public static float HorizontalSlider(float value, float min, float max, GUIStyle s, GUIStyle thumb, params GUILayoutOption[] o) { return GUI.DoSlider(value, min, max); }
-        public static string TextField(string text, params GUILayoutOption[] o) { return GUI.DoTextField(text); }
         public static string TextField(string text, GUIStyle style, params GUILayoutOption[] o) { return GUI.DoTextField(text); }
         public static string TextField(string text, int maxLength, GUIStyle style, params GUILayoutOption[] o) { return GUI.DoTextField(text); }
-        public static int SelectionGrid(int selected, string[] texts, int xCount, params GUILayoutOption[] o) { return GUI.DoGrid(selected, texts); }
         public static int SelectionGrid(int selected, string[] texts, int xCount, GUIStyle style, params GUILayoutOption[] o) { return GUI.DoGrid(selected, texts); }
 
         public static Rect Window(int id, Rect r, GUI.WindowFunction func, string title, params GUILayoutOption[] o) { GUI.DoWindow(id, func, title); return r; }
@@ -243,33 +230,16 @@ namespace UnityEngine
         public static void EndVertical() { }
         public static void BeginArea(Rect r) { }
         public static void BeginArea(Rect r, GUIStyle style) { }
-        public static void BeginArea(Rect r, string text, GUIStyle style) { GUI.ShowLabel(text); }
-        public static void BeginArea(Rect r, Texture image, GUIStyle style) { }
         public static void EndArea() { }
         public static Vector2 BeginScrollView(Vector2 pos, params GUILayoutOption[] o) { return pos; }
-        public static Vector2 BeginScrollView(Vector2 pos, GUIStyle style, params GUILayoutOption[] o) { return pos; }
-        public static Vector2 BeginScrollView(Vector2 pos, bool h, bool v, params GUILayoutOption[] o) { return pos; }
-        public static Vector2 BeginScrollView(Vector2 pos, GUIStyle h, GUIStyle v, params GUILayoutOption[] o) { return pos; }
         public static void EndScrollView() { }
         public static void Space(float px) { }
         public static void FlexibleSpace() { }
     }
 
-    public enum KeyCode
-    {
-        None = 0, Backspace = 8, Tab = 9, Clear = 12, Return = 13, Pause = 19, Escape = 27, Space = 32,
-        Quote = 39, Comma = 44, Minus = 45, Period = 46, Slash = 47,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        Semicolon = 59, Equals = 61, LeftBracket = 91, Backslash = 92, RightBracket = 93, BackQuote = 96,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127,
-        Keypad0 = 256, Keypad1, Keypad2, Keypad3, Keypad4, Keypad5, Keypad6, Keypad7, Keypad8, Keypad9,
-        KeypadPeriod, KeypadDivide, KeypadMultiply, KeypadMinus, KeypadPlus, KeypadEnter, KeypadEquals,
-        UpArrow = 273, DownArrow, RightArrow, LeftArrow, Insert, Home, End, PageUp, PageDown,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12, F13, F14, F15,
-        Numlock = 300, CapsLock, ScrollLock, RightShift, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-        Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6
-    }
+    /// <summary>The keys the parts, their settings, the README and the tests name, and F1 to F12 to
+    /// rebind to.</summary>
+    public enum KeyCode { None, Escape, Insert, Home, BackQuote, F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12 }
 }
 
 namespace UnityEngine
@@ -277,7 +247,6 @@ namespace UnityEngine
     public static class GUILayoutUtility
     {
         public static Rect GetRect(float width, float height, params GUILayoutOption[] o) { return new Rect(0f, 0f, width, height); }
-        public static Rect GetRect(float width, float height, GUIStyle style, params GUILayoutOption[] o) { return new Rect(0f, 0f, width, height); }
     }
 
     public static class Cursor
