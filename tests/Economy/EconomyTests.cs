@@ -85,6 +85,9 @@ public class EconomyTests
 
     static float F(string s) { return float.Parse(s.TrimStart('+'), CultureInfo.InvariantCulture); }
 
+    /// <summary>The treasury the window's header shows.</summary>
+    static float Gold(string gui) { return F(gui.Split("Gold ")[1].Split('\n')[0]); }
+
     [Fact]
     public void AwakeStartsTheEngineAttachesTheSpeedTranspilerAndAudits()
     {
@@ -264,7 +267,7 @@ public class EconomyTests
             + "[11 - Economic Events]\nEventChancePerCheck = 0\n",
             "--frames", "700", "--press", "F8@500", "--click", "▸ Event Feed@501", "--gui", "599", "--click", "Merchant Convoy@600", "--gui", "601");
         float sale = F(log.Split("The convoy traded: sold ")[1].Split(", bought 0 (")[1].Split('g')[0]);
-        float gold = F(Gui(log, 601).Split("Gold ")[1].Split('\n')[0]) - F(Gui(log, 599).Split("Gold ")[1].Split('\n')[0]);
+        float gold = Gold(Gui(log, 601)) - Gold(Gui(log, 599));
         Assert.True(sale > 0 && Math.Abs(gold - 1.25f * sale) <= 2f, "sold for " + sale + ", gold rose " + gold);
     }
 
@@ -302,7 +305,7 @@ public class EconomyTests
         string debt = Run("[02 - Simulation Timing]\nDayLengthSeconds = 20\n[07 - Wages and Labour]\nWagePerWorkerPerDay = 50\n"
             + "[08 - Taxation and Treasury]\nGoldFloor = -3000\nBuildingUpkeepMultiplier = 10\n[11 - Economic Events]\nEventChancePerCheck = 0\n"
             + "[14 - Interface]\nPauseWhenOpen = false\n", "--frames", "3600", "--press", "F8@10", "--gui", "3000", "--gui", "3599");
-        float before = F(Gui(debt, 3000).Split("Gold ")[1].Split('\n')[0]), after = F(Gui(debt, 3599).Split("Gold ")[1].Split('\n')[0]);
+        float before = Gold(Gui(debt, 3000)), after = Gold(Gui(debt, 3599));
         Assert.True(before < -500 && after < before, "gold " + before + ", then " + after);
     }
 

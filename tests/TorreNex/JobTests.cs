@@ -11,8 +11,6 @@ public class TorreNexJobTests
     const string Small = "[03 - Wave Composition]\nThreatBudgetBase = 1\nThreatBudgetPerWave = 0\nMinimumSquadsPerWave = 1\nMaximumSquadsPerWave = 2\n";
     const string Verbose = "[01 - General]\nLogLevel = Verbose\n[16 - Diagnostics]\nLogEverySpawn = true\n";
 
-    const string Opening = HostRun.FirstWaveAt20s;
-
     static string Run(string cfg, params string[] args) { return HostRun.Run(new[] { "com.jalvarix.torrenex.cfg", cfg }, args); }
 
     [Fact]
@@ -51,10 +49,10 @@ public class TorreNexJobTests
     [Fact]
     public void CompositionVanillaBudgetCurveAndHybrid()
     {
-        string vanilla = Run(Opening + "[03 - Wave Composition]\nCompositionMode = Vanilla\n[05 - Boss Rules]\nBossEveryNWaves = 1\n", "--frames", "1500");
+        string vanilla = Run(HostRun.FirstWaveAt20s + "[03 - Wave Composition]\nCompositionMode = Vanilla\n[05 - Boss Rules]\nBossEveryNWaves = 1\n", "--frames", "1500");
         Assert.DoesNotContain("composed:", vanilla);
         Assert.Contains("Wave 1 deployed: 3 squad(s)", vanilla);          // the game's two squads and its boss
-        string budget = Run(Opening + "[03 - Wave Composition]\nThreatBudgetBase = 40\nMaximumSquadsPerWave = 5\n[04 - Tier Balance]\nWeightBasicEarly = 0\n" +
+        string budget = Run(HostRun.FirstWaveAt20s + "[03 - Wave Composition]\nThreatBudgetBase = 40\nMaximumSquadsPerWave = 5\n[04 - Tier Balance]\nWeightBasicEarly = 0\n" +
             "WeightAdvancedEarly = 0\nWeightEliteEarly = 1\nUnlockWaveElite = 1\nMaxElitesPerWave = 2\n[05 - Boss Rules]\nBossEveryNWaves = 1\n" +
             "BossesPerBossWave = 2\nBossEscortSquads = 1\n", "--frames", "1500");
         Assert.Contains("Wave 1 [Medium/BOSS] composed: basic=1 adv=0 elite=2 siege=0 boss=2 scripted=1 (total 6)", budget);
@@ -69,7 +67,7 @@ public class TorreNexJobTests
 
     static Vector3[] FrontPositions(string mode)
     {
-        string log = Run(Opening + Verbose + "[06 - Attack Fronts]\nFrontSelectionMode = " + mode + "\nAttackFrontsMin = 3\nAttackFrontsMax = 3\n" +
+        string log = Run(HostRun.FirstWaveAt20s + Verbose + "[06 - Attack Fronts]\nFrontSelectionMode = " + mode + "\nAttackFrontsMin = 3\nAttackFrontsMax = 3\n" +
             "[07 - Spawn Placement]\nSpawnPattern = RandomPoint\nRandomJitter = 0\nMinSquadSeparation = 0\n[03 - Wave Composition]\nMinimumSquadsPerWave = 30\n" +
             "[10 - Performance]\nActiveSquadLimit = 40\n", "--frames", "1500");
         Assert.Contains("Wave 1 deployed: 30 squad(s) across 3 front(s)", log);
@@ -94,7 +92,7 @@ public class TorreNexJobTests
     [Fact]
     public void PlacementValidatesPingsStaggersAndFallsBack()
     {
-        string cfg = Opening + Verbose + "[05 - Boss Rules]\nBossEveryNWaves = 1\n[10 - Performance]\nMaxPingsPerWave = 3\n[06 - Attack Fronts]\nAttackFrontsMin = 2\n" +
+        string cfg = HostRun.FirstWaveAt20s + Verbose + "[05 - Boss Rules]\nBossEveryNWaves = 1\n[10 - Performance]\nMaxPingsPerWave = 3\n[06 - Attack Fronts]\nAttackFrontsMin = 2\n" +
             "AttackFrontsMax = 2\n[03 - Wave Composition]\nMinimumSquadsPerWave = 8\n[07 - Spawn Placement]\nSpawnPattern = Grid\nGridSpacing = 2\n" +
             "MinSquadSeparation = 0\nBorderSearchRadius = 0\n[08 - Spawn Validation]\nObstacleLayerNames = Default, Rocks\nObstacleCheckRadius = 2.5\nMaxPlacementAttempts = 4\n";
         string log = Run(cfg + "FallbackToStockPosition = false\n", "--frames", "1500");
@@ -111,7 +109,7 @@ public class TorreNexJobTests
         Assert.True(fronts.Max(f => f.Item2) - fronts.Min(f => f.Item2) >= 30f);
         // A ring thrown past the map edge: tiles off the map or in the town are refused, and the
         // stock position near the front takes over when allowed.
-        string ring = Opening + Verbose + "[03 - Wave Composition]\nMinimumSquadsPerWave = 8\n[07 - Spawn Placement]\nSpawnPattern = Ring\nPatternRadius = 80\n" +
+        string ring = HostRun.FirstWaveAt20s + Verbose + "[03 - Wave Composition]\nMinimumSquadsPerWave = 8\n[07 - Spawn Placement]\nSpawnPattern = Ring\nPatternRadius = 80\n" +
             "PatternInnerRadius = 70\n[08 - Spawn Validation]\nMaxPlacementAttempts = 4\n";
         Assert.Contains("last rejection = OffMap.", Run(ring + "FallbackToStockPosition = false\n", "--frames", "1500"));
         Assert.Matches(@"Wave 1 deployed: 8 squad\(s\) across \d front\(s\), 0 held as reinforcements, took", Run(ring, "--frames", "1500"));
@@ -161,7 +159,7 @@ public class TorreNexJobTests
     [Fact]
     public void HealthScalesEnemiesOnly()
     {
-        string log = Run(Opening + "[12 - Enemy Scaling]\nGlobalHealthMultiplier = 2\nHealthMultiplierBasic = 1.5\n", "--frames", "1500");
+        string log = Run(HostRun.FirstWaveAt20s + "[12 - Enemy Scaling]\nGlobalHealthMultiplier = 2\nHealthMultiplierBasic = 1.5\n", "--frames", "1500");
         Assert.Matches(@"\[Host\] Defenders Guard stands at .*: max health 1200 \(troop 200, health 200\)", log);
         // Each troop by 2 x 1.5, a fresh one at full health; the squad's max is its four troops' scaled total.
         Assert.Matches(@"\[Host\] Enemy Raiders stands at .*: max health 720 \(troop 180, health 180\)", log);
@@ -195,7 +193,7 @@ public class TorreNexJobTests
     [Fact]
     public void OpenWindowPausesTheGameClock()
     {
-        string log = Run(Opening + "[15 - Interface]\nPauseGameWhileOpen = true\n[16 - Diagnostics]\nScreenOverlay = true\n",
+        string log = Run(HostRun.FirstWaveAt20s + "[15 - Interface]\nPauseGameWhileOpen = true\n[16 - Diagnostics]\nScreenOverlay = true\n",
             "--press", "F7@60", "--gui", "100", "--gui", "600", "--click", "Close@601", "--gui", "1000", "--frames", "1000");
         Assert.Contains("next wave in 19s", HostRun.Gui(log, 100));
         Assert.Contains("next wave in 19s", HostRun.Gui(log, 600));
