@@ -137,8 +137,8 @@ namespace UngodlyReignfallAI
                 bool held = GetB("pause.held", false);
                 if (anyWant)
                 {
-                    if (!tm.devPause) tm.devPause = true;
-                    if (!held) Hub["pause.held"] = true;
+                    // Only a pause the hub sets itself is marked as held.
+                    if (!tm.devPause) { tm.devPause = true; Hub["pause.held"] = true; }
                 }
                 else if (held)
                 {

@@ -121,8 +121,8 @@ namespace TorreNex
 
                 if (anyWants)
                 {
-                    if (!tm.devPause) tm.devPause = true;
-                    if (!heldByHub) Hub["pause.held"] = true;
+                    // Only a pause the table sets itself is marked as held.
+                    if (!tm.devPause) { tm.devPause = true; Hub["pause.held"] = true; }
                 }
                 else if (heldByHub)
                 {
@@ -204,7 +204,7 @@ namespace TorreNex
                         // satisfaction.
                         if (Link.PartnerB(Link.Econ, "starving", false)) v = Mathf.Min(v, -0.5f);
                         f += v * C.LinkEconToWaves.Value * cap;
-                        why += (why == "standalone" ? string.Empty : ", ") + "town mood " + sat.ToString("F2");
+                        why = (why == "standalone" ? string.Empty : why + ", ") + "town mood " + sat.ToString("F2");
                     }
 
                     // The factor stays within 1 ± cap even when both terms push the same way.
