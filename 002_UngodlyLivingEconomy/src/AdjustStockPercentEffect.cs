@@ -21,6 +21,7 @@ namespace UngodlyLivingEconomy
             int have = Rt.Stock(Resource);
             if (have <= 0) return;
 
+            if (raw == 0f) return;
             int delta = Mathf.RoundToInt(have * raw);
             // A nonzero percent always moves at least one unit. For example, 10 units at -3%
             // rounds to 0 and becomes -1.

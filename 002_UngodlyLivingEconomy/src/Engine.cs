@@ -60,9 +60,8 @@ namespace UngodlyLivingEconomy
                 int killed = Timing.KillCoroutines(Rt.CoTag);
                 _handles.Clear();
                 _running = false;
-                // With _wasInGame reset, a Restart inside an open world looks like a fresh entry.
-                // The next observation calls OnGameBegin, which resets the economy and reloads
-                // persisted figures if enabled.
+                // With _wasInGame reset, a later Start inside an open world looks like a fresh
+                // entry. Restart keeps both flags, so the open world's economy carries on.
                 _wasInGame = false;
                 _wasAttacking = false;
                 Log.Info("Economy engine stopped (" + killed + " coroutine(s) killed).");
@@ -75,7 +74,10 @@ namespace UngodlyLivingEconomy
 
         public static void Restart()
         {
+            bool inGame = _wasInGame, attacking = _wasAttacking;
             Stop();
+            _wasInGame = inGame;
+            _wasAttacking = attacking;
             Start();
         }
 

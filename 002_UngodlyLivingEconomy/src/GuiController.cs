@@ -36,7 +36,7 @@ namespace UngodlyLivingEconomy
         private static string _activeSection = string.Empty;
         private static Vector2 _scrollSections, _scrollSettings, _scrollFeed;
         private static string _search = string.Empty;
-        private static bool _rebinding;
+        private static ConfigEntryBase _rebinding;
 
         // ------------------------------------------------------------------
         // Styles. Built lazily because GUI.skin is only valid inside OnGUI.
@@ -225,7 +225,7 @@ namespace UngodlyLivingEconomy
             // While a key is being rebound, the GUI key must not toggle the panel, or binding that
             // key would close it mid-capture. The pause is still refreshed so the game stays
             // paused.
-            if (_rebinding) { Link.UpdatePause(Open && C.GuiPauseWhenOpen.Value); return; }
+            if (_rebinding != null) { Link.UpdatePause(Open && C.GuiPauseWhenOpen.Value); return; }
 
             if (C.GuiKey != null && Input.GetKeyDown(C.GuiKey.Value))
             {
@@ -328,8 +328,9 @@ namespace UngodlyLivingEconomy
             GUILayout.Label("Search", _stSub, GUILayout.Width(44));
             string s = GUILayout.TextField(_search, _stSearch, GUILayout.Width(220));
             // A new query resets the scroll so results start at the top.
-            if (s != _search) { _search = s; _scrollSettings = Vector2.zero; }
-            if (GUILayout.Button("Clear", _stBtn, GUILayout.Width(52))) _search = string.Empty;
+            // Leaving the shown rows also ends a pending rebind.
+            if (s != _search) { _search = s; _scrollSettings = Vector2.zero; _rebinding = null; }
+            if (GUILayout.Button("Clear", _stBtn, GUILayout.Width(52))) { _search = string.Empty; _rebinding = null; }
             GUILayout.EndHorizontal();
 
             Rule();
@@ -365,6 +366,7 @@ namespace UngodlyLivingEconomy
                 _activeSection = name;
                 _search = string.Empty;
                 _scrollSettings = Vector2.zero;
+                _rebinding = null;
             }
         }
 
@@ -544,9 +546,11 @@ namespace UngodlyLivingEconomy
             // Display precision follows the step: step 2 shows 0 decimals, 0.5 shows 1, 0.05 shows
             // 2, and 0.005 shows 3.
             int decimals = step >= 1f ? 0 : (step >= 0.1f ? 1 : (step >= 0.01f ? 2 : 3));
-            string txt = GUILayout.TextField(e.Value.ToString("F" + decimals), _stSearch, GUILayout.Width(72));
+            string shown = e.Value.ToString("F" + decimals);
+            string txt = GUILayout.TextField(shown, _stSearch, GUILayout.Width(72));
             float parsed;
-            if (float.TryParse(txt, out parsed))
+            // Only typed text is parsed, so the rounded display never writes itself back.
+            if (txt != shown && float.TryParse(txt, out parsed))
             {
                 parsed = Mathf.Clamp(parsed, m.MinF, m.MaxF);
                 // Parsed values within 1e-4 of the stored one are not written back.
@@ -600,7 +604,7 @@ namespace UngodlyLivingEconomy
         {
             ConfigEntry<KeyCode> e = (ConfigEntry<KeyCode>)m.Entry;
 
-            if (_rebinding)
+            if (_rebinding == e)
             {
                 GUILayout.Label("Press any key… (Escape cancels)", _stValue, GUILayout.Width(240));
                 Event ev = Event.current;
@@ -610,7 +614,7 @@ namespace UngodlyLivingEconomy
                 {
                     // Escape ends the rebind without changing the binding.
                     if (ev.keyCode != KeyCode.Escape) e.Value = ev.keyCode;
-                    _rebinding = false;
+                    _rebinding = null;
                     // The key is consumed so it does not also reach other controls this frame.
                     ev.Use();
                 }
@@ -618,7 +622,7 @@ namespace UngodlyLivingEconomy
             else
             {
                 GUILayout.Label(e.Value.ToString(), _stValue, GUILayout.Width(150));
-                if (GUILayout.Button("Rebind", _stBtn, GUILayout.Width(74))) _rebinding = true;
+                if (GUILayout.Button("Rebind", _stBtn, GUILayout.Width(74))) _rebinding = e;
             }
             GUILayout.FlexibleSpace();
             GUILayout.Label("default " + m.DefaultValue, _stSub, GUILayout.Width(120));
@@ -959,6 +963,7 @@ namespace UngodlyLivingEconomy
             if (GUILayout.Button("Close  [" + C.GuiKey.Value + "]", _stBtn, GUILayout.Width(120)))
             {
                 Open = false;
+                _rebinding = null;
                 // Closing from the button saves, matching the key toggle.
                 Cfg.Save();
             }

@@ -56,15 +56,17 @@ public class EconomyTests
         + "[11 - Economic Events]\nEventChancePerCheck = 0\n[14 - Interface]\nToggleKey = F7\n",
         "--press", "F7@7000", "--click", "▸ Ledger@7001", "--gui", "7002", "--click", "▸ Market@7003", "--gui", "7004"));
 
-    /// <summary>The settings window: search, each kind of control, resets, save and reload, rebind.</summary>
+    /// <summary>The settings window: search, each kind of control, resets, save and reload, rebind
+    /// (and one left for another tab, after which the key still closes the window).</summary>
     static readonly Lazy<string> Settings = new Lazy<string>(() => HostRun.Run("--frames", "200", "--press", "F8@60", "--gui", "61",
-        "--set", "Search=spoil@70", "--gui", "71", "--click", "Clear@72", "--click", "03 - Prices@80", "--click", "▶@82",
+        "--set", "Search=spoil@70", "--gui", "71", "--click", "Clear@72", "--click", "02 - Simulation Timing@74", "--gui", "76", "--click", "03 - Prices@80", "--click", "▶@82",
         "--set", "Price Smoothing=20@84", "--gui", "85", "--click", "Reset@86", "--gui", "87", "--click", "Reset this section@88",
         "--gui", "89", "--click", "01 - General@90", "--set", "Living Prices=0@92", "--gui", "93",
         "--click", "09 - Storage and Spoilage@94", "--set", "Base Capacity=999999@96", "--gui", "97",
         "--click", "Save to config file@98", "--set", "Base Capacity=400@100", "--click", "Reload from file@102", "--gui", "103",
         "--click", "14 - Interface@104", "--click", "Rebind@106", "--press", "F9@108", "--gui", "109",
-        "--click", "Reset EVERYTHING@110", "--gui", "111", "--click", "Restart coroutines@112", "--click", "Close  [F8]@114", "--gui", "115"));
+        "--click", "Reset EVERYTHING@110", "--gui", "111", "--click", "Restart coroutines@112", "--click", "Close  [F8]@114", "--gui", "115",
+        "--press", "F8@120", "--click", "14 - Interface@122", "--click", "Rebind@124", "--click", "▸ Market@126", "--press", "F8@128", "--gui", "129"));
 
     /// <summary>The world started with --load from the game the Day run saved, beside its economy
     /// file, in which a hand edit has left the satisfaction malformed.</summary>
@@ -111,6 +113,9 @@ public class EconomyTests
         // The search finds "spoil" in labels across sections, each match under its section.
         Assert.Contains("<field: spoil>\n[Clear]\n01 - General\nStorage and Spoilage\n", Gui(log, 71).Replace("\r", ""));
         Assert.Contains("Food Spoilage", Gui(log, 71));
+        // A float shown rounded (0.142857 as 0.143) is not written back by being looked at.
+        Assert.Contains("<field: 0.143>", Gui(log, 76));
+        Assert.Contains("All settings at default", Gui(log, 76));
         // Enum and float controls, then one row's Reset, then the section's.
         Assert.Contains("Fixed", Row(Gui(log, 85), "Search", "Price Model", 3));
         Assert.Contains("<field: 20.0>", Gui(log, 85));
@@ -126,7 +131,10 @@ public class EconomyTests
         Assert.Contains("All settings at default", Gui(log, 111));
         Assert.Contains("[Close  [F8]]", Gui(log, 111));
         Assert.Contains(Src + "Economy engine stopped (8 coroutine(s) killed).\n" + Src + "Economy engine started: 8 coroutines", log.Replace("\r", ""));
+        // The restart carries the open world's economy on; it is not begun again.
+        Assert.Equal(2, log.Split(Src + "Economy initialised for a new game.").Length);
         Assert.DoesNotContain("Ungodly Living Economy  v1.1.1", Gui(log, 115));
+        Assert.DoesNotContain("Ungodly Living Economy  v1.1.1", Gui(log, 129));
     }
 
     [Fact]
