@@ -317,6 +317,8 @@ namespace UngodlyReignfallAI
                 if (GUI.Button(new Rect(x, y, 140f, 30f), "Reset this page", sBtn))
                 {
                     Cfg.ResetSectionToDefault(Cfg.Sections[tab - 1]);
+                    // Live parts (clock, grid, path cache) take the reset values, as for one setting.
+                    foreach (SettingMeta m in Cfg.InSection(Cfg.Sections[tab - 1])) AfterChange(m);
                     // Typed box text is cleared so the boxes show the reset values.
                     typed.Clear();
                     MarkDirty();
@@ -333,6 +335,7 @@ namespace UngodlyReignfallAI
                 if (GUI.Button(new Rect(x, y, 120f, 30f), "Yes, reset all", sBtnOn))
                 {
                     Cfg.ResetAllToDefault();
+                    foreach (SettingMeta m in Cfg.All) AfterChange(m);
                     // Typed box text is cleared so the boxes show the reset values.
                     typed.Clear();
                     MarkDirty();

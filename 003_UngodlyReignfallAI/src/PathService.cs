@@ -367,15 +367,16 @@ namespace UngodlyReignfallAI {
             int sig = 17;
             if (filterAgent != null) {
                 filter.areaMask = filterAgent.areaMask;
+                filter.agentTypeID = filterAgent.agentTypeID;
                 float roadCost = filterAgent.GetAreaCost(0);
                 // Without Bugfix, the area 3 cost comes from the fresh filter, not from the agent.
                 float actionCost = C.Bugfix ? filterAgent.GetAreaCost(3) : filter.GetAreaCost(3);
                 filter.SetAreaCost(0, roadCost);
                 filter.SetAreaCost(3, actionCost);
-                // Costs are folded in to hundredths, so agents with different masks or costs never
-                // share an entry.
+                // Costs are folded in to hundredths, so agents with different types, masks or costs
+                // never share an entry.
                 sig = filterAgent.areaMask * 31 + Mathf.RoundToInt(roadCost * 100f) * 7 +
-                      Mathf.RoundToInt(actionCost * 100f);
+                      Mathf.RoundToInt(actionCost * 100f) + filterAgent.agentTypeID * 104729;
             }
             bool cache = C.Perf && C.PathCache.Value;
             long key = 0L;

@@ -217,7 +217,7 @@ public abstract class TileProblem : IPlanProblem
 	/// </summary>
 	public virtual bool IsValidStart(int start) { return start >= 0 && Goal >= 0 && start != Goal; }
 	public bool IsGoal(int node) { return node == Goal; }
-	public float Heuristic(int node) { return TileGrid.Chebyshev(node, Goal); }
+	public virtual float Heuristic(int node) { return TileGrid.Chebyshev(node, Goal); }
 
 	public int Expand(int node, int[] succ, float[] cost)
 	{
@@ -244,6 +244,9 @@ public abstract class TileProblem : IPlanProblem
 public sealed class WalkRouteProblem : TileProblem
 {
 	public int Start;
+
+	/// <summary> Steps counted at the road price, 0.8, so the estimate never exceeds the cheapest route. </summary>
+	public override float Heuristic(int node) { return base.Heuristic(node) * 0.8f; }
 
 	protected override float StepCost(int from, int to, bool diagonal)
 	{

@@ -241,9 +241,9 @@ namespace UngodlyReignfallAI
                 return true;
             }
 
-            // The integer overload rolls 0 to 99, so a value of 25 passes on 26 of 100 rolls and
-            // 100 or more always backsteps.
-            if (backstep >= UnityEngine.Random.Range(0, 100))
+            // The integer overload rolls 0 to 99, so a value of 25 passes on 25 of 100 rolls, 0
+            // never backsteps and 100 or more always does.
+            if (backstep > UnityEngine.Random.Range(0, 100))
             {
                 ai.movementDirection = AIMovementDirection.MoveBackward;
                 return true;

@@ -9,11 +9,11 @@ public class ReignfallAiTests
     const string Cfg = "com.jalvarix.ungodlyreignfallai.cfg";
     const string Tag = "[Info:Ungodly Reignfall AI] ";
 
-    /// <summary>Runs the host with these settings (the first wave at 20 s) and opens the window on the Status page at the end.</summary>
-    static string Run(string settings, int frames = 7200, string torreNex = "", int seed = 1)
+    /// <summary>Runs the host with these settings (the first wave at 20 s) and opens the window on the Status page at the end; more options may come before.</summary>
+    static string Run(string settings, int frames = 7200, string torreNex = "", int seed = 1, params string[] more)
     {
         var cfgs = new[] { Cfg, settings, "com.jalvarix.torrenex.cfg", HostRun.FirstWaveAt20s + torreNex };
-        return HostRun.Run(cfgs, "--frames", frames.ToString(), "--press", "F9@" + (frames - 2), "--gui", (frames - 1).ToString(), "--seed", seed.ToString());
+        return HostRun.Run(cfgs, more.Concat(new[] { "--frames", frames.ToString(), "--press", "F9@" + (frames - 2), "--gui", (frames - 1).ToString(), "--seed", seed.ToString() }).ToArray());
     }
 
     /// <summary>The k-th number ("a / b / c") shown on the Status page after the label.</summary>
@@ -99,9 +99,15 @@ public class ReignfallAiTests
     [Fact]
     public void NavigationRepathsSnapsRescuesAndPlansRoutes()
     {
-        string log = Run("");
+        // Near the end the window resets the Performance page, or everything: the path cache is emptied with them.
+        const string Open = "F9@7100", Status = "Status@7104", Shut = "F9@7106";
+        string log = Run("", 7200, "", 1, "--press", Open, "--gui", "7101", "--click", "12 - Performance@7102", "--click", "Reset this page@7103", "--click", Status, "--gui", "7105", "--press", Shut);
+        string all = Run("", 7200, "", 1, "--press", Open, "--click", "Reset EVERYTHING@7102", "--click", "Yes, reset all@7103", "--click", Status, "--gui", "7105", "--press", Shut);
         foreach (var label in new[] { "Destinations moved onto walkable ground", "Stuck rescues", "Destinations proven unreachable", "Path cache hits / misses" })
             Assert.True(N(log, label) > 0, label);
+        Assert.DoesNotContain("entries 0", HostRun.Gui(log, 7101));
+        Assert.Contains("entries 0", HostRun.Gui(log, 7105));
+        Assert.Contains("entries 0", HostRun.Gui(all, 7105));
         Assert.True(N(log, Routes, 1) > 0);
         // A longer re-path interval evaluates far fewer moves; holding position plans no routes.
         string lazy = Run("[02 - Navigation]\nRepathInterval = 3\n"), hold = Run("[02 - Navigation]\nUnreachablePolicy = HoldPosition\n");
@@ -154,8 +160,8 @@ public class ReignfallAiTests
     [Fact]
     public void SquadsKiteRegroupEscortGuardLeashBreakAndRally()
     {
-        // Two raider squads and two rams: in the battle of seed 3 a raider squad still stands when the rams come under attack.
-        string log = Run(Repeat + "[16 - Diagnostics]\nLogDecisions = true\n", 7200, Rams + "10\n" + SpawnByCount, 3);
+        // Two raider squads and two rams: in the battle of seed 41 a raider squad still stands when the rams come under attack.
+        string log = Run(Repeat + "[16 - Diagnostics]\nLogDecisions = true\n", 7200, Rams + "10\n" + SpawnByCount, 41);
         foreach (var s in new[] { "-> Escort (escort siege engine)", "-> Kite (archers step back)" }) Assert.Contains(s, log);
         log = Run("[16 - Diagnostics]\nLogDecisions = true\n[03 - No Teleport]\nRegroupDistance = 8\n[08 - Morale]\nBreakThreshold = 0.6\nRoutSeconds = 3\nRecoverThreshold = 0.3\n" +
                   "[09 - Player Squads]\nPlayerStance = Guard\nGuardRadius = 40\nLeashDistance = 10\n");
