@@ -19,9 +19,8 @@ namespace UngodlyLivingEconomy
             // Caps a percent loss at 95%. A raw -2 on 100 units removes 95.
             raw = Mathf.Clamp(raw, -0.95f, 5f);
             int have = Rt.Stock(Resource);
-            if (have <= 0) return;
+            if (have <= 0 || raw == 0f) return;
 
-            if (raw == 0f) return;
             int delta = Mathf.RoundToInt(have * raw);
             // A nonzero percent always moves at least one unit. For example, 10 units at -3%
             // rounds to 0 and becomes -1.
