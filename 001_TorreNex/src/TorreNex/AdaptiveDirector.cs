@@ -11,7 +11,7 @@ using HarmonyLib;
 namespace TorreNex
 {
     /* ====================================================================== *
-     *  CORE : SELF-TUNING DIFFICULTY DIRECTOR
+     *  SELF-TUNING DIFFICULTY DIRECTOR
      * ====================================================================== */
 
     /// <summary>

@@ -231,7 +231,7 @@ namespace TorreNex
                 // Cleared first, so a false return on an empty roster leaves no boss selected.
                 __instance.currentBoss = null;
 
-                // (1) Final-boss lock — past this wave recycle the finale boss rather than rolling a new one.
+                // Final-boss lock — past this wave recycle the finale boss rather than rolling a new one.
                 int _finalBossFloor = Mathf.Max(1, C.FinalBossFromWave.Value);
                 // The lock applies only once lastBoss is set; before that the pick falls through
                 // to a normal roll.
