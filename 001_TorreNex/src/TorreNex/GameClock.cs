@@ -1,4 +1,4 @@
-// MEC.cs — game clock for More Effective Coroutines (MEC Pro).
+// GameClock.cs — game clock for More Effective Coroutines (MEC Pro).
 //
 // The mod's coroutines can ride MEC's ManualTimeframe segment. We register a ManualTimeframe
 // function built on TimeManager deltas so those coroutines tick in TimeManager-time rather than
