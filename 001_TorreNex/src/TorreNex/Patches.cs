@@ -95,7 +95,7 @@ namespace TorreNex
                 // The divisor is at least 1, so the division is always defined; wave 7 with
                 // divisor 3 gives stage 2.
                 int divisor = Mathf.Max(1, C.StageDivisor.Value);
-                __result = Mathf.FloorToInt((float)__instance.currentWave / (float)divisor);
+                __result = Mathf.FloorToInt((float)__instance.currentWave / divisor);
                 return false;
             }
             catch (Exception e) { Log.Ex("Patch InvasionManager.get_currentStage", e); return true; }
@@ -232,13 +232,13 @@ namespace TorreNex
                 __instance.currentBoss = null;
 
                 // Final-boss lock — past this wave recycle the finale boss rather than rolling a new one.
-                int _finalBossFloor = Mathf.Max(1, C.FinalBossFromWave.Value);
+                int finalBossFloor = Mathf.Max(1, C.FinalBossFromWave.Value);
                 // The lock applies only once lastBoss is set; before that the pick falls through
                 // to a normal roll.
-                if (!__instance.endlessMode && __instance.currentWave >= _finalBossFloor && __instance.lastBoss != null)
+                if (!__instance.endlessMode && __instance.currentWave >= finalBossFloor && __instance.lastBoss != null)
                 {
                     __instance.currentBoss = __instance.lastBoss;
-                    Log.Verbose("Final boss locked in at wave " + __instance.currentWave + " (threshold " + _finalBossFloor + ").");
+                    Log.Verbose("Final boss locked in at wave " + __instance.currentWave + " (threshold " + finalBossFloor + ").");
                     return false;
                 }
 
