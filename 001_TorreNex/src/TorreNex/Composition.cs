@@ -324,9 +324,9 @@ namespace TorreNex
                 float topUp = Mathf.Max(0f, budget - committedCost);
                 // The tally shows the full budget, while spent covers only the top-up.
                 totalBudget = budget;
-                int b2, a2, e2, s2;
-                SpendBudget(topUp, wave, bossWave, committed, out b2, out a2, out e2, out s2, out spentBudget);
-                basic += b2; adv += a2; elite += e2; siege += s2;
+                int topUpBasic, topUpAdv, topUpElite, topUpSiege;
+                SpendBudget(topUp, wave, bossWave, committed, out topUpBasic, out topUpAdv, out topUpElite, out topUpSiege, out spentBudget);
+                basic += topUpBasic; adv += topUpAdv; elite += topUpElite; siege += topUpSiege;
             }
 
             // Hard guards for non-vanilla modes.
