@@ -242,9 +242,8 @@ namespace TorreNex
             GUILayout.BeginVertical(index % 2 == 0 ? _stRow : _stRowAlt);
             GUILayout.BeginHorizontal();
             Color labelColor = enabled ? CText : CTextDim;
-            GUIStyle ls = _stLabel;
             Color prevContent = GUI.color; GUI.color = labelColor;
-            GUILayout.Label(m.Display, ls, GUILayout.Width(250f));
+            GUILayout.Label(m.Display, _stLabel, GUILayout.Width(250f));
             GUI.color = prevContent;
 
             DrawEditor(m);
@@ -453,9 +452,7 @@ namespace TorreNex
 
             GUILayout.BeginHorizontal();
             GUI.color = CTextDim;
-            // Compared as integers, so this holds as long as the stored value's Off member has the
-            // same number as DirectorStrategy.Off.
-            string dir = (int)C.Director.Value == (int)DirectorStrategy.Off
+            string dir = C.Director.Value == DirectorStrategy.Off
                 ? "Director: off"
                 : "Director: x" + AdaptiveDirector.Scalar.ToString("0.00") + " — " + AdaptiveDirector.LastDecision;
             GUILayout.Label(dir, _stExplain, GUILayout.ExpandWidth(true));
