@@ -100,7 +100,7 @@ namespace TorreNex
             _rect.height = Mathf.Clamp(C.GuiHeight.Value, 360, 2000);
 
             _rect = GUILayout.Window(WindowId, _rect, DrawWindow,
-                "TorreNex  v1.1.0", _stWindow);
+                "TorreNex  v" + Plugin.Version, _stWindow);
 
             // Restore the matrix so later IMGUI drawing in the same frame is not scaled too.
             GUI.matrix = previous;

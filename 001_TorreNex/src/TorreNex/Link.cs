@@ -179,7 +179,7 @@ namespace TorreNex
                     // A failing IsBossWave call is published as a non-boss wave.
                     try { boss = IsBossWave(wm); } catch (Exception) { boss = false; }
                     Link.Put(Link.Waves + ".isBoss", boss);
-                    Link.Put(Link.Waves + ".version", "1.1.0");
+                    Link.Put(Link.Waves + ".version", Plugin.Version);
                 }
 
                 float f = 1.0f;
