@@ -60,13 +60,13 @@ namespace UngodlyLivingEconomy
             {
                 // The config is re-read on every access, so live edits apply at once. A missing or
                 // non-positive entry becomes 1, so StockRatio never divides by zero.
-                ConfigEntry_Int_Safe();
+                RefreshTargetCache();
                 return _targetCache;
             }
         }
 
         private int _targetCache = 1;
-        private void ConfigEntry_Int_Safe()
+        private void RefreshTargetCache()
         {
             // Indexed by (int)Type, so C.TargetStock must cover every slot in use.
             ConfigEntry<int> e = C.TargetStock[(int)Type];

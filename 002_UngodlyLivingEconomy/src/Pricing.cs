@@ -90,7 +90,7 @@ namespace UngodlyLivingEconomy
                 float ceil = basePrice * ceilMul;
                 // Swapped so Clamp still gets a valid range if floor and ceiling multipliers are
                 // set the wrong way round.
-                if (floor > ceil) { var tmpl = floor; floor = ceil; ceil = tmpl; }
+                if (floor > ceil) { var swap = floor; floor = ceil; ceil = swap; }
                 c.TargetPrice = Mathf.Clamp(raw, floor, ceil);
 
                 // A half-life of zero or less makes the price jump straight to the target.
