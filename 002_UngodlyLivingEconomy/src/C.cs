@@ -76,7 +76,7 @@ namespace UngodlyLivingEconomy
         /// slot. Slots whose type is not in Rt.Commodities stay null, so readers should index only
         /// with commodity types.
         /// </summary>
-        public static readonly ConfigEntry<float>[] BasePrice = new ConfigEntry<float>[14];
+        public static readonly ConfigEntry<float>[] BasePrice = new ConfigEntry<float>[Rt.ResourceSlots];
 
         // ------------------------------------------------------- 04 - Supply and Demand
 
@@ -87,7 +87,7 @@ namespace UngodlyLivingEconomy
         public static ConfigEntry<float> FlowHalfLife;
         public static ConfigEntry<float> ShortageThreshold;
         public static ConfigEntry<float> SurplusThreshold;
-        public static readonly ConfigEntry<int>[] TargetStock = new ConfigEntry<int>[14];
+        public static readonly ConfigEntry<int>[] TargetStock = new ConfigEntry<int>[Rt.ResourceSlots];
 
         // -------------------------------------------------------------- 05 - Production
 
@@ -102,7 +102,7 @@ namespace UngodlyLivingEconomy
         public static ConfigEntry<float> DiminishingFloor;
         public static ConfigEntry<bool> UpgradedBuildingBonusEnabled;
         public static ConfigEntry<float> UpgradedBuildingBonus;
-        public static readonly ConfigEntry<float>[] YieldMultiplier = new ConfigEntry<float>[14];
+        public static readonly ConfigEntry<float>[] YieldMultiplier = new ConfigEntry<float>[Rt.ResourceSlots];
 
         // --------------------------------------------------- 06 - Population and Needs
 
@@ -169,7 +169,7 @@ namespace UngodlyLivingEconomy
         public static ConfigEntry<float> OverflowLossPercent;
         public static ConfigEntry<bool> SpoilageEnabled;
         public static ConfigEntry<float> GlobalSpoilageMultiplier;
-        public static readonly ConfigEntry<float>[] SpoilPercentPerDay = new ConfigEntry<float>[14];
+        public static readonly ConfigEntry<float>[] SpoilPercentPerDay = new ConfigEntry<float>[Rt.ResourceSlots];
 
         // ------------------------------------------- 10 - Trade and Caravans
 
@@ -180,7 +180,7 @@ namespace UngodlyLivingEconomy
         public static ConfigEntry<bool> TradeBlockedDuringSiege;
         public static ConfigEntry<int> TradeReserveFloor;
         public static ConfigEntry<bool> AllowManualTrade;
-        public static readonly ConfigEntry<TradePolicy>[] Policy = new ConfigEntry<TradePolicy>[14];
+        public static readonly ConfigEntry<TradePolicy>[] Policy = new ConfigEntry<TradePolicy>[Rt.ResourceSlots];
 
         // ---------------------------------------------- 11 - Economic Events
 

@@ -107,7 +107,7 @@ namespace UngodlyLivingEconomy
             if (C.HudOverlay.Value)
             {
                 // Stack below the economy board in the same corner.
-                float shift = 64f + Mathf.Clamp(C.HudRows.Value, 1, 12) * 17f;
+                float shift = 64f + Mathf.Clamp(C.HudRows.Value, 1, Rt.Commodities.Length) * 17f;
                 bool bottom = C.HudCorner.Value == OverlayCorner.BottomLeft ||
                               C.HudCorner.Value == OverlayCorner.BottomRight;
                 // Bottom corners stack upward and top corners downward.

@@ -206,7 +206,7 @@ namespace UngodlyLivingEconomy
 
             // ---- economic model ----
             int slots = 0;
-            for (int i = 0; i < 14; i++) if (Econ.Slots[i] != null) slots++;
+            for (int i = 0; i < Rt.ResourceSlots; i++) if (Econ.Slots[i] != null) slots++;
             sb.Append("[model] ").Append(slots).Append("/13 commodity slots allocated (12 goods + gold).\n");
 
             if (slots < 13) Warn(sb, "Commodity slots are incomplete.");
