@@ -240,8 +240,7 @@ namespace UngodlyLivingEconomy
 
             // This is written every frame, so closing the panel or switching the option off
             // releases the pause on the next tick.
-            bool pause = Open && C.GuiPauseWhenOpen.Value;
-            Link.UpdatePause(pause);
+            Link.UpdatePause(Open && C.GuiPauseWhenOpen.Value);
         }
 
         // ------------------------------------------------------------------

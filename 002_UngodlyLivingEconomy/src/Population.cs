@@ -96,7 +96,7 @@ namespace UngodlyLivingEconomy
             Econ.KeepCount = _sKeep;
             Econ.ProductionBuildingCount = _sProd;
             // With no housing, coverage is 0, not 1.
-            Econ.ServiceCoverage = _sServiceSlots > 0 ? (float)_sServiceHits / (float)_sServiceSlots : 0f;
+            Econ.ServiceCoverage = _sServiceSlots > 0 ? (float)_sServiceHits / _sServiceSlots : 0f;
             Econ.TicksPopulation++;
         }
 
@@ -145,7 +145,7 @@ namespace UngodlyLivingEconomy
                 c.ConsumeCarry -= missed;
                 if (c.ConsumeCarry < 0f) c.ConsumeCarry = 0f;
             }
-            return (float)used / (float)take;
+            return (float)used / take;
         }
 
         /// <summary>

@@ -39,8 +39,7 @@ namespace UngodlyLivingEconomy
 
             RecomputeCapacity();
 
-            float daySeconds = Econ.DaySeconds;
-            float portion = seconds / daySeconds;
+            float portion = seconds / Econ.DaySeconds;
             bool spoilOn = C.SpoilageEnabled.Value;
             float spoilGlobal = C.GlobalSpoilageMultiplier.Value;
             float overflowFrac = C.OverflowLossPercent.Value * 0.01f;

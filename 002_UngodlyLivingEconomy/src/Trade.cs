@@ -197,11 +197,10 @@ namespace UngodlyLivingEconomy
 
                 // Present the caravan's net as an equivalent daily figure so the UI line is comparable
                 // to the other two income lines rather than showing a single trip's total.
-                float dayS = Econ.DaySeconds;
                 float every = Mathf.Max(1f, C.CaravanIntervalSeconds.Value);
                 // Example: a 600 s day and a 300 s interval doubles the trip's figure. The Max(1)
                 // keeps a zero or negative interval from dividing by zero.
-                Econ.TradeIncomePerDay = (r.GoldIn - r.GoldOut + r.Tariff) * (dayS / every);
+                Econ.TradeIncomePerDay = (r.GoldIn - r.GoldOut + r.Tariff) * (Econ.DaySeconds / every);
 
                 string sign = (r.GoldIn - r.GoldOut) >= 0f ? "+" : string.Empty;
                 Econ.Say(label + " traded: sold " + r.UnitsSold + ", bought " + r.UnitsBought

@@ -160,8 +160,7 @@ namespace UngodlyLivingEconomy
             // With the mod off, wages report as fully paid so no shortfall is shown.
             if (!C.MasterEnable.Value) { Econ.WagesPaidFraction = 1f; return; }
 
-            float daySec = Econ.DaySeconds;
-            float dayFraction = seconds / daySec;
+            float dayFraction = seconds / Econ.DaySeconds;
 
             // ---- wages: paid in gold, so a thin purse means an unpaid crew ----
             if (C.EnableWages.Value)
