@@ -426,7 +426,7 @@ public static class Towers
 public sealed class TargetCtx
 {
 	public Character Self;
-	public Character T;
+	public Character Target;
 	public float Dist;
 	public int Attackers;
 }

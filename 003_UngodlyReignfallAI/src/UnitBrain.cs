@@ -59,12 +59,12 @@ namespace UngodlyReignfallAI
         /// </summary>
         private static readonly Consideration<TargetCtx> Wounded = new Consideration<TargetCtx>(
             "wounded",
-            c => 1f - Mathf.Clamp01(c.T.stats.healthPercentage),
+            c => 1f - Mathf.Clamp01(c.Target.stats.healthPercentage),
             0f, 1f, ResponseCurve.Identity);
         /// <summary>The target that is currently fighting this troop.</summary>
         private static readonly Consideration<TargetCtx> Threat = new Consideration<TargetCtx>(
             "threat",
-            c => c.T.target == c.Self ? 1f : 0f,
+            c => c.Target.target == c.Self ? 1f : 0f,
             0f, 1f, ResponseCurve.Identity);
         /// <summary>Less crowded targets score higher.</summary>
         private static readonly Consideration<TargetCtx> Crowd = new Consideration<TargetCtx>(
@@ -77,12 +77,12 @@ namespace UngodlyReignfallAI
         /// </summary>
         private static readonly Consideration<TargetCtx> Matchup = new Consideration<TargetCtx>(
             "matchup",
-            c => c.Self.stats.HasBonus(c.T) ? 1f : 0f,
+            c => c.Self.stats.HasBonus(c.Target) ? 1f : 0f,
             0f, 1f, ResponseCurve.Identity);
         /// <summary>The game's isPlayer flag.</summary>
         private static readonly Consideration<TargetCtx> PlayerFocus = new Consideration<TargetCtx>(
             "player",
-            c => c.T.isPlayer ? 1f : 0f,
+            c => c.Target.isPlayer ? 1f : 0f,
             0f, 1f, ResponseCurve.Identity);
 
         /// <summary>
@@ -141,7 +141,7 @@ namespace UngodlyReignfallAI
                     continue;
                 }
 
-                _ctx.T = target;
+                _ctx.Target = target;
                 _ctx.Dist = self.DistanceFromCharacter(target);
                 // Counts the target's other living attackers, leaving this troop out so its own
                 // engagement does not make the target look crowded.
@@ -192,7 +192,7 @@ namespace UngodlyReignfallAI
 
             // Cleared so the static context holds no characters between picks.
             _ctx.Self = null;
-            _ctx.T = null;
+            _ctx.Target = null;
             if (best != null)
             {
                 Telemetry.TargetPicks++;
