@@ -207,8 +207,8 @@ public abstract class TileProblem : IPlanProblem
 	/// Sized for the 8 possible neighbours. Shared per instance, so one problem must not expand two
 	/// nodes at once.
 	/// </summary>
-	protected readonly int[] _n = new int[8];
-	protected readonly bool[] _d = new bool[8];
+	protected readonly int[] _neighbours = new int[8];
+	protected readonly bool[] _diagonal = new bool[8];
 
 	public int Capacity { get { return TileGrid.Count; } }
 
@@ -223,13 +223,13 @@ public abstract class TileProblem : IPlanProblem
 	{
 		// Only steps with a positive cost are passed on. The returned count tells how many entries
 		// of succ and cost are filled.
-		int n = TileGrid.Neighbours(node, _n, _d);
+		int n = TileGrid.Neighbours(node, _neighbours, _diagonal);
 		int c = 0;
 		for (int i = 0; i < n; i++)
 		{
-			float s = StepCost(node, _n[i], _d[i]);
+			float s = StepCost(node, _neighbours[i], _diagonal[i]);
 			if (s <= 0f) continue;      // <= zero means impassable; the planner never sees a negative
-			succ[c] = _n[i];
+			succ[c] = _neighbours[i];
 			cost[c] = s;
 			c++;
 		}
