@@ -104,8 +104,8 @@ namespace UngodlyReignfallAI {
                     return;
                 }
                 if (ch.isSquadLeader && ch.squad != null && C.LeaderWaitsForStragglers.Value) {
-                    SquadState sq = Registry.SquadOrNull(ch.squad);
-                    if (sq != null && sq.StragglerFraction >= C.LeaderWaitFraction.Value) {
+                    SquadState ss = Registry.SquadOrNull(ch.squad);
+                    if (ss != null && ss.StragglerFraction >= C.LeaderWaitFraction.Value) {
                         // This scales whatever speed the agent currently has. It does not set an
                         // absolute value.
                         ___navAgent.speed = ___navAgent.speed * C.LeaderSlowdown.Value;
