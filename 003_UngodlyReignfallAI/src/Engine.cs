@@ -74,7 +74,7 @@ namespace UngodlyReignfallAI
         {
             Timing.KillCoroutines(Tag);
             // Walk-out routines carry their own tag and are killed alongside.
-            Timing.KillCoroutines("UngodlyReignfallAI.WalkOut");
+            Timing.KillCoroutines(NoTeleport.Tag);
             _running = false;
         }
 
@@ -314,7 +314,7 @@ namespace UngodlyReignfallAI
             // Stays 9999 when there is no keep or no invader squad.
             Link.Put("ai.frontDistance", nearest);
             Link.Put("ai.routs", Telemetry.Routs);
-            Link.Put("ai.version", "1.0.4");
+            Link.Put("ai.version", Plugin.Version);
         }
     }
 }

@@ -640,9 +640,9 @@ namespace UngodlyReignfallAI
 
         private static void AfterChange(SettingMeta m)
         {
-            // These are matched by exact section and key strings. Renaming the section or keys
+            // These are matched by section and by exact key strings. Renaming the keys
             // without updating them here silently stops the refresh.
-            if (m.Section == "14 - Coroutines (MEC Pro)") GameClock.ApplyLiveSettings();
+            if (m.Section == C.S14) GameClock.ApplyLiveSettings();
             if (m.Key == "GridCellSize") Spatial.Invalidate();
             if (m.Key == "PathCache" || m.Key == "PathCacheCell") PathService.InvalidateCache();
         }
