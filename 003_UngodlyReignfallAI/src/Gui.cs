@@ -655,11 +655,11 @@ namespace UngodlyReignfallAI
             GUILayout.Label("Status", sHeader);
 
             Group("No teleportation", C.NoTeleport ? "ENFORCED" : "OFF (game warps allowed)", C.NoTeleport);
-            Line("Warps blocked (unit kept walking instead)", S(() => (object)Telemetry.WarpsBlocked));
-            Line("Spawn / load placements allowed (not teleports)", S(() => (object)Telemetry.WarpsAllowedAtSpawn));
+            Line("Warps blocked (unit kept walking instead)", S(() => Telemetry.WarpsBlocked));
+            Line("Spawn / load placements allowed (not teleports)", S(() => Telemetry.WarpsAllowedAtSpawn));
             Line("Walk-outs started / finished", S(() => Telemetry.WalkOutsStarted + " / " + Telemetry.WalkOutsCompleted));
-            Line("Units walked out of closing gates", S(() => (object)Telemetry.GateWalkOuts));
-            Line("Reinforcements marched from the keep", S(() => (object)Telemetry.ReinforcementsMarched));
+            Line("Units walked out of closing gates", S(() => Telemetry.GateWalkOuts));
+            Line("Reinforcements marched from the keep", S(() => Telemetry.ReinforcementsMarched));
             Line("Soldiers regrouping right now", S(() => CountRegrouping()));
 
             GUILayout.BeginHorizontal();
@@ -671,26 +671,26 @@ namespace UngodlyReignfallAI
             if (Telemetry.TeleportsDetected > 0) Line("Last detected jump", S(() => Telemetry.LastTeleport));
 
             Group("Navigation", C.Nav ? "ACTIVE" : "OFF", C.Nav);
-            Line("Moves evaluated", S(() => (object)Telemetry.MoveCalls));
-            Line("Paths still computing when checked (the game would have judged these)", S(() => (object)Telemetry.PathsPending));
+            Line("Moves evaluated", S(() => Telemetry.MoveCalls));
+            Line("Paths still computing when checked (the game would have judged these)", S(() => Telemetry.PathsPending));
             Line("Partial / invalid paths handled", S(() => Telemetry.PartialPaths + " / " + Telemetry.InvalidPaths));
-            Line("Destinations moved onto walkable ground", S(() => (object)Telemetry.DestinationsSnapped));
-            Line("Stuck rescues", S(() => (object)Telemetry.StuckRescues));
+            Line("Destinations moved onto walkable ground", S(() => Telemetry.DestinationsSnapped));
+            Line("Stuck rescues", S(() => Telemetry.StuckRescues));
             Line("Tile routes requested / walked / failed", S(() => Telemetry.RoutesRequested + " / " + Telemetry.RoutesCompleted + " / " + Telemetry.RoutesFailed));
-            Line("Destinations proven unreachable", S(() => (object)Telemetry.Unreachable));
-            Line("Formation slots pulled back onto walkable ground", S(() => (object)Telemetry.FormationSlotsProjected));
+            Line("Destinations proven unreachable", S(() => Telemetry.Unreachable));
+            Line("Formation slots pulled back onto walkable ground", S(() => Telemetry.FormationSlotsProjected));
 
             Group("Squads & combat", C.On ? "ACTIVE" : "OFF", C.On);
             Line("Squads on the map / managed states", S(() => Telemetry.SquadsManaged + " / " + Registry.SquadCount));
             Line("Squad thinks / plan changes", S(() => Telemetry.SquadThinks + " / " + Telemetry.DecisionChanges));
             Line("Routs / rallies", S(() => Telemetry.Routs + " / " + Telemetry.Rallies));
-            Line("Breach routes planned", S(() => (object)Telemetry.BreachPlans));
+            Line("Breach routes planned", S(() => Telemetry.BreachPlans));
             Line("Breach routes cut short by the node budget", S(() => Telemetry.PartialPlans + "   (marched on anyway: " + Telemetry.PartialObjectives + ")"));
             Line("Objective fallbacks / waves rescued from the map edge", S(() => Telemetry.ObjectiveFallbacks + " / " + Telemetry.EdgeRecoveries));
             Line("Archer step-backs / guard responses", S(() => Telemetry.KiteMoves + " / " + Telemetry.GuardResponses));
             Line("Melee / archer / tower target picks", S(() => Telemetry.TargetPicks + " / " + Telemetry.RangedPicks + " / " + Telemetry.TowerPicks));
             Line("Footwork left / right  (the game: right only)", S(() => Telemetry.StrafeLeft + " / " + Telemetry.StrafeRight));
-            Line("Flanking moves", S(() => (object)Telemetry.FlankMoves));
+            Line("Flanking moves", S(() => Telemetry.FlankMoves));
             Line("Squad thinking cost last frame", S(() => Telemetry.ThinkMsLastTick.ToString("F3") + " ms"));
 
             try { DrawSquadTable(); } catch (Exception ex) { Note("squad table", ex); }
@@ -719,7 +719,7 @@ namespace UngodlyReignfallAI
             Group("Health", (Plugin.PatchesFailed.Count == 0 && Telemetry.Exceptions == 0) ? "OK" : "SEE LOG", Plugin.PatchesFailed.Count == 0 && Telemetry.Exceptions == 0);
             Line("Patches applied / failed", S(() => Plugin.PatchesApplied.Count + " / " + Plugin.PatchesFailed.Count));
             for (int i = 0; i < Plugin.PatchesFailed.Count; i++) GUILayout.Label("  failed: " + Plugin.PatchesFailed[i], sWarn);
-            Line("Errors caught (rate-limited in the log)", S(() => (object)Telemetry.Exceptions));
+            Line("Errors caught (rate-limited in the log)", S(() => Telemetry.Exceptions));
             Line("Self audit", S(() => Verify.Summary));
 
             Group("Runtime", FieldAccess.EmitAvailable ? "FAST FIELD ACCESS" : "REFLECTION FIELD ACCESS", true);

@@ -241,7 +241,7 @@ namespace UngodlyReignfallAI {
             MapNavBase.NodeCostCallback cb = (MapNavBase.NodeCostCallback)Delegate.CreateDelegate(
                 typeof(MapNavBase.NodeCostCallback), sq, CallbackMI);
             foreach (BuildingTower bt in list)
-                bt.weight = (float)WorldMapManager.instance.mapNav.Path<WorldMapTile>(tile, bt.centerTile, cb).Count;
+                bt.weight = WorldMapManager.instance.mapNav.Path<WorldMapTile>(tile, bt.centerTile, cb).Count;
             // Unreachable towers and those more than 15 tiles away are dropped.
             list.RemoveAll(o => o.weight <= 0f || o.weight > 15f);
             if (list.Count > 0) {
